@@ -1,0 +1,101 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Management;
+
+namespace rensaRen.Utils
+{
+    /// <summary>
+    /// Работа с регистрационным ключом
+    /// </summary>
+    public static class Registration
+    {
+        /// <summary>
+        /// Serial numbers are joined with ':'. A drive without a serial adds an empty entry.
+        /// </summary>
+        public static string GetHdSerialNumbersString()
+        {
+            var serialNumbers = new List<string>();
+            foreach (HardDrive drive in HdCollection())
+            {
+                serialNumbers.Add(drive.SerialNo);
+            }
+            return string.Join(":", serialNumbers);
+        }
+
+        /// <summary>
+        /// One shared serial is enough. For example, key "A:B" on a machine with "B:C" gives true.
+        /// </summary>
+        public static bool IsMatchHdSerialNumbers(string remoteRegKey)
+        {
+            var decryptedKey = Crypto.Decrypt(remoteRegKey, "<password>", "<salt>", "SHA1", 3, "<initial-vector>", 256);
+            var decryptedKeys = decryptedKey.Split(':');
+            var currentKeysArr = GetHdSerialNumbersString().Split(':');
+            return decryptedKeys.Intersect(currentKeysArr).Any();
+        }
+
+        /// <summary>
+        /// The two WMI queries are paired by position: the n-th physical media serial goes to the
+        /// n-th disk drive, and extra media are ignored. A failing query leaves what was collected
+        /// so far.
+        /// </summary>
+        public static ArrayList HdCollection()
+        {
+            var colList = new ArrayList();
+            try
+            {
+                ManagementObjectSearcher searcher =
+                    new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive");
+                foreach (ManagementObject share in searcher.Get())
+                {
+                    var drive = new HardDrive
+                    {
+                        Model = share["Model"].ToString(),
+                        Type = share["InterfaceType"].ToString()
+                    };
+                    colList.Add(drive);
+                }
+            }
+            catch
+            {
+                // ignore
+            }
+
+            try
+            {
+                var searcher =
+                    new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMedia");
+                var count = 0;
+                foreach (ManagementObject share in searcher.Get())
+                {
+                    if (count < colList.Count)
+                        ((HardDrive) colList[count]).SerialNo = share["SerialNumber"]?.ToString().Trim() ?? "None";
+                    count++;
+                }
+            }
+            catch
+            {
+                // ignore
+            }
+
+            return colList;
+        }
+
+        public class HardDrive
+        {
+            public HardDrive()
+            {
+                SerialNo = null;
+                Type = null;
+                Model = null;
+            }
+
+            public string Model { get; set; }
+
+            //interface
+            public string Type { get; set; }
+
+            public string SerialNo { get; set; }
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Controls;
+using ModPlusAPI;
+using ModPlusStyle;
+
+namespace mpConfig.Views.Controls
+{
+    /// <summary>
+    /// Логика взаимодействия для About.xaml
+    /// </summary>
+    public partial class About
+    {
+        /// <inheritdoc />
+        public About()
+        {
+            InitializeComponent();
+            ThemeManager.ChangeTheme(Resources, ThemeManager.GetTheme(Variables.ConfiguratorStyle));
+            // The theme subscription is added on every Loaded event and never removed, so each
+            // reload adds another handler.
+            Loaded += (_, _) =>
+            {
+                ThemeManager.IsThemeChanged += (_, themeArgs) => ThemeManager.ChangeTheme(Resources, themeArgs.Theme);
+            };
+        }
+
+        private void WebSite_OnClick(object sender, RoutedEventArgs e)
+        {
+            Process.Start("https://vendor.example");
+        }
+
+        private void VkGroup_OnClick(object sender, RoutedEventArgs e)
+        {
+            Process.Start("https://vk.com/vendorgroup");
+        }
+
+        private void FacebookGroup_OnClick(object sender, RoutedEventArgs e)
+        {
+            Process.Start("https://www.facebook.com/groups/000000000000000/");
+        }
+
+        private void YoutubeChanel_OnClick(object sender, RoutedEventArgs e)
+        {
+            Process.Start("https://www.youtube.com/c/VendorChannel");
+        }
+
+        private void SendEmail_OnClick(object sender, RoutedEventArgs e)
+        {
+            Process.Start("mailto:support@vendor.example");
+        }
+
+        private void TelegramGroup_OnClick(object sender, RoutedEventArgs e)
+        {
+            // The CIS-language check picks between two support channels.
+            Process.Start(Language.IsCIS() ? "https://t.me/VendorSupport" : "https://t.me/VendorSupportEn");
+        }
+
+        private void LinkedinGroup_OnClick(object sender, RoutedEventArgs e)
+        {
+            Process.Start("https://www.linkedin.com/company/00000000/");
+        }
+    }
+}

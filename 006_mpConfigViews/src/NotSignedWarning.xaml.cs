@@ -1,0 +1,25 @@
+using System.Windows;
+using ModPlusAPI;
+
+namespace mpConfig.Views
+{
+    /// <summary>
+    /// Логика взаимодействия для NotSignedWarning.xaml
+    /// </summary>
+    public partial class NotSignedWarning
+    {
+        /// <inheritdoc />
+        public NotSignedWarning()
+        {
+            InitializeComponent();
+            // Binds the resource dictionary to the language provider so that localized strings in
+            // the XAML resolve.
+            Language.SetLanguageProviderForResourceDictionary(Resources);
+        }
+
+        private void BtOk_OnClick(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+    }
+}
