@@ -7,8 +7,8 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Web;
-using LanleTroService.Dto;
-using LanleTroService.Dto.Statistic;
+using rensaRen.Web;
+using rensaRen.Web.Dto;
 
 namespace LanleTroAPI.Web
 {

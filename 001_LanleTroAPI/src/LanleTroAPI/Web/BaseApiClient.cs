@@ -5,6 +5,8 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using JetBrains.Annotations;
+using rensaRen;
+using rensaRen.Web;
 
 // ReSharper disable once CheckNamespace
 namespace LanleTroAPI.Web
@@ -28,7 +30,7 @@ namespace LanleTroAPI.Web
                 url += "/";
             HttpClient = new HttpClient(handler)
             {
-                BaseAddress = new Uri(url),
+                BaseAddress = new Uri(WebUtils.ApplyServerUrl(url)),
                 Timeout = TimeSpan.FromSeconds(timeout)
             };
             // These are process-wide ServicePointManager settings. Constructing any client changes
@@ -78,11 +80,11 @@ namespace LanleTroAPI.Web
         {
             try
             {
-                using (var client = Connection.GetWebClient())
+                using (var client = WebUtils.GetWebClient())
                 {
                     // The downloaded text becomes the base address as-is, with no trimming. The
                     // constructor only appends '/'.
-                    return await client.DownloadStringTaskAsync(new Uri(urlFile));
+                    return await client.DownloadStringTaskAsync(new Uri(WebUtils.ApplyServerUrl(urlFile)));
                 }
             }
             catch
@@ -97,9 +99,9 @@ namespace LanleTroAPI.Web
         {
             try
             {
-                using (var client = Connection.GetWebClient())
+                using (var client = WebUtils.GetWebClient())
                 {
-                    return client.DownloadString(new Uri(urlFile));
+                    return client.DownloadString(new Uri(WebUtils.ApplyServerUrl(urlFile)));
                 }
             }
             catch

@@ -7,12 +7,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
-using ModPlusAPI.Enums;
-using ModPlusAPI.Services;
-using ModPlusAPI.Web;
-using ModPlusAPI.Windows;
-using ModPlusService.Dto;
-using ModPlusService.Dto.Enums;
+using LanleTroAPI;
+using LanleTroAPI.Enums;
+using LanleTroAPI.Web;
+using LanleTroAPI.Windows;
+using rensaRen.Utils;
+using rensaRen.Web;
+using rensaRen.Web.Dto;
+using rensaRen.Web.Dto.Enums;
 using Newtonsoft.Json;
 using Timer = System.Timers.Timer;
 
@@ -370,7 +372,7 @@ public static class UserInfoService
             var userInfo = GetUserInfoResponseFromHash(Variables.UserInfoHashNoConnection);
             if (userInfo is not null)
             {
-                if (await Connection.HasAllConnectionAsync(times: 3, delay: 1000) == false) return AuthResult.Ok; // Нет подключения и есть кэшированные данные
+                if ((await WebUtils.HasAllConnectionAsync(3, 1000)).Item1 == false) return AuthResult.Ok; // Нет подключения и есть кэшированные данные
             }
             
             var userId = Variables.UserId;

@@ -1,7 +1,9 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Management;
+using Microsoft.Win32;
 
 namespace rensaRen.Utils
 {
@@ -21,6 +23,27 @@ namespace rensaRen.Utils
                 serialNumbers.Add(drive.SerialNo);
             }
             return string.Join(":", serialNumbers);
+        }
+
+        /// <summary>
+        /// The date the licences are checked against: the machine's current date and time
+        /// </summary>
+        public static DateTime GetNowDate() => DateTime.Now;
+
+        /// <summary>
+        /// The id of this machine: the system's machine GUID, or when there is none, the MD5 of the
+        /// machine name and the drives' serial numbers
+        /// </summary>
+        public static string GetMachineUniqueId()
+        {
+            using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography"))
+            {
+                var machineGuid = key?.GetValue("MachineGuid")?.ToString();
+                if (!string.IsNullOrEmpty(machineGuid))
+                    return machineGuid;
+            }
+
+            return Crypto.MDString(Environment.MachineName + GetHdSerialNumbersString());
         }
 
         /// <summary>

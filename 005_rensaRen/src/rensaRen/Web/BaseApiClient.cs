@@ -26,13 +26,13 @@ namespace rensaRen.Web
             // credentials, so an authenticating corporate proxy can be passed.
             var clientHandler = new HttpClientHandler
             {
-                Proxy = Utils.Proxy.GetWebProxy(),
+                Proxy = Proxy.GetWebProxy(),
                 Credentials = CredentialCache.DefaultNetworkCredentials
             };
             if (!url.EndsWith("/"))
                 url += "/";
 
-            _baseAddress = url;
+            _baseAddress = WebUtils.ApplyServerUrl(url);
 
             HttpClient = new HttpClient(clientHandler)
             {
@@ -129,7 +129,7 @@ namespace rensaRen.Web
                 // string so the caller can fall back to a reserve address.
                 using (var client = WebUtils.GetWebClient())
                 {
-                    return await client.DownloadStringTaskAsync(new Uri(urlFile));
+                    return await client.DownloadStringTaskAsync(new Uri(WebUtils.ApplyServerUrl(urlFile)));
                 }
             }
             catch

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Net;
@@ -71,6 +72,24 @@ namespace rensaRen.Web
                 // Reached only when the body deserializes to null, such as an empty body or the
                 // literal "null".
                 throw new WebException($"Error with code: {response.StatusCode}");
+            }
+        }
+
+        /// <summary>
+        /// Обработка ошибки с указанием деталей запроса
+        /// </summary>
+        /// <param name="response">Response</param>
+        /// <param name="details">Details of the request, kept in the exception's Data["Details"]</param>
+        public static async Task HandleErrorAsync(this HttpResponseMessage response, List<string> details)
+        {
+            try
+            {
+                await response.HandleErrorAsync().ConfigureAwait(false);
+            }
+            catch (Exception exception) when (details != null)
+            {
+                exception.Data["Details"] = string.Join(Environment.NewLine, details);
+                throw;
             }
         }
 

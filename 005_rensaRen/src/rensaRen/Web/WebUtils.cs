@@ -24,9 +24,21 @@ namespace rensaRen.Web
             ServicePointManager.ServerCertificateValidationCallback = RemoteCertificateValidationCallback;
             return new WebClient
             {
-                Proxy = Utils.Proxy.GetWebProxy(),
+                Proxy = Proxy.GetWebProxy(),
                 Credentials = CredentialCache.DefaultNetworkCredentials
             };
+        }
+
+        /// <summary>
+        /// Where the registry value ServerUrl is set (e.g. http://127.0.0.1:8080), a request to
+        /// https://HOST/PATH goes to ServerUrl/HOST/PATH instead; other addresses stay as they are
+        /// </summary>
+        public static string ApplyServerUrl(string url)
+        {
+            var serverUrl = RegistryUtils.GetValue("ServerUrl");
+            if (string.IsNullOrEmpty(serverUrl) || !Uri.TryCreate(url, UriKind.Absolute, out var uri) || uri.Scheme != Uri.UriSchemeHttps)
+                return url;
+            return serverUrl.TrimEnd('/') + "/" + uri.Host + uri.PathAndQuery;
         }
 
         /// <summary>
@@ -80,7 +92,7 @@ namespace rensaRen.Web
 
         private static void CheckConnectionToSite()
         {
-            var url = new Uri("https://cadtools.example/checkProxy.txt");
+            var url = new Uri(ApplyServerUrl("https://cadtools.example/checkProxy.txt"));
             using (var client = GetWebClient())
             {
                 // The file content must equal this exact string. A proxy or captive portal that

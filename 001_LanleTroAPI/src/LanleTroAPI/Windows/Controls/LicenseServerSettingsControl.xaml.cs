@@ -10,6 +10,7 @@ using LanleTroAPI.Mvvm;
 using LanleTroAPI.Windows.Helpers;
 using LanleTroStyle.Controls;
 using LanleTroStyle.Controls.Dialogs;
+using rensaRen;
 
 namespace LanleTroAPI.Windows.Controls
 {

@@ -1,0 +1,9 @@
+namespace rensaRen.Web.Dto
+{
+    /// <summary>
+    /// Data of the user's backup items (the clients read no member of it)
+    /// </summary>
+    public class BackupItemsDataResponseDto
+    {
+    }
+}
