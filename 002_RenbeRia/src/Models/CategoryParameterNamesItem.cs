@@ -4,9 +4,9 @@ using Autodesk.Revit.DB;
 using RenbeRia.Utils;
 using System.Collections.Generic;
 using System.Linq;
-using ModPlusAPI;
-using ModPlusAPI.Abstractions;
-using ModPlusAPI.IO;
+using LanleTroAPI;
+using LanleTroAPI.Abstractions;
+using LanleTroAPI.IO;
 
 /// <summary>
 /// Элемент настроек списка параметров элемента разных категорий

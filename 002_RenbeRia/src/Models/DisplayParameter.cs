@@ -2,9 +2,9 @@ namespace RenbeRia.Models;
 
 using System;
 using System.Xml.Serialization;
-using ModPlusAPI;
-using ModPlusAPI.Abstractions;
-using ModPlusAPI.Mvvm;
+using LanleTroAPI;
+using LanleTroAPI.Abstractions;
+using LanleTroAPI.Mvvm;
 
 /// <summary>
 /// Параметр, который будет отображен в списке

@@ -1,7 +1,7 @@
 namespace RenbeRia.Models
 {
     using Enums;
-    using ModPlusStyle.Controls;
+    using LanleTroStyle.Controls;
 
     /// <summary>
     /// Класс, используемый для отправки сообщения получения выбранных элементов
@@ -13,7 +13,7 @@ namespace RenbeRia.Models
         /// </summary>
         /// <param name="window">Окно инициировавшее обращение</param>
         /// <param name="scope">Тип получения текущего выделения</param>
-        internal ElementSelectionArgs(ModPlusWindow window, ElementsSelectionScope scope)
+        internal ElementSelectionArgs(LanleTroWindow window, ElementsSelectionScope scope)
         {
             // The requesting window is kept so the receiver can tell where the request came from.
             // Scope tells how the current selection should be taken.
@@ -24,7 +24,7 @@ namespace RenbeRia.Models
         /// <summary>
         /// Окно инициировавшее обращение
         /// </summary>
-        public ModPlusWindow Window { get; }
+        public LanleTroWindow Window { get; }
 
         /// <summary>
         /// Тип получения текущего выделения

@@ -8,9 +8,9 @@ using System.Windows.Input;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using Enums;
-using ModPlusAPI;
-using ModPlusAPI.Abstractions;
-using ModPlusAPI.Mvvm;
+using LanleTroAPI;
+using LanleTroAPI.Abstractions;
+using LanleTroAPI.Mvvm;
 
 /// <summary>
 /// Value for filtration

@@ -1,8 +1,8 @@
 using System;
 using System.Xml.Linq;
 using System.Xml.Serialization;
-using ModPlusAPI.Abstractions;
-using ModPlusAPI.Mvvm;
+using LanleTroAPI.Abstractions;
+using LanleTroAPI.Mvvm;
 using Autodesk.Revit.DB;
 
 namespace RenbeRia.Models

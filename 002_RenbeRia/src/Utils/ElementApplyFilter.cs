@@ -4,12 +4,12 @@ using RenbeRia.Models;
 using RenbeRia.View;
 using RenbeRia.View.Controls;
 using RenbeRia.ViewModels;
-using ModPlusAPI;
-using ModPlusAPI.Abstractions;
-using ModPlusAPI.Mvvm;
-using ModPlusAPI.Services;
-using ModPlusStyle.Controls;
-using ModPlusStyle.Controls.Dialogs;
+using LanleTroAPI;
+using LanleTroAPI.Abstractions;
+using LanleTroAPI.Mvvm;
+using LanleTroAPI.Services;
+using LanleTroStyle.Controls;
+using LanleTroStyle.Controls.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -52,7 +52,7 @@ namespace RenbeRia.Utils
     public double Tolerance { get; set; } = 0.0001;
 
     [XmlIgnore]
-    public ModPlusWindow ParentWindow { get; set; }
+    public LanleTroWindow ParentWindow { get; set; }
 
     public bool ShowCategoriesOfTypeModel { get; set; } = true;
 
@@ -187,7 +187,7 @@ namespace RenbeRia.Utils
     {
       get
       {
-        return (ICommand) new RelayCommand<ModPlusWindow>(new Action<ModPlusWindow>(this.EditCategoriesList), (Func<object, bool>) null);
+        return (ICommand) new RelayCommand<LanleTroWindow>(new Action<LanleTroWindow>(this.EditCategoriesList), (Func<object, bool>) null);
       }
     }
 
@@ -196,7 +196,7 @@ namespace RenbeRia.Utils
     {
       get
       {
-        return (ICommand) new RelayCommand<ModPlusWindow>(new Action<ModPlusWindow>(this.EditFilterParameters), (Func<object, bool>) null);
+        return (ICommand) new RelayCommand<LanleTroWindow>(new Action<LanleTroWindow>(this.EditFilterParameters), (Func<object, bool>) null);
       }
     }
 
@@ -226,7 +226,7 @@ namespace RenbeRia.Utils
             return;
           ResultService resultService = new ResultService();
           foreach (string str in errors)
-            resultService.Add(str, ModPlusAPI.Enums.ResultItemType.Error);
+            resultService.Add(str, LanleTroAPI.Enums.ResultItemType.Error);
           resultService.Show((string) null, "; ");
         }), (string) null), (Func<object, bool>) (_ => Clipboard.ContainsText()));
       }
@@ -258,7 +258,7 @@ namespace RenbeRia.Utils
             return;
           ResultService resultService = new ResultService();
           foreach (string str in errors)
-            resultService.Add(str, ModPlusAPI.Enums.ResultItemType.Error);
+            resultService.Add(str, LanleTroAPI.Enums.ResultItemType.Error);
           resultService.Show((string) null, "; ");
         }), (string) null), (Func<object, bool>) (_ => Clipboard.ContainsText()));
       }
@@ -364,7 +364,7 @@ namespace RenbeRia.Utils
       // Throws on blank input before the errors list is assigned. Non-blank input clears the
       // current categories first.
       if (string.IsNullOrWhiteSpace(stringRepresentation))
-        throw new ModPlusAPI.Exceptions.UserException("String Representation is empty", true, false);
+        throw new LanleTroAPI.Exceptions.UserException("String Representation is empty", true, false);
       errors = new List<string>();
       this.Categories.Clear();
       List<RevitBuiltInCategory> list1;
@@ -402,7 +402,7 @@ namespace RenbeRia.Utils
       out List<string> errors)
     {
       if (string.IsNullOrWhiteSpace(stringRepresentation))
-        throw new ModPlusAPI.Exceptions.UserException("String Representation is empty", true, false);
+        throw new LanleTroAPI.Exceptions.UserException("String Representation is empty", true, false);
       errors = new List<string>();
       this.EqualityParameters.Clear();
       // When parameter editing requires categories and none are selected, the existing conditions
@@ -624,7 +624,7 @@ namespace RenbeRia.Utils
       }
     }
 
-    private void EditCategoriesList(ModPlusWindow window)
+    private void EditCategoriesList(LanleTroWindow window)
     {
       SafeExecute.Execute((Action) (() =>
       {
@@ -646,7 +646,7 @@ namespace RenbeRia.Utils
         }
         CategoriesListEditViewModel viewModel = new CategoriesListEditViewModel((Action<CategoriesListEditViewModel>) (model =>
         {
-          DialogManager.HideMetroDialogAsync(window, (BaseModPlusDialog) customDialog, (MetroDialogSettings) null);
+          DialogManager.HideMetroDialogAsync(window, (BaseLanleTroDialog) customDialog, (MetroDialogSettings) null);
           List<RevitBuiltInCategory> categories = model.Categories.Where<RevitBuiltInCategory>((Func<RevitBuiltInCategory, bool>) (c => c.IsSelected)).ToList<RevitBuiltInCategory>();
           // Categories that were deselected are removed in place, iterating backwards so the
           // indexes stay valid. New selections are then appended. Existing entries keep their
@@ -660,15 +660,15 @@ namespace RenbeRia.Utils
           foreach (RevitBuiltInCategory builtInCategory in categories.Where<RevitBuiltInCategory>((Func<RevitBuiltInCategory, bool>) (category => this.Categories.All<RevitBuiltInCategory>((Func<RevitBuiltInCategory, bool>) (c => c.SourceBuiltInCategory != category.SourceBuiltInCategory)))).ToList<RevitBuiltInCategory>())
             this.Categories.Add(builtInCategory);
           this.OnPropertyChanged("Categories");
-        }), (Action<CategoriesListEditViewModel>) (_ => DialogManager.HideMetroDialogAsync(window, (BaseModPlusDialog) customDialog, (MetroDialogSettings) null)), this.Categories, builtInCategories1);
+        }), (Action<CategoriesListEditViewModel>) (_ => DialogManager.HideMetroDialogAsync(window, (BaseLanleTroDialog) customDialog, (MetroDialogSettings) null)), this.Categories, builtInCategories1);
         CategoriesListEdit categoriesListEdit = new CategoriesListEdit();
         categoriesListEdit.DataContext = (object) viewModel;
         customDialog.Content = (object) categoriesListEdit;
-        DialogManager.ShowMetroDialogAsync(window, (BaseModPlusDialog) customDialog, (MetroDialogSettings) null);
+        DialogManager.ShowMetroDialogAsync(window, (BaseLanleTroDialog) customDialog, (MetroDialogSettings) null);
       }), (string) null);
     }
 
-    private void EditFilterParameters(ModPlusWindow window)
+    private void EditFilterParameters(LanleTroWindow window)
     {
       SafeExecute.Execute((Action) (() =>
       {
@@ -946,7 +946,7 @@ namespace RenbeRia.Utils
       foreach (string s in (IEnumerable<string>) equalityParameterValue.Values)
       {
         double result;
-        if (ModPlusAPI.IO.String.TryToDouble(s, out result))
+        if (LanleTroAPI.IO.String.TryToDouble(s, out result))
         {
           switch (equalityParameterValue.EqualityType)
           {
@@ -1073,19 +1073,19 @@ namespace RenbeRia.Utils
           case ParameterEqualityType.Less:
             // The numeric operators on a string parameter need both the condition value and the
             // parameter text to parse as numbers. Otherwise that value does not match.
-            if (ModPlusAPI.IO.String.TryToDouble(str, out result1) && value.TryGetNumericValue(out result2) && result2 < result1)
+            if (LanleTroAPI.IO.String.TryToDouble(str, out result1) && value.TryGetNumericValue(out result2) && result2 < result1)
               return true;
             continue;
           case ParameterEqualityType.LessOrEqual:
-            if (ModPlusAPI.IO.String.TryToDouble(str, out result1) && value.TryGetNumericValue(out result2) && result2 <= result1)
+            if (LanleTroAPI.IO.String.TryToDouble(str, out result1) && value.TryGetNumericValue(out result2) && result2 <= result1)
               return true;
             continue;
           case ParameterEqualityType.More:
-            if (ModPlusAPI.IO.String.TryToDouble(str, out result1) && value.TryGetNumericValue(out result2) && result2 > result1)
+            if (LanleTroAPI.IO.String.TryToDouble(str, out result1) && value.TryGetNumericValue(out result2) && result2 > result1)
               return true;
             continue;
           case ParameterEqualityType.MoreOrEqual:
-            if (ModPlusAPI.IO.String.TryToDouble(str, out result1) && value.TryGetNumericValue(out result2) && result2 >= result1)
+            if (LanleTroAPI.IO.String.TryToDouble(str, out result1) && value.TryGetNumericValue(out result2) && result2 >= result1)
               return true;
             continue;
           default:

@@ -5,6 +5,7 @@ namespace RenbeRia.Utils
     using System.Windows.Media;
     using Autodesk.Revit.DB;
     using mprColorizer.Enums;
+    using Color = System.Windows.Media.Color;
 
     /// <summary>Расширения для работы с элементами Revit</summary>
     public static class ElementExtensions
@@ -26,6 +27,12 @@ namespace RenbeRia.Utils
         {
             // Elements without a category never match.
             return element.Category != null && element.Category.Is(builtInCategory);
+        }
+
+        /// <summary>The element's category is one of the given categories</summary>
+        public static bool IsAnyOf(this Element element, IEnumerable<BuiltInCategory> builtInCategories)
+        {
+            return builtInCategories.Any(element.Is);
         }
 
         /// <summary>Совпадает ли категория элемента с указанной категорией BuiltInCategory</summary>

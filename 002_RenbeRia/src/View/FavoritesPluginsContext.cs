@@ -3,8 +3,9 @@ namespace RenbeRia.View;
 using GongSolutions.Wpf.DragDrop;
 using RenbeRia.Models;
 using RenbeRia.Models.Internal;
-using ModPlusAPI.Mvvm;
-using ModPlusAPI.Services;
+using LanleTroAPI;
+using LanleTroAPI.Mvvm;
+using LanleTroAPI.Services;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
@@ -82,7 +83,7 @@ internal class FavoritesPluginsContext : ObservableObject, IDropTarget
             // "favorites" text followed by 3. Names can repeat after a panel is removed.
             FavoriteCommands.Add(new FavoritePanel
             {
-                Name = $"{ModPlusAPI.Language.GetItem("CUI", "favorites")} {FavoriteCommands.Count + 1}",
+                Name = $"{LanleTroAPI.Language.GetItem("CUI", "favorites")} {FavoriteCommands.Count + 1}",
             });
         }));
 

@@ -1,7 +1,7 @@
 namespace RenbeRia.View;
 
-using ModPlusAPI;
-using ModPlusStyle.Controls;
+using LanleTroAPI;
+using LanleTroStyle.Controls;
 using System.Windows;
 
 /// <summary>
@@ -14,7 +14,7 @@ internal partial class FavoritesPluginsWindow
         InitializeComponent();
 
         // The title comes from localization resources, so it follows the interface language.
-        this.Title = ModPlusAPI.Language.GetItem("RevitDlls", "h82");
+        this.Title = LanleTroAPI.Language.GetItem("RevitDlls", "h82");
     }
 
     private void CloseButton_OnClick(object sender, RoutedEventArgs e)

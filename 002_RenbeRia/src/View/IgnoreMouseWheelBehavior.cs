@@ -1,6 +1,6 @@
 namespace RenbeRia.View;
 
-using ModPlus.Xaml.Behaviors;
+using global::ModPlus.Xaml.Behaviors;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;

@@ -1,8 +1,8 @@
 namespace RenbeRia.View;
 
 using RenbeRia.Models.Internal;
-using ModPlusAPI;
-using ModPlusStyle.Controls;
+using LanleTroAPI;
+using LanleTroStyle.Controls;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -16,7 +16,7 @@ internal partial class SelectSheetWindow
     {
         InitializeComponent();
 
-        Title = ModPlusAPI.Language.GetItem("RevitDlls", "tcm4");
+        Title = LanleTroAPI.Language.GetItem("RevitDlls", "tcm4");
         LbSheets.ItemsSource = sheets;
     }
 

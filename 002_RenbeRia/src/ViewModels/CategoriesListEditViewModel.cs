@@ -8,11 +8,11 @@ using System.Windows.Input;
 using Autodesk.Revit.DB;
 using RenbeRia.Models;
 using RenbeRia.Utils;
-using ModPlusAPI;
-using ModPlusAPI.IO;
-using ModPlusAPI.Mvvm;
-using ModPlusAPI.Services;
-using CategorySet = RenbeRia.Models.CategorySet;
+using LanleTroAPI;
+using LanleTroAPI.IO;
+using LanleTroAPI.Mvvm;
+using LanleTroAPI.Services;
+using CategorySet = RenbeRia.Models.Internal.CategorySet;
 
 namespace RenbeRia.ViewModels
 {

@@ -5,8 +5,8 @@ using System.Linq;
 using System.Windows.Input;
 using RenbeRia.Enums;
 using RenbeRia.Models;
-using ModPlusAPI;
-using ModPlusAPI.Mvvm;
+using LanleTroAPI;
+using LanleTroAPI.Mvvm;
 
 namespace RenbeRia.ViewModels
 {

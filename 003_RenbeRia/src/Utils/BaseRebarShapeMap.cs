@@ -12,9 +12,9 @@ namespace RenbeRia.Utils
     using Autodesk.Revit.DB.Structure;
     using Enums;
     using Models.RebarShapeMap;
-    using ModPlusAPI;
-    using ModPlusAPI.Mvvm;
-    using ModPlusAPI.Windows;
+    using LanleTroAPI;
+    using LanleTroAPI.Mvvm;
+    using LanleTroAPI.Windows;
     using Services;
 
     /// <summary>

@@ -3,7 +3,7 @@ namespace RenbeRia.Models.Internal;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Autodesk.Revit.DB;
-using ModPlusAPI.Mvvm;
+using LanleTroAPI.Mvvm;
 
 /// <summary>
 /// Набор категорий

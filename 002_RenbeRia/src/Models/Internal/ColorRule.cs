@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using System.Windows.Media;
-using ModPlusAPI.Mvvm;
+using LanleTroAPI.Mvvm;
 
 namespace RenbeRia.Models.Internal
 {

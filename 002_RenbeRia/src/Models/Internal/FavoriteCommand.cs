@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Serialization;
-using ModPlusAPI.Mvvm;
+using LanleTroAPI.Mvvm;
 
 namespace RenbeRia.Models.Internal
 {

@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using ModPlusAPI.Mvvm;
+using LanleTroAPI.Mvvm;
 
 namespace RenbeRia.Models.Internal
 {

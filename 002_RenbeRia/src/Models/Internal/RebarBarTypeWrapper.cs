@@ -8,9 +8,9 @@ using System.Xml.Serialization;
 using Autodesk.Revit.DB.Structure;
 using RenbeRia.Services;
 using RenbeRia.Utils;
-using ModPlusAPI;
-using ModPlusAPI.Abstractions;
-using ModPlusAPI.Mvvm;
+using LanleTroAPI;
+using LanleTroAPI.Abstractions;
+using LanleTroAPI.Mvvm;
 
 /// <summary>
 /// Обертка для типа арматуры для окон и плагинов

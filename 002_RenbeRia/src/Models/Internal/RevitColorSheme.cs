@@ -1,8 +1,9 @@
 using System.ComponentModel;
-using System.Windows.Media;
+using Autodesk.Revit.DB;
+using Color = System.Windows.Media.Color;
 using System.Xml.Serialization;
 using RenbeRia.Enums;
-using ModPlusAPI.Mvvm;
+using LanleTroAPI.Mvvm;
 
 namespace RenbeRia.Models.Internal
 {
@@ -142,5 +143,22 @@ namespace RenbeRia.Models.Internal
                 OnPropertyChanged();
             }
         }
+
+        /// <summary>
+        /// The scheme has the given display colours and semitransparency
+        /// </summary>
+        public bool Match(ColorOptions colorOptions)
+        {
+            return Same(BackgroundColor, colorOptions.BackgroundColor) &&
+                   Same(SelectionColor, colorOptions.SelectionColor) &&
+                   SelectionSemitransparent == colorOptions.SelectionSemitransparent &&
+                   Same(PreselectionColor, colorOptions.PreselectionColor) &&
+                   Same(AlertColor, colorOptions.AlertColor) &&
+                   Same(CalculatingColor, colorOptions.CalculatingColor) &&
+                   Same(EditingColor, colorOptions.EditingColor);
+        }
+
+        private static bool Same(Color color, Autodesk.Revit.DB.Color revitColor) =>
+            color.R == revitColor.Red && color.G == revitColor.Green && color.B == revitColor.Blue;
     }
 }

@@ -2,7 +2,7 @@ namespace RenbeRia.Models.Internal;
 
 using System.ComponentModel;
 using Autodesk.Windows;
-using ModPlusAPI.Mvvm;
+using LanleTroAPI.Mvvm;
 using System.Windows.Media;
 using System.Linq;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ModPlusAPI.Mvvm;
+using LanleTroAPI.Mvvm;
 
 namespace RenbeRia.Models.Internal
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
-using ModPlusAPI.Mvvm;
+using LanleTroAPI.Mvvm;
 
 namespace RenbeRia.Models.Internal
 {

@@ -1,5 +1,5 @@
 using Autodesk.Revit.DB.Structure;
-using ModPlusAPI;
+using LanleTroAPI;
 
 namespace RenbeRia.Models.RebarShapeMap
 {

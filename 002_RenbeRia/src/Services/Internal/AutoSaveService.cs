@@ -16,11 +16,12 @@ namespace RenbeRia.Services.Internal
     using Autodesk.Revit.UI.Events;
     using Enums;
     using Models.Internal;
-    using ModPlusAPI;
-    using ModPlusAPI.Enums;
-    using ModPlusAPI.Mvvm;
-    using ModPlusAPI.Services;
-    using ModPlusAPI.Windows;
+    using LanleTroAPI;
+    using rensaRen;
+    using LanleTroAPI.Enums;
+    using LanleTroAPI.Mvvm;
+    using LanleTroAPI.Services;
+    using LanleTroAPI.Windows;
     using Utils;
     using Task = System.Threading.Tasks.Task;
 

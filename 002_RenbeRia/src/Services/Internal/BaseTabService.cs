@@ -42,6 +42,23 @@ namespace RenbeRia.Services.Internal
                 : null;
         }
 
+        /// <summary>
+        /// The same search in the main window of the given application. A missing window gives null.
+        /// </summary>
+        protected LayoutDocumentPaneGroupControl GetDocumentPaneGroupControl(UIApplication uiApplication)
+        {
+            try
+            {
+                return HwndSource.FromHwnd(uiApplication.MainWindowHandle)?.RootVisual is MainWindow mainWindow
+                    ? MainWindow.FindFirstChild<LayoutDocumentPaneGroupControl>(mainWindow)
+                    : null;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
         protected IEnumerable<LayoutDocumentPaneControl> GetDocumentPanes(LayoutDocumentPaneGroupControl docTabGroup)
         {
             // A null group gives an empty list, so callers can enumerate without a null check.
@@ -67,6 +84,25 @@ namespace RenbeRia.Services.Internal
         {
             // Same rule as for panes: a null pane gives no tabs.
             return docPane == null ? new List<TabItem>() : docPane.FindVisualChildren<TabItem>();
+        }
+
+        /// <summary>
+        /// The native pointer of the document whose view a tab shows, as <see cref="GetDocumentPointer"/> gives
+        /// it: read from the DocumentId property of the tab's content, or of that content's own content. A tab
+        /// without one gives -1.
+        /// </summary>
+        protected long GetTabDocumentId(TabItem tabItem)
+        {
+            var content = tabItem.Content;
+            for (var i = 0; i < 2 && content != null; i++)
+            {
+                var value = content.GetType().GetProperty("DocumentId")?.GetValue(content);
+                if (value != null)
+                    return Convert.ToInt64(value is IntPtr pointer ? pointer.ToInt64() : value);
+                content = content.GetType().GetProperty("Content")?.GetValue(content);
+            }
+
+            return -1;
         }
 
         protected DropDownButton GetTabsDropDownButton(LayoutDocumentPaneControl docPane)

@@ -10,7 +10,8 @@ namespace RenbeRia.Services.Internal
     using System.Windows.Threading;
     using Autodesk.Revit.DB;
     using Autodesk.Revit.DB.Structure;
-    using ModPlusAPI;
+    using LanleTroAPI;
+    using rensaRen.Utils;
     using Models;
     using Utils;
 
@@ -635,7 +636,7 @@ namespace RenbeRia.Services.Internal
         /// Pack URI into this assembly's resources; the assembly name in it must match the built
         /// assembly or the icons fail to load.
         /// </summary>
-        private static string GetIconBaseUri() => @"pack://application:,,,/RenbeRia_2019;component/Resources/BuiltInCommands/";
+        private static string GetIconBaseUri() => @"pack://application:,,,/RenbeRia_2021;component/Resources/BuiltInCommands/";
 
         private static bool IsDarkTheme()
         {

@@ -5,7 +5,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 using Autodesk.Windows;
-using ModPlusAPI;
+using LanleTroAPI;
 
 namespace RenbeRia.Services.Internal
 {

@@ -8,7 +8,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Autodesk.Revit.UI;
-using ModPlusAPI;
+using LanleTroAPI;
 using Xceed.Wpf.AvalonDock.Controls;
 
 namespace RenbeRia.Services.Internal
@@ -159,7 +159,7 @@ namespace RenbeRia.Services.Internal
                 {
                     // The icon is loaded from this assembly's embedded resources by file name.
                     _image.Source = new BitmapImage(new Uri(
-                        $"pack://application:,,,/LorraRix;component/Resources/{icon}"));
+                        $"pack://application:,,,/RenbeRia_2021;component/Resources/{icon}"));
                     _messagePopup.IsOpen = false;
                 });
             }

@@ -1,7 +1,7 @@
 namespace RenbeRia.View.Controls;
 
 using RenbeRia.ViewModels;
-using ModPlusAPI;
+using LanleTroAPI;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
@@ -14,9 +14,9 @@ public sealed partial class CategoriesListEdit
     public CategoriesListEdit()
     {
         InitializeComponent();
-        ModPlusAPI.Windows.Helpers.WindowHelpers.ChangeStyleForResourceDictionary(Resources);
-        ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(Resources);
-        ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(Resources, "LangCommon");
+        LanleTroAPI.Windows.Helpers.WindowHelpers.ChangeStyleForResourceDictionary(Resources);
+        LanleTroAPI.Language.SetLanguageProviderForResourceDictionary(Resources);
+        LanleTroAPI.Language.SetLanguageProviderForResourceDictionary(Resources, "LangCommon");
 
         // ItemsSource for ListBox
         LbCategories.SetBinding(ItemsControl.ItemsSourceProperty, "View");

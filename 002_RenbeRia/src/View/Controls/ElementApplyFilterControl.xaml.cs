@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using RenbeRia.Enums;
-using ModPlusAPI.Windows.Helpers;
+using LanleTroAPI.Windows.Helpers;
 
 namespace RenbeRia.View.Controls
 {
@@ -14,8 +14,8 @@ namespace RenbeRia.View.Controls
             // These run after InitializeComponent so the resource dictionary already exists.
             // Styling and both language providers are applied to this control's own resources.
             WindowHelpers.ChangeStyleForResourceDictionary(Resources);
-            ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(Resources);
-            ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(Resources, "LangCommon");
+            LanleTroAPI.Language.SetLanguageProviderForResourceDictionary(Resources);
+            LanleTroAPI.Language.SetLanguageProviderForResourceDictionary(Resources, "LangCommon");
         }
 
         public ElementApplyFilterControlOrientation Orientation

@@ -5,7 +5,7 @@ using System.Windows.Media;
 using Autodesk.Revit.UI;
 using RenbeRia.Enums;
 using RenbeRia.Utils;
-using ModPlusAPI.Windows.Helpers;
+using LanleTroAPI.Windows.Helpers;
 
 namespace RenbeRia.View.Controls 
 {

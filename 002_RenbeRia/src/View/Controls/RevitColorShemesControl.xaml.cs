@@ -1,6 +1,6 @@
 using System.Windows.Input;
 using Autodesk.Revit.UI;
-using ModPlusAPI.Windows.Helpers;
+using LanleTroAPI.Windows.Helpers;
 
 namespace RenbeRia.View.Controls 
 {
@@ -13,7 +13,7 @@ namespace RenbeRia.View.Controls
         {
             InitializeComponent();
             WindowHelpers.ChangeStyleForResourceDictionary(Resources);
-            ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(Resources);
+            LanleTroAPI.Language.SetLanguageProviderForResourceDictionary(Resources);
         }
 
         /// <summary>

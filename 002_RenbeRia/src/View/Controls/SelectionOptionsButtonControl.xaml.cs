@@ -4,9 +4,9 @@ using System.Windows;
 using System.Windows.Input;
 using RenbeRia.Enums;
 using RenbeRia.Models;
-using ModPlusAPI;
-using ModPlusAPI.Windows.Helpers;
-using ModPlusStyle.Controls;
+using LanleTroAPI;
+using LanleTroAPI.Windows.Helpers;
+using LanleTroStyle.Controls;
 
 namespace RenbeRia.View.Controls
 {
@@ -159,19 +159,19 @@ namespace RenbeRia.View.Controls
         /// An override of null or empty falls back to the localized default text.
         /// </summary>
         public string ButtonHeader => string.IsNullOrEmpty(OverrideHeaderButton) ?
-            ModPlusAPI.Language.GetCommonItem("select") : OverrideHeaderButton;
+            LanleTroAPI.Language.GetCommonItem("select") : OverrideHeaderButton;
 
         public string PreSelectedOptionHeader => string.IsNullOrEmpty(OverrideHeaderPreSelectedOption) ?
-            ModPlusAPI.Language.GetItem(LangItem, "sel1") : OverrideHeaderPreSelectedOption;
+            LanleTroAPI.Language.GetItem(LangItem, "sel1") : OverrideHeaderPreSelectedOption;
 
         public string SelectedOptionHeader => string.IsNullOrEmpty(OverrideHeaderSelectedOption) ?
-            ModPlusAPI.Language.GetItem(LangItem, "sel2") : OverrideHeaderSelectedOption;
+            LanleTroAPI.Language.GetItem(LangItem, "sel2") : OverrideHeaderSelectedOption;
 
         public string InActiveViewOptionHeader => string.IsNullOrEmpty(OverrideHeaderInActiveViewOption) ?
-            ModPlusAPI.Language.GetItem(LangItem, "sel3") : OverrideHeaderInActiveViewOption;
+            LanleTroAPI.Language.GetItem(LangItem, "sel3") : OverrideHeaderInActiveViewOption;
 
         public string InModelOptionHeader => string.IsNullOrEmpty(OverrideHeaderInModelOption) ?
-            ModPlusAPI.Language.GetItem(LangItem, "sel4") : OverrideHeaderInModelOption;
+            LanleTroAPI.Language.GetItem(LangItem, "sel4") : OverrideHeaderInModelOption;
 
         /// <summary>
         /// Toggles the popup, so a second click on the main button closes it without running the
@@ -196,11 +196,11 @@ namespace RenbeRia.View.Controls
         private void BtPreSelected_OnClick(object sender, RoutedEventArgs e)
         {
             Popup.IsOpen = false;
-            // The cast assumes the control is hosted in a ModPlusWindow; in any other window the
+            // The cast assumes the control is hosted in a LanleTroWindow; in any other window the
             // cast throws InvalidCastException.
             Command.Execute(
                 new ElementSelectionArgs(
-                    (ModPlusWindow)Window.GetWindow(this), 
+                    (LanleTroWindow)Window.GetWindow(this), 
                     ElementsSelectionScope.PreSelected));
         }
 
@@ -209,7 +209,7 @@ namespace RenbeRia.View.Controls
             Popup.IsOpen = false;
             Command.Execute(
                 new ElementSelectionArgs(
-                    (ModPlusWindow)Window.GetWindow(this), 
+                    (LanleTroWindow)Window.GetWindow(this), 
                     ElementsSelectionScope.Selected));
         }
 
@@ -218,7 +218,7 @@ namespace RenbeRia.View.Controls
             Popup.IsOpen = false;
             Command.Execute(
                 new ElementSelectionArgs(
-                    (ModPlusWindow)Window.GetWindow(this), 
+                    (LanleTroWindow)Window.GetWindow(this), 
                     ElementsSelectionScope.InActiveView));
         }
 
@@ -227,7 +227,7 @@ namespace RenbeRia.View.Controls
             Popup.IsOpen = false;
             Command.Execute(
                 new ElementSelectionArgs(
-                    (ModPlusWindow)Window.GetWindow(this), 
+                    (LanleTroWindow)Window.GetWindow(this), 
                     ElementsSelectionScope.InModel));
         }
     }

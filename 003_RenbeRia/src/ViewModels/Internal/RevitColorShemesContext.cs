@@ -10,11 +10,11 @@ namespace RenbeRia.ViewModels.Internal
     using Autodesk.Revit.DB;
     using Enums;
     using Models.Internal;
-    using ModPlusAPI;
-    using ModPlusAPI.Mvvm;
-    using ModPlusAPI.Services;
-    using ModPlusStyle.Controls;
-    using ModPlusStyle.Controls.Dialogs;
+    using LanleTroAPI;
+    using LanleTroAPI.Mvvm;
+    using LanleTroAPI.Services;
+    using LanleTroStyle.Controls;
+    using LanleTroStyle.Controls.Dialogs;
     using Utils;
 
     [EditorBrowsable(EditorBrowsableState.Never)]
@@ -55,7 +55,7 @@ namespace RenbeRia.ViewModels.Internal
         {
             get
             {
-                return new AsyncCommand<ModPlusWindow>(
+                return new AsyncCommand<LanleTroWindow>(
                     win => SafeExecute.ExecuteAsync(async () =>
                     {
                         string name = await DialogManager.ShowInputAsync(
@@ -93,7 +93,7 @@ namespace RenbeRia.ViewModels.Internal
         {
             get
             {
-                return new AsyncCommand<ModPlusWindow>(
+                return new AsyncCommand<LanleTroWindow>(
                     win => SafeExecute.ExecuteAsync(async () =>
                 {
                     string name = await DialogManager.ShowInputAsync(

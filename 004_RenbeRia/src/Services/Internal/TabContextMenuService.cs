@@ -2,8 +2,8 @@ using Autodesk.Revit.DB;
 using GongSolutions.Wpf.DragDrop.Utilities;
 using RenbeRia.Models.Internal;
 using RenbeRia.View;
-using ModPlusAPI;
-using ModPlusAPI.IO;
+using LanleTroAPI;
+using LanleTroAPI.IO;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -13,7 +13,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Application = Autodesk.Revit.ApplicationServices.Application;
-using ExceptionBox = ModPlusAPI.Windows.ExceptionBox;
+using ExceptionBox = LanleTroAPI.Windows.ExceptionBox;
 using MenuItem = System.Windows.Controls.MenuItem;
 using PostableCommand = Autodesk.Revit.UI.PostableCommand;
 using RevitCommandId = Autodesk.Revit.UI.RevitCommandId;
@@ -139,10 +139,10 @@ internal class TabContextMenuService : BaseTabService
                         {
                             var miSorting = new MenuItem
                             {
-                                Header = ModPlusAPI.Language.GetItem(Revitdlls, "tcm1"),
+                                Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm1"),
                                 IsCheckable = true,
                                 IsChecked = _sort,
-                                ToolTip = ModPlusAPI.Language.GetItem(Revitdlls, "tcm2")
+                                ToolTip = LanleTroAPI.Language.GetItem(Revitdlls, "tcm2")
                             };
                             ToolTipService.SetInitialShowDelay(miSorting, 200);
                             // A toggle flips the field, reapplies sorting, saves the preference
@@ -170,7 +170,7 @@ internal class TabContextMenuService : BaseTabService
                         // activate document 
                         try
                         {
-                            var miActivateDocument = new MenuItem { Header = ModPlusAPI.Language.GetItem(Revitdlls, "tcm3") };
+                            var miActivateDocument = new MenuItem { Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm3") };
                             // Posted commands run only after the current API context ends, so this
                             // only queues the command.
                             miActivateDocument.Click += (s, a) => SafeExecute.Execute(() =>
@@ -188,8 +188,8 @@ internal class TabContextMenuService : BaseTabService
                         {
                             var miRender = new MenuItem
                             {
-                                Header = ModPlusAPI.Language.GetItem(Revitdlls, "tcm4"),
-                                ToolTip = ModPlusAPI.Language.GetItem(Revitdlls, "tcm5")
+                                Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm4"),
+                                ToolTip = LanleTroAPI.Language.GetItem(Revitdlls, "tcm5")
                             };
                             ToolTipService.SetInitialShowDelay(miRender, 200);
                             ToolTipService.SetShowOnDisabled(miRender, true);
@@ -272,7 +272,7 @@ internal class TabContextMenuService : BaseTabService
                         {
                             var miWorkWithFile = new MenuItem
                             {
-                                Header = ModPlusAPI.Language.GetItem(Revitdlls, "tcm6"),
+                                Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm6"),
                             };
                             // Enablement is checked each time the menu opens, since the file can
                             // be saved, moved or deleted after the menu is built. An unsaved
@@ -287,7 +287,7 @@ internal class TabContextMenuService : BaseTabService
 
                             var miCopyFilePath = new MenuItem
                             {
-                                Header = ModPlusAPI.Language.GetItem(Revitdlls, "tcm7"),
+                                Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm7"),
                             };
                             tabItem.ContextMenuOpening += (s, a) =>
                                 miCopyFilePath.IsEnabled = File.Exists(document.PathName);
@@ -305,7 +305,7 @@ internal class TabContextMenuService : BaseTabService
                         // copy model path
                         try
                         {
-                            var miModelPath = new MenuItem { Header = ModPlusAPI.Language.GetItem(Revitdlls, "tcm8") };
+                            var miModelPath = new MenuItem { Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm8") };
                             // Only workshared documents have a central model. The cloud path is
                             // the fallback when there is no central path; in every other case the
                             // item is disabled.
@@ -335,7 +335,7 @@ internal class TabContextMenuService : BaseTabService
                         // CloseAllViews
                         try
                         {
-                            var miCloseAll = new MenuItem { Header = ModPlusAPI.Language.GetItem(Revitdlls, "tcm9") };
+                            var miCloseAll = new MenuItem { Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm9") };
                             
                             miCloseAll.Click += (s, a) => SafeExecute.Execute(() =>
                             {
@@ -371,7 +371,7 @@ internal class TabContextMenuService : BaseTabService
                         {
                             var miCloseAllExceptThis = new MenuItem
                             {
-                                Header = ModPlusAPI.Language.GetItem(Revitdlls, "tcm11")
+                                Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm11")
                             };
 
                             // With a single open view there is nothing else to close.
@@ -401,7 +401,7 @@ internal class TabContextMenuService : BaseTabService
                         {
                             var miCloseActive = new MenuItem
                             {
-                                Header = ModPlusAPI.Language.GetItem(Revitdlls, "tcm10"),
+                                Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm10"),
                             };
                             // The button is looked up lazily on the first menu opening, because
                             // the template's visual tree may not exist while the menu is being
@@ -435,7 +435,7 @@ internal class TabContextMenuService : BaseTabService
                         {
                             var miSaveAll = new MenuItem
                             {
-                                Header = ModPlusAPI.Language.GetItem(Revitdlls, "tcm12")
+                                Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm12")
                             };
                             miSaveAll.Click += (s, a) => SafeExecute.Execute(() =>
                             {
@@ -468,7 +468,7 @@ internal class TabContextMenuService : BaseTabService
                         {
                             var miSaveOther = new MenuItem
                             {
-                                Header = ModPlusAPI.Language.GetItem(Revitdlls, "tcm13")
+                                Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm13")
                             };
 
                             // The count includes linked documents, so the item can be enabled even
@@ -500,7 +500,7 @@ internal class TabContextMenuService : BaseTabService
                         {
                             var miCloseAllDontSave = new MenuItem
                             {
-                                Header = ModPlusAPI.Language.GetItem(Revitdlls, "tcm14")
+                                Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm14")
                             };
                             miCloseAllDontSave.Click += (s, a) => SafeExecute.Execute(() =>
                             {
@@ -530,7 +530,7 @@ internal class TabContextMenuService : BaseTabService
                         {
                             var miSaveOtherDontSave = new MenuItem
                             {
-                                Header = ModPlusAPI.Language.GetItem(Revitdlls, "tcm15")
+                                Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm15")
                             };
 
                             tabItem.ContextMenuOpening += (s, a) =>

@@ -7,6 +7,7 @@ namespace RenbeRia.View.Controls
     /// <summary>
     /// Interaction logic for RebarBarTypeControl.xaml
     /// </summary>
+    [Obsolete]
     public partial class RebarBarTypeControl
     {
         /// <summary>Exposes a .NET property wrapper (a "dependency property") for use in XAML and WPF</summary>
@@ -24,8 +25,8 @@ namespace RenbeRia.View.Controls
             this.InitializeComponent();
             // Runs after InitializeComponent so the control's Resources already exist when styles
             // and language providers are applied to them.
-            ModPlusAPI.Windows.Helpers.WindowHelpers.ChangeStyleForResourceDictionary(this.Resources);
-            ModPlusAPI.Language.SetLanguageProviderForResourceDictionary(this.Resources);
+            LanleTroAPI.Windows.Helpers.WindowHelpers.ChangeStyleForResourceDictionary(this.Resources);
+            LanleTroAPI.Language.SetLanguageProviderForResourceDictionary(this.Resources);
         }
         /// <summary>Sets and gets the ShowWithTwoRow property. Bool that define a layout</summary>
         public bool ShowWithTwoRow
@@ -54,7 +55,7 @@ namespace RenbeRia.View.Controls
             {
                 // Only a RebarBarTypeWrapper data context receives the chosen name; with any other
                 // context the selection is not forwarded.
-                if (this.DataContext is Models.RebarBarTypeWrapper wrapper)
+                if (this.DataContext is Models.Internal.RebarBarTypeWrapper wrapper)
                     wrapper.RebarBarTypeName = e.AddedItems[0].ToString();
             }
             catch (Exception)

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests reach the library's internal services
+[assembly: InternalsVisibleTo("Tests")]
