@@ -993,14 +993,14 @@ namespace RenbeRia.Services.Internal
                 }
 
                 // Room is made for the incoming files. Only the last delCount entries of the
-                // backup directory are kept, where delCount is backupFiles.Count minus
-                // currentBackups.Count. For example, with 3 already moved, 2 incoming and
-                // BackupsCount 3, delCount is 1. One old file stays and two are deleted, which
-                // gives 1 + 2 = 3. When delCount is zero or negative, every old file in the backup
+                // backup directory are kept, where delCount is BackupsCount minus
+                // currentBackups.Count. For example, with 3 already moved, 3 incoming and
+                // BackupsCount 5, delCount is 2. Two old files stay and one is deleted, which
+                // gives 2 + 3 = 5. When delCount is zero, every old file in the backup
                 // directory is deleted.
                 if (currentBackups.Count + backupFiles.Count > BackupsCount)
                 {
-                    var delCount = backupFiles.Count - currentBackups.Count;
+                    var delCount = BackupsCount - currentBackups.Count;
                     var c = 0;
                     for (var i = backupFiles.Count - 1; i >= 0; i--)
                     {
