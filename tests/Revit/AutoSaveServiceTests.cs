@@ -36,7 +36,7 @@ namespace Tests.Revit
             var host = Start(autosave: true, moveBackups: false, interval: 0);
 
             host.Application.Raise(new DocumentChangedEventArgs(host.Document));
-            Thread.Sleep(1500);
+            Thread.Sleep(2500); // the service checks its documents once a second
             host.UiApplication.Raise(new IdlingEventArgs()); // the service asks for the external event
             Assert.Empty(host.Document.SaveLog);
             host.UiApplication.Raise(new IdlingEventArgs()); // the host runs it
@@ -58,7 +58,7 @@ namespace Tests.Revit
             Assert.True(info.JobTime > DateTime.Now.AddMinutes(14));
             info.JobTime = DateTime.Now;
 
-            Thread.Sleep(1500);
+            Thread.Sleep(2500); // the service checks its documents once a second
             var due = info.Prompt;
             host.UiApplication.Raise(new IdlingEventArgs());
 
