@@ -312,7 +312,7 @@ public partial class App
                 // thread.
                 if (Application.Current.Dispatcher != null)
                     await Application.Current.Dispatcher.BeginInvoke(
-                        new Action(() => { new Updater().CheckAndUpdateAll(); }));
+                        new Action(() => { new Updater().CheckAndUpdateAll(false); }));
             }
             catch (Exception exception)
             {
@@ -337,7 +337,7 @@ public partial class App
             var path = Path.Combine(UpdaterSettings.ExtensionsDirectory, "mpCleaner.exe");
             if (File.Exists(path))
                 File.Delete(path);
-            File.WriteAllBytes(path, Properties.Resources.mpCleaner);
+            File.WriteAllBytes(path, rensaRen.Properties.Resources.mpCleaner);
             Process.Start(path);
         }
         catch

@@ -8,7 +8,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.Win32;
-using rensaRen.Web;
+using LanleTroAPI.Web;
 using rensaRen.Web.Dto;
 using rensaRen.Xaml;
 using Newtonsoft.Json;
@@ -147,7 +147,7 @@ public static class ErrorsLogger
         try
         {
             using var client = await ApiClient.CreateClientAsync();
-            var emailSettings = await client.GetEmailSettings();
+            var emailSettings = await client.GetFeedbackEmailSettings();
             // When settings are unavailable, the exceptions are kept for a later call, because
             // GetLog has not cleared them yet.
             if (emailSettings == null ||

@@ -184,7 +184,7 @@ namespace rensaRen
                 string content;
                 using (var wc = WebUtils.GetWebClient())
                 {
-                    content = wc.DownloadString("https://storage.updates.example/Languages/Langs.xml");
+                    content = wc.DownloadString(WebUtils.ApplyServerUrl("https://storage.updates.example/Languages/Langs.xml"));
                 }
 
                 return !string.IsNullOrEmpty(content) ? XElement.Parse(content) : null;
@@ -211,7 +211,7 @@ namespace rensaRen
                     // separators or ".." is rejected before anything is written.
                     if (!IsInsideDirectory(tempFile, temporaryDirectory) || !IsInsideDirectory(loadFile, LangDir))
                         return false;
-                    wc.DownloadFile($"https://storage.updates.example/Languages/{langName}.xml", tempFile);
+                    wc.DownloadFile(WebUtils.ApplyServerUrl($"https://storage.updates.example/Languages/{langName}.xml"), tempFile);
                     if (File.Exists(tempFile))
                     {
                         if (new FileInfo(tempFile).Length > 0)

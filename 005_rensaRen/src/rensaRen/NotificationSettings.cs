@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using rensaRen.Models;
-using rensaRen.Xaml;
+using LanleTroAPI.Windows;
 
 namespace rensaRen
 {

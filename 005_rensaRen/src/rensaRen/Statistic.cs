@@ -2,7 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Reflection;
 using System.Threading.Tasks;
-using rensaRen.Web;
+using LanleTroAPI;
+using LanleTroAPI.Web;
 using rensaRen.Web.Dto;
 using rensaRen.Web.Dto.Enums;
 

@@ -658,9 +658,9 @@ namespace rensaRen
                 foreach (var revitVersion in ProductHelpers.SupportedRevitVersions)
                 {
                     var addinFolder = RevitAddinsLocation.GetAddinFolder(revitVersion, false);
-                    if (File.Exists(Path.Combine(addinFolder, "ModPlus.addin")))
+                    if (File.Exists(Path.Combine(addinFolder, ProductHelpers.RevitAddinFileName)))
                     {
-                        ProductHelpers.TryAttachModPlusToRevit(addinFolder, revitVersion, true);
+                        ProductHelpers.TryAttachLanleTroToRevit(addinFolder, revitVersion, true);
                     }
                 }
             }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Win32;
-using rensaRen.SupportedProducts.Products;
+using SupportedProducts.Products;
 using rensaRen.Web.Dto.Enums;
 
 namespace rensaRen.TimeCheckers
@@ -73,7 +73,7 @@ namespace rensaRen.TimeCheckers
                                 {
                                     if (!externalVersions.Contains(revitProduct.ExternalVersion) &&
                                         ProductHelpers.TryAttachLanleTroToRevit(
-                                            RevitAddinsLocation.GetAddinFolder(revitProduct.ExternalVersion),
+                                            RevitAddinsLocation.GetAddinFolder(revitProduct.ExternalVersion, false),
                                             $"{revitProduct.ExternalVersion}"))
                                     {
                                         externalVersions.Add(revitProduct.ExternalVersion);

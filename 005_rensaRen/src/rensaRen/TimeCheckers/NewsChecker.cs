@@ -6,10 +6,9 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.Win32;
-using rensaRen.Web;
+using LanleTroAPI.Web;
 using rensaRen.Web.Dto;
 using rensaRen.Web.Dto.Enums;
-using rensaRen.Web.Dto.Models;
 using rensaRen.Xaml;
 
 namespace rensaRen.TimeCheckers
@@ -90,7 +89,7 @@ namespace rensaRen.TimeCheckers
                 
                 using (var apiClient = await ApiClient.CreateClientAsync())
                 {
-                    var news = await apiClient.GetNewsAsync(DateTime.Now);
+                    var news = await apiClient.GetNews(DateTime.Now);
                     if(news == null || !news.Any())
                         return CheckResult.NoNewsItems;
 
@@ -102,7 +101,7 @@ namespace rensaRen.TimeCheckers
 
                     var strId = Convert.ToString((int)newsItem.Id);
 
-                    if (showAll || newsItem.Scope == NewsItemNotificationScope.AllUsers || userItemNotificationStateIds.Contains((int)newsItem.Scope))
+                    if (showAll || newsItem.Scope == NewsItemScope.Important || userItemNotificationStateIds.Contains((int)newsItem.Scope))
                     {
                         // UI должен выполняться в главном потоке, тогда все ок
                         await dispatcher.BeginInvoke(new Action(() =>

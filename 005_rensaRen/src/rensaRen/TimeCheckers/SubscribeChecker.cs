@@ -4,8 +4,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls.Primitives;
+using LanleTroAPI;
 using Microsoft.Win32;
-using rensaRen.Web;
+using ModPlusAPI.UserInfo;
+using LanleTroAPI.Web;
 using rensaRen.Web.Dto;
 using rensaRen.Xaml;
 
@@ -52,10 +54,10 @@ namespace rensaRen.TimeCheckers
                 if (UpdaterHelpers.IsShowedSubscribeEndingMessage)
                     return;
 
-                // CreateSubKey opens the key, or creates it if absent. A missing UserId gives an
-                // empty string, which fails TryParse, so nothing is shown.
+                // CreateSubKey opens the key, or creates it if absent. The UserId is the one the
+                // sign-in stores (Variables); a missing one reads as 0, so nothing is shown.
                 var userKey = Registry.CurrentUser.CreateSubKey(@"Software\LanleTro");
-                var userIdValue = userKey?.GetValue("UserId", string.Empty).ToString();
+                var userIdValue = Variables.UserId.ToString();
 
                 if (int.TryParse(userIdValue, out int userId))
                 {
@@ -100,7 +102,7 @@ namespace rensaRen.TimeCheckers
 
                             using (ApiClient client = await ApiClient.CreateClientAsync())
                             {
-                                var userInfo = await client.GetUserInfoAsync(userId);
+                                var userInfo = await client.GetUserInfoAsync(UserInfoService.GetUserInfoRequestDto(userId, Variables.UserAuthToken));
                                 foreach (var subscribeLicense in userInfo.SubscribeLicenses)
                                 {
                                     // product -> daysLeft

@@ -52,7 +52,7 @@ namespace rensaRen.Updaters
                 // Unpublished plugins are never offered, whatever versions they list.
                 foreach (var remoteFunction in _remoteFunctions.Where(f => f.IsPublished))
                 {
-                    if (remoteFunction.ProductFor == ProductFor.Autocad)
+                    if (remoteFunction.ProductFor == ProductFor.AutoCAD)
                     {
                         foreach (var externalVersion in remoteFunction.AvailProductExternalVersion)
                         {
