@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Tests.Tray
 {
+    [Collection(nameof(StandIn))]
     public class SupportedProductsTests : IDisposable
     {
         private const string Record = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\TestRevit2021";

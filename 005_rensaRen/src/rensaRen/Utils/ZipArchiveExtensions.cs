@@ -12,6 +12,8 @@ using Microsoft.VisualBasic.FileIO;
 /// <summary>Расширение для архива</summary>
 public static class ZipArchiveExtensions
 {
+    private static readonly char Separator = Path.DirectorySeparatorChar;
+
     /// <summary>
     /// Распаковывает архив в заданный каталог, 
     /// перезаписывает существующие файлы только если он не занят и имеет более низкую версию по сравнению с распаковываемым.
@@ -27,10 +29,10 @@ public static class ZipArchiveExtensions
         string temporaryDirectory = UpdaterSettings.GetRandomInstallationDirectory();
         foreach (var entry in archive.Entries)
         {
-            // Entry names use '/' as the separator; they are turned into Windows paths under both
+            // Entry names use '/' as the separator; they are turned into paths of the system under both
             // the destination and the staging directory so the two copies line up one to one.
-            string destinationFileName = $"{destinationDirectoryName.TrimEnd('\\')}\\{entry.FullName.Replace('/', '\\')}";
-            string temporaryFileName = $"{temporaryDirectory.TrimEnd('\\')}\\{entry.FullName.Replace('/', '\\')}";
+            string destinationFileName = $"{destinationDirectoryName.TrimEnd(Separator)}{Separator}{entry.FullName.Replace('/', Separator)}";
+            string temporaryFileName = $"{temporaryDirectory.TrimEnd(Separator)}{Separator}{entry.FullName.Replace('/', Separator)}";
 
             // An entry whose resolved path escapes either root, for example one containing "..\",
             // is never written. In skip mode it is dropped silently; otherwise the whole
@@ -57,18 +59,18 @@ public static class ZipArchiveExtensions
                 string curDir = destinationDirectoryName;
                 // Every path segment except the last (the file name) is created in turn. For
                 // "a/b/c.dll" this creates "a" and then "a\b".
-                for (int i = 0; i < entry.FullName.Replace('/', '\\').Split('\\').Length - 1; i++)
+                for (int i = 0; i < entry.FullName.Replace('/', Separator).Split(Separator).Length - 1; i++)
                 {
-                    string dirName = entry.FullName.Replace('/', '\\').Split('\\')[i];
-                    curDir = curDir + "\\" + dirName;
+                    string dirName = entry.FullName.Replace('/', Separator).Split(Separator)[i];
+                    curDir = curDir + Separator + dirName;
                     Directory.CreateDirectory(curDir);
                 }
 
                 curDir = temporaryDirectory;
-                for (int i = 0; i < entry.FullName.Replace('/', '\\').Split('\\').Length - 1; i++)
+                for (int i = 0; i < entry.FullName.Replace('/', Separator).Split(Separator).Length - 1; i++)
                 {
-                    string dirName = entry.FullName.Replace('/', '\\').Split('\\')[i];
-                    curDir = curDir + "\\" + dirName;
+                    string dirName = entry.FullName.Replace('/', Separator).Split(Separator)[i];
+                    curDir = curDir + Separator + dirName;
                     Directory.CreateDirectory(curDir);
                 }
 
@@ -222,7 +224,7 @@ public static class ZipArchiveExtensions
     {
         // A trailing separator is appended so that "C:\App" is not taken as containing
         // "C:\AppData\x". The comparison ignores case, as Windows paths do.
-        string basePath = Path.GetFullPath(directory.TrimEnd('\\') + "\\");
+        string basePath = Path.GetFullPath(directory.TrimEnd(Separator) + Separator);
         return Path.GetFullPath(path).StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
     }
 
