@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -31,7 +32,7 @@ namespace Tests.Tray
             _restore = new[] { @"Software\LanleTro", @"Software\ModPlus", "LanleTro", "ModPlus" }.Select(Snapshot).ToList();
             Empty(_folder);
             UpdaterSettings.CurDir = _folder;
-            Language.CurrentLanguageDocument = XDocument.Parse("<ModPlus />");
+            EmptyLanguage();
             standIn.Write("cadtools.example/ApiUrls/update.txt", $"https://{UpdateHost}/");
         }
 
@@ -73,6 +74,12 @@ namespace Tests.Tray
                 return memory.ToArray();
             }
         }
+
+        /// <summary>
+        /// Not inlined: Language's folder is fixed when the class is first touched, which must be after CurDir is set
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void EmptyLanguage() => Language.CurrentLanguageDocument = XDocument.Parse("<ModPlus />");
 
         protected void WriteJson(string path, object value) => StandIn.Write(path, JsonConvert.SerializeObject(value));
 
