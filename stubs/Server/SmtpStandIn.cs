@@ -8,7 +8,6 @@ using System.Net.Sockets;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using System.Threading;
 
 namespace Server
 {
@@ -42,28 +41,29 @@ namespace Server
         public void Start()
         {
             _listener.Start();
-            new Thread(AcceptLoop) { IsBackground = true }.Start();
+            Accept();
         }
 
         /// <inheritdoc />
         public void Dispose() => _listener.Stop();
 
-        private void AcceptLoop()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = _listener.AcceptTcpClient();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
+        private void Accept() => _listener.BeginAcceptTcpClient(OnAccepted, null);
 
-                new Thread(() => Serve(client)) { IsBackground = true }.Start();
+        private void OnAccepted(IAsyncResult result)
+        {
+            TcpClient client;
+            try
+            {
+                client = _listener.EndAcceptTcpClient(result);
             }
+            catch (Exception)
+            {
+                // stopped
+                return;
+            }
+
+            Accept();
+            Serve(client);
         }
 
         private void Serve(TcpClient client)
