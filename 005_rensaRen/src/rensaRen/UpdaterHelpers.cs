@@ -235,7 +235,10 @@ namespace rensaRen
             }
         }
 
-        private static IEnumerable<string> PluginVersions(PluginDto plugin) =>
+        /// <summary>
+        /// External versions of a remote plugin; one empty version for a plugin without them (Renga)
+        /// </summary>
+        internal static IEnumerable<string> PluginVersions(PluginDto plugin) =>
             plugin.AvailProductExternalVersion?.Any() == true ? plugin.AvailProductExternalVersion : new List<string> { string.Empty };
 
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]

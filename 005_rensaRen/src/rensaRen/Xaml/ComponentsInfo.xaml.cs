@@ -75,7 +75,7 @@ namespace rensaRen.Xaml
         {
             foreach (var plugin in plugins.Where(p => p.IsPublished))
             {
-                var installed = (plugin.AvailProductExternalVersion?.Any() == true ? plugin.AvailProductExternalVersion : new List<string> { string.Empty })
+                var installed = UpdaterHelpers.PluginVersions(plugin)
                     .Select(v => (ProductVersion: v, File: UpdatesInstaller.GetPluginFile(plugin.Name, v, plugin.ProductFor.ToString())))
                     .Where(f => !string.IsNullOrEmpty(f.File))
                     .ToList();
