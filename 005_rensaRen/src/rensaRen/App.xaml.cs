@@ -80,7 +80,10 @@ public partial class App
             // Language must be ready before the permission check, because that message box uses
             // Language.GetItem.
             if (!Language.Initialize())
+            {
                 Current.Shutdown();
+                return;
+            }
 
             Language.SetLanguageProviderForWindow(Current.Resources);
 

@@ -174,7 +174,7 @@ namespace rensaRen.Utils
                 // Only the first entry of each supported-version list is checked.
                 if (name.Contains("AutoCAD"))
                 {
-                    filePath = System.IO.Path.Combine(UpdaterSettings.ExtensionsDirectory, "ModPlus_" + SupportedProducts.Products.ProductHelpers.SupportedAutocadExternalVersions.First() + ".dll");
+                    filePath = System.IO.Path.Combine(UpdaterSettings.ExtensionsDirectory, "LanleTro_" + SupportedProducts.Products.ProductHelpers.SupportedAutocadExternalVersions.First() + ".dll");
                 }
                 else if (name.Contains("Revit"))
                 {
@@ -182,7 +182,7 @@ namespace rensaRen.Utils
                 }
                 else if (name.Contains("Renga"))
                 {
-                    filePath = System.IO.Path.Combine(UpdaterSettings.ExtensionsDirectory, "ModPlus_Renga.dll");
+                    filePath = System.IO.Path.Combine(UpdaterSettings.ExtensionsDirectory, "LanleTro_Renga.dll");
                 }
             }
 
