@@ -6,10 +6,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using ModPlusAPI;
-using ModPlusAPI.Enums;
-using ModPlusStyle;
-using ModPlusStyle.Controls;
+using LanleTroAPI.Enums;
+using rensaRen.Utils;
 using mpConfig.ViewModels;
 
 namespace mpConfig.Views
@@ -23,7 +21,7 @@ namespace mpConfig.Views
         public MainWindow()
         {
             InitializeComponent();
-            Title = Language.GetItem("Configurator", "title1");
+            Title = LanleTroAPI.Language.GetItem("Configurator", "title1");
         }
 
         /// <summary>
@@ -96,7 +94,7 @@ namespace mpConfig.Views
             var appDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ModPlus");
             if (!string.Equals(currentPath, appDataPath, StringComparison.OrdinalIgnoreCase))
             {
-                ShowNotification(Language.GetItem(App.LangItem, "msg36") + Environment.NewLine + appDataPath);
+                ShowNotification(LanleTroAPI.Language.GetItem(App.LangItem, "msg36") + Environment.NewLine + appDataPath);
             }
         }
     }

@@ -1,5 +1,4 @@
 using System.Windows;
-using ModPlusAPI;
 
 namespace mpConfig.Views
 {
@@ -14,7 +13,7 @@ namespace mpConfig.Views
             InitializeComponent();
             // Binds the resource dictionary to the language provider so that localized strings in
             // the XAML resolve.
-            Language.SetLanguageProviderForResourceDictionary(Resources);
+            LanleTroAPI.Language.SetLanguageProviderForResourceDictionary(Resources);
         }
 
         private void BtOk_OnClick(object sender, RoutedEventArgs e)

@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows;
-using ModPlusAPI;
-using ModPlusStyle.Controls;
 
 namespace mpConfig.Views
 {
@@ -19,7 +17,7 @@ namespace mpConfig.Views
         public OpenVideo(string url)
         {
             InitializeComponent();
-            Title = Language.GetItem("Configurator", "header37");
+            Title = LanleTroAPI.Language.GetItem("Configurator", "header37");
             _url = url;
         }
 

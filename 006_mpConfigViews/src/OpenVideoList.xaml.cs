@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
-using ModPlusAPI;
-using ModPlusStyle.Controls;
 using Hyperlink = System.Windows.Documents.Hyperlink;
 using SelectionChangedEventArgs = System.Windows.Controls.SelectionChangedEventArgs;
 
@@ -23,7 +21,7 @@ namespace mpConfig.Views
         public OpenVideoList(List<string> urls)
         {
             InitializeComponent();
-            Title = Language.GetItem("Configurator", "header37");
+            Title = LanleTroAPI.Language.GetItem("Configurator", "header37");
             _urls = urls;
         }
 
@@ -56,7 +54,7 @@ namespace mpConfig.Views
         /// </summary>
         private void OpenVideo_OnContentRendered(object sender, EventArgs e)
         {
-            var videoText = Language.GetItem(App.LangItem, "header37");
+            var videoText = LanleTroAPI.Language.GetItem(App.LangItem, "header37");
             // number
             for (int i = 0; i < _urls.Count; i++)
             {

@@ -1,8 +1,10 @@
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using ModPlusAPI;
-using ModPlusStyle;
+using LanleTroAPI;
+using LanleTroStyle;
 
 namespace mpConfig.Views.Controls
 {
@@ -15,6 +17,11 @@ namespace mpConfig.Views.Controls
         public About()
         {
             InitializeComponent();
+            // Versions of the programs' files
+            ListBox.ItemsSource = new[] { "mpConfig.exe", "rensaRen.exe", "LanleTroAPI.dll", "LanleTroStyle.dll" }
+                .Select(f => Path.Combine(Constants.CurrentDirectory, f))
+                .Where(File.Exists)
+                .Select(f => $"{Path.GetFileName(f)} {FileVersionInfo.GetVersionInfo(f).FileVersion}");
             ThemeManager.ChangeTheme(Resources, ThemeManager.GetTheme(Variables.ConfiguratorStyle));
             // The theme subscription is added on every Loaded event and never removed, so each
             // reload adds another handler.
@@ -52,7 +59,7 @@ namespace mpConfig.Views.Controls
         private void TelegramGroup_OnClick(object sender, RoutedEventArgs e)
         {
             // The CIS-language check picks between two support channels.
-            Process.Start(Language.IsCIS() ? "https://t.me/VendorSupport" : "https://t.me/VendorSupportEn");
+            Process.Start(LanleTroAPI.Language.IsCIS() ? "https://t.me/VendorSupport" : "https://t.me/VendorSupportEn");
         }
 
         private void LinkedinGroup_OnClick(object sender, RoutedEventArgs e)

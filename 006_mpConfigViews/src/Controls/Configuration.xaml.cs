@@ -1,8 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ModPlusAPI;
-using ModPlusStyle;
+using LanleTroAPI;
+using LanleTroStyle;
 
 namespace mpConfig.Views.Controls
 {

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Xml.Linq;
+using rensaRen.Web;
 
 namespace rensaRen.Utils
 {
@@ -13,6 +15,7 @@ namespace rensaRen.Utils
     /// </summary>
     public class ChangeStoryItem
     {
+        private const string ChangeStoryUrl = "https://storage.cadtools.example/ChangeStory/ChangeStory.xml";
         private readonly string _newsUrl;
         private string _url = "https://product-site.example/";
 
@@ -48,6 +51,37 @@ namespace rensaRen.Utils
             // The news link is shown only when at least one Change had a Link.
             LinkToNewsVisibility = string.IsNullOrEmpty(_newsUrl) ? Visibility.Collapsed : Visibility.Visible;
             IsInstalled = CheckIsInstalled(item);
+        }
+
+        /// <summary>
+        /// Download the change story and read its items; a failed download or item is logged and left out
+        /// </summary>
+        public static async Task<List<ChangeStoryItem>> LoadAllAsync()
+        {
+            var file = System.IO.Path.Combine(UpdaterSettings.TemporaryDirectory, "ChangeStory.xml");
+            var items = new List<ChangeStoryItem>();
+            try
+            {
+                using (var client = WebUtils.GetWebClient())
+                    await client.DownloadRetryingAsync(WebUtils.ApplyServerUrl(ChangeStoryUrl), file);
+                foreach (var element in XElement.Load(file).Elements())
+                {
+                    try
+                    {
+                        items.Add(new ChangeStoryItem(element));
+                    }
+                    catch (Exception exception)
+                    {
+                        UpdaterHelpers.ProcessException(exception);
+                    }
+                }
+            }
+            catch (Exception exception)
+            {
+                UpdaterHelpers.ProcessException(exception);
+            }
+
+            return items;
         }
 
         public string ComponentDisplayName { get; private set; }
