@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using System.Windows;
-using LanleTroAPI;
 using mpConfig.ViewModels;
 using mpConfig.Views;
 
@@ -30,8 +29,6 @@ namespace mpConfig
             mainWindow.Show();
             splashScreen.Close();
 
-            if (Variables.UserId == 0)
-                new NotSignedWarning { Owner = mainWindow }.Show();
             await viewModel.CheckInternetAsync();
         }
     }
