@@ -52,17 +52,19 @@ namespace LanleTroAPI.LicenseServer
         /// </summary>
         public async Task ShowLicenseServerStatus(LanleTroWindow window, SupportedProduct? product)
         {
-            string message;
+            string title, message;
             try
             {
                 message = await Request("status", product);
+                title = Language.GetItem("LanleTroAPI", "h21");
             }
             catch (Exception exception)
             {
                 message = exception.Message;
+                title = Language.GetItem("LanleTroAPI", "h20");
             }
 
-            await DialogManager.ShowMessageAsync(window, Language.GetItem("LanleTroAPI", "h20"), message);
+            await DialogManager.ShowMessageAsync(window, title, message);
         }
 
         /// <summary>
