@@ -113,7 +113,6 @@ namespace Server
                 "GET usersdata/fileinfos" => FileInfos,
                 "GET usersdata/download" => Download,
                 "GET usersdata/clear" => Clear,
-                "POST usersdata/getbackupitemsdata" => (c, h) => SendJson(c, new JObject()),
                 "POST statistic/addstatistic" => AddStatistic,
                 "GET home/serverdate" => (c, h) => SendJson(c, DateTime.Now),
                 _ when request.HttpMethod == "GET" => (c, h) => SendFile(c, Local(segments)),

@@ -1,10 +1,12 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
 using LanleTroAPI;
 using LanleTroAPI.Enums;
 using LanleTroAPI.LicenseServer;
 using ModPlusAPI.UserInfo;
+using rensaRen;
 using rensaRen.Web.Models.Exceptions;
 using Server;
 using Xunit;
@@ -56,6 +58,36 @@ namespace Tests.Api
                 Assert.True(ClientStarter.IsLicenseServerAvailable());
                 ClientStarter.StartConnection(SupportedProduct.Revit);
                 Assert.False(ClientStarter.IsClientWorking());
+            }
+        }
+
+        [Fact]
+        public void OrganisationsLocalServerIsUsedWhenTheRegistryHasNone()
+        {
+            var port = StandIn.FreePort();
+            var orgConfig = Path.Combine(OrganizationConfigFile.UserDataDirectory, "orgConfig.mpcf");
+            File.WriteAllText(orgConfig, $@"<Config><LicenseServer>
+                <IsLocalLicenseServerEnable>true</IsLocalLicenseServerEnable>
+                <LocalLicenseServerIpAddress>127.0.0.1</LocalLicenseServerIpAddress>
+                <LocalLicenseServerPort>{port}</LocalLicenseServerPort>
+            </LicenseServer></Config>");
+            foreach (var name in new[] { "IsLocalLicenseServerEnable", "LocalLicenseServerIpAddress", "LocalLicenseServerPort" })
+                StandIn.SetSetting(name, null);
+            try
+            {
+                using (var server = new LicenseStandIn(port))
+                {
+                    server.Start();
+
+                    Assert.True(Variables.IsLocalLicenseServerEnable);
+                    Assert.True(ClientStarter.IsLicenseServerAvailable());
+                    ClientStarter.StartConnection(SupportedProduct.Revit);
+                    Assert.False(ClientStarter.IsClientWorking());
+                }
+            }
+            finally
+            {
+                File.Delete(orgConfig);
             }
         }
 

@@ -31,7 +31,7 @@ namespace LanleTroAPI
         /// <summary>
         /// Encrypt the user info for storing
         /// </summary>
-        public static string EncryptUserInfo(UserInfoResponseDto userInfo)
+        internal static string EncryptUserInfo(UserInfoResponseDto userInfo)
         {
             return Crypto.Encrypt(JsonConvert.SerializeObject(userInfo), Registration.GetMachineUniqueId(), UserInfoSalt, "SHA1", 3, UserInfoVector);
         }
@@ -39,7 +39,7 @@ namespace LanleTroAPI
         /// <summary>
         /// Read the user info stored by <see cref="EncryptUserInfo"/>; null when it can't be read
         /// </summary>
-        public static UserInfoResponseDto DecryptUserInfo(string hash)
+        internal static UserInfoResponseDto DecryptUserInfo(string hash)
         {
             try
             {

@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using rensaRen;
 using rensaRen.Utils;
 
 namespace LanleTroAPI
 {
     /// <summary>
     /// The user's settings shared by all programs, kept in the registry beside the other settings
-    /// (<see cref="RegistryUtils"/>)
+    /// (<see cref="RegistryUtils"/>); the organisation's licence-server settings, when its file sets them,
+    /// come first (<see cref="OrganizationConfigFile"/>)
     /// </summary>
     public static class Variables
     {
@@ -61,7 +63,9 @@ namespace LanleTroAPI
         /// </summary>
         public static bool IsLocalLicenseServerEnable
         {
-            get => RegistryUtils.GetValue<bool>(nameof(IsLocalLicenseServerEnable));
+            get => OrganizationConfigFile.IsLocalLicenseServerSettingsSet
+                ? OrganizationConfigFile.IsLocalLicenseServerEnable
+                : RegistryUtils.GetValue<bool>(nameof(IsLocalLicenseServerEnable));
             set => RegistryUtils.SetValue(nameof(IsLocalLicenseServerEnable), value.ToString());
         }
 
@@ -70,7 +74,9 @@ namespace LanleTroAPI
         /// </summary>
         public static string LocalLicenseServerIpAddress
         {
-            get => RegistryUtils.GetValue(nameof(LocalLicenseServerIpAddress));
+            get => OrganizationConfigFile.IsLocalLicenseServerSettingsSet
+                ? OrganizationConfigFile.LocalLicenseServerIpAddress
+                : RegistryUtils.GetValue(nameof(LocalLicenseServerIpAddress));
             set => RegistryUtils.SetValue(nameof(LocalLicenseServerIpAddress), value);
         }
 
@@ -79,7 +85,9 @@ namespace LanleTroAPI
         /// </summary>
         public static int? LocalLicenseServerPort
         {
-            get => int.TryParse(RegistryUtils.GetValue(nameof(LocalLicenseServerPort)), out var port) ? port : (int?)null;
+            get => OrganizationConfigFile.IsLocalLicenseServerSettingsSet
+                ? OrganizationConfigFile.LocalLicenseServerPort
+                : int.TryParse(RegistryUtils.GetValue(nameof(LocalLicenseServerPort)), out var port) ? port : (int?)null;
             set => RegistryUtils.SetValue(nameof(LocalLicenseServerPort), value?.ToString() ?? string.Empty);
         }
 
@@ -88,7 +96,9 @@ namespace LanleTroAPI
         /// </summary>
         public static bool IsWebLicenseServerEnable
         {
-            get => RegistryUtils.GetValue<bool>(nameof(IsWebLicenseServerEnable));
+            get => OrganizationConfigFile.IsWebLicenseServerSettingsSet
+                ? OrganizationConfigFile.IsWebLicenseServerEnable
+                : RegistryUtils.GetValue<bool>(nameof(IsWebLicenseServerEnable));
             set => RegistryUtils.SetValue(nameof(IsWebLicenseServerEnable), value.ToString());
         }
 
@@ -97,7 +107,9 @@ namespace LanleTroAPI
         /// </summary>
         public static Guid WebLicenseServerGuid
         {
-            get => RegistryUtils.GetValue<Guid>(nameof(WebLicenseServerGuid));
+            get => OrganizationConfigFile.IsWebLicenseServerSettingsSet
+                ? OrganizationConfigFile.WebLicenseServerGuid
+                : RegistryUtils.GetValue<Guid>(nameof(WebLicenseServerGuid));
             set => RegistryUtils.SetValue(nameof(WebLicenseServerGuid), value.ToString());
         }
 

@@ -8,8 +8,8 @@ namespace mpConfig.Helpers
     public static class RegistryMoveHelper
     {
         /// <summary>
-        /// HKCU\ModPlus → HKCU\Software\ModPlus and HKCU\LanleTro\Functions → HKCU\Software\LanleTro\Plugins; a value
-        /// already in the new key is kept, and the legacy key is deleted
+        /// The legacy settings key → the programs' settings key that RegistryUtils reads, and HKCU\LanleTro\Functions →
+        /// HKCU\Software\LanleTro\Plugins; a value already in the new key is kept, and the legacy key is deleted
         /// </summary>
         public static void Move()
         {
