@@ -18,6 +18,7 @@ namespace mpConfig.Views
         {
             InitializeComponent();
             Title = LanleTroAPI.Language.GetItem("Configurator", "header37");
+            Hyperlink.Inlines.Add(LanleTroAPI.Language.GetItem("AutoUpdater", "open"));
             _url = url;
         }
 
