@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using Microsoft.Win32;
+using rensaRen.Utils;
 using Server;
 using Xunit;
 
@@ -31,7 +31,7 @@ namespace Tests
             Port = FreePort();
             _server = new WebStandIn(Port, Data);
             _server.Start();
-            SetSetting("ServerUrl", $"http://127.0.0.1:{Port}");
+            RegistryUtils.SetValue("ServerUrl", $"http://127.0.0.1:{Port}");
         }
 
         public string Data { get; }
@@ -51,20 +51,6 @@ namespace Tests
         }
 
         /// <summary>
-        /// Set (or with null, delete) a value of the programs' settings key
-        /// </summary>
-        public static void SetSetting(string name, string value)
-        {
-            using (var key = Registry.CurrentUser.CreateSubKey(@"Software\ModPlus"))
-            {
-                if (value == null)
-                    key.DeleteValue(name, false);
-                else
-                    key.SetValue(name, value);
-            }
-        }
-
-        /// <summary>
         /// Write a file of the data folder, e.g. "HOST/PATH"
         /// </summary>
         public string Write(string path, string content)
@@ -77,7 +63,7 @@ namespace Tests
 
         public void Dispose()
         {
-            SetSetting("ServerUrl", null);
+            RegistryUtils.SetValue("ServerUrl", string.Empty);
             _server.Dispose();
             Directory.Delete(Data, true);
         }

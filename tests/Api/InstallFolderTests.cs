@@ -25,7 +25,7 @@ namespace Tests.Api
                 File.Copy(assembly.Location, Path.Combine(extensions, Path.GetFileName(assembly.Location)));
             File.WriteAllText(Path.Combine(languages, "Langs.xml"), "<Languages><lang Name=\"ru-RU\" Version=\"1.0.0.0\" /></Languages>");
             foreach (var name in new[] { "ru-RU", rensaRen.Utils.RegistryUtils.GetValue("CurrentLanguage"), System.Globalization.CultureInfo.InstalledUICulture.Name })
-                File.WriteAllText(Path.Combine(languages, name + ".xml"), "<ModPlus><Common><accept>Accepted here</accept></Common></ModPlus>");
+                File.WriteAllText(Path.Combine(languages, name + ".xml"), "<Language><Common><accept>Accepted here</accept></Common></Language>");
             var domain = AppDomain.CreateDomain("host", null, new AppDomainSetup { ApplicationBase = extensions });
             try
             {

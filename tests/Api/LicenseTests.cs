@@ -7,6 +7,7 @@ using LanleTroAPI.Enums;
 using LanleTroAPI.LicenseServer;
 using ModPlusAPI.UserInfo;
 using rensaRen;
+using rensaRen.Utils;
 using rensaRen.Web.Models.Exceptions;
 using Server;
 using Xunit;
@@ -72,7 +73,7 @@ namespace Tests.Api
                 <LocalLicenseServerPort>{port}</LocalLicenseServerPort>
             </LicenseServer></Config>");
             foreach (var name in new[] { "IsLocalLicenseServerEnable", "LocalLicenseServerIpAddress", "LocalLicenseServerPort" })
-                StandIn.SetSetting(name, null);
+                RegistryUtils.SetValue(name, string.Empty);
             try
             {
                 using (var server = new LicenseStandIn(port))

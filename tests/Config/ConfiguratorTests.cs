@@ -21,7 +21,7 @@ namespace Tests.Config
         private const string PluginsKey = @"Software\LanleTro\Plugins";
         private readonly string _curDir = Path.Combine(Path.GetTempPath(), "config-" + Guid.NewGuid().ToString("N"));
         private readonly string _oldCurDir = UpdaterSettings.CurDir;
-        private readonly string _oldProductForMenu = Registry.GetValue(@"HKEY_CURRENT_USER\Software\ModPlus", "AutodeskProductForMenu", null) as string;
+        private readonly string _oldProductForMenu = RegistryUtils.GetValue("AutodeskProductForMenu");
         private readonly bool _hadPluginsKey;
         // Mono's registry gives subkey names in lower case, so the plugin names are lower case
         private readonly string _prefix = "mptest" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -84,7 +84,7 @@ namespace Tests.Config
         public void Dispose()
         {
             UpdaterSettings.CurDir = _oldCurDir;
-            StandIn.SetSetting("AutodeskProductForMenu", _oldProductForMenu);
+            RegistryUtils.SetValue("AutodeskProductForMenu", _oldProductForMenu);
             using (var key = Registry.CurrentUser.OpenSubKey(PluginsKey, true))
             {
                 foreach (var name in key?.GetSubKeyNames().Where(n => n.StartsWith(_prefix)) ?? Enumerable.Empty<string>())

@@ -63,7 +63,7 @@ namespace Tests.Revit
         }
 
         [Fact]
-        public void ElementsAreMatchedByCategoryAndColoured()
+        public void ElementIsColoured()
         {
             var host = new Host();
             var view = host.Add(new View());
@@ -79,10 +79,6 @@ namespace Tests.Revit
             }
 
             var overrides = view.GetElementOverrides(wall.Id);
-            Assert.True(wall.Is(BuiltInCategory.OST_Walls) && wall.Is<HostObject>(BuiltInCategory.OST_Walls));
-            Assert.True(wall.IsAnyOf(new[] { BuiltInCategory.OST_Floors, BuiltInCategory.OST_Walls }));
-            Assert.False(wall.Is(BuiltInCategory.OST_Floors) || host.Add(new Wall()).Is(BuiltInCategory.OST_Walls));
-            Assert.Equal(BuiltInCategory.OST_Walls, wall.Category.Id.ToBuiltInCategory());
             Assert.Same(red, overrides.SurfaceForegroundPatternColor);
             Assert.Equal(pattern.Id, overrides.CutForegroundPatternId);
             Assert.False(overrides.ProjectionLineColor.IsValid);

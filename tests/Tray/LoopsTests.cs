@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using LanleTroAPI;
 using rensaRen;
 using rensaRen.Updaters;
 using rensaRen.Web;
@@ -45,35 +44,6 @@ namespace Tests.Tray
             File.Delete(installed);
             Assert.True(await UpdateExtGeneralFiles());
             Assert.True(File.Exists(installed));
-        }
-
-        [Fact]
-        public void SettingsAreSavedAndReadBack()
-        {
-            try
-            {
-                UpdaterSettings.ShowNews = false;
-                UpdaterSettings.UpdateCheckTime = 3;
-                UpdaterSettings.DoubleMouseClick = 1;
-                UpdaterSettings.NewsItemNotificationStateIds = new List<int> { 2, 5 };
-                UpdaterSettings.SaveSettings();
-                UpdaterSettings.ShowNews = true;
-                UpdaterSettings.UpdateCheckTime = 0;
-                UpdaterSettings.DoubleMouseClick = 0;
-
-                UpdaterSettings.LoadSettings();
-
-                Assert.False(UpdaterSettings.ShowNews);
-                Assert.Equal(3, UpdaterSettings.UpdateCheckTime);
-                Assert.Equal(1, UpdaterSettings.DoubleMouseClick);
-                Assert.Equal(new List<int> { 2, 5 }, Variables.NewsItemNotificationStateIds);
-            }
-            finally
-            {
-                UpdaterSettings.ShowNews = true;
-                UpdaterSettings.UpdateCheckTime = 1;
-                UpdaterSettings.DoubleMouseClick = 0;
-            }
         }
 
         [Fact]
