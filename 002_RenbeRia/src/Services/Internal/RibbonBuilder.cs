@@ -90,7 +90,6 @@ namespace RenbeRia.Services.Internal
             {
                 var context = new FavoritesPluginsContext();
                 var window = new FavoritesPluginsWindow { DataContext = context };
-                window.Closed += (_, _) => context.OnClosedCommand.Execute(null);
                 ModPlus.ShowModal(window);
             });
         }
