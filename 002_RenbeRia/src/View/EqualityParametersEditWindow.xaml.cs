@@ -19,6 +19,8 @@ internal partial class EqualityParametersEditWindow
         InitializeComponent();
         BtAccept.Content = LanleTroAPI.Language.GetCommonItem("accept");
         BtCancel.Content = LanleTroAPI.Language.GetCommonItem("cancel");
+        // The wheel over a condition's boxes scrolls the conditions, except in an open drop-down list.
+        new IgnoreMouseWheelBehavior { Window = this }.Attach(Conditions);
         DataContextChanged += (_, _) => ParameterNames = GetParameterNames();
         Closed += (_, _) => (DataContext as EqualityParametersEditViewModel)?.OnClosedCommand.Execute(null);
     }
