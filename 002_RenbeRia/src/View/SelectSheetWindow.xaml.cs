@@ -17,6 +17,7 @@ internal partial class SelectSheetWindow
         InitializeComponent();
 
         Title = LanleTroAPI.Language.GetItem("RevitDlls", "tcm4");
+        LanleTroAPI.Language.SetLanguageProviderForResourceDictionary(Resources, "LangCommon");
         LbSheets.ItemsSource = sheets;
     }
 
