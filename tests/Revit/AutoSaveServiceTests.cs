@@ -88,6 +88,23 @@ namespace Tests.Revit
             Assert.Equal("6", File.ReadAllText(Path.Combine(backups, "Model.0005.rvt")));
         }
 
+        [Fact]
+        public void BackupsOfAnotherModelWhoseNameStartsTheSameStayBesideIt()
+        {
+            var backups = Directory.CreateDirectory(Path.Combine(_folder, "backups")).FullName;
+            UserConfigFile.SetValue("Revit", "AutoSaveBackupDirectory", backups, false);
+            UserConfigFile.SetValue("Revit", "BackupsCount", "2", false);
+            var host = Start(autosave: false, moveBackups: true, interval: 5);
+            WriteBackups(1, 2);
+            File.WriteAllText(Path.Combine(_folder, "Model2.rvt"), "other model");
+            File.WriteAllText(Path.Combine(_folder, "Model2.0001.rvt"), "other backup");
+
+            host.Document.Save();
+
+            Assert.Equal(new[] { "1", "2" }, Directory.GetFiles(backups).OrderBy(n => n).Select(File.ReadAllText));
+            Assert.Equal("other backup", File.ReadAllText(Path.Combine(_folder, "Model2.0001.rvt")));
+        }
+
         /// <summary>
         /// The service on a host whose model (a file in the test folder) opens once the service runs
         /// </summary>

@@ -939,13 +939,13 @@ namespace RenbeRia.Services.Internal
                 if (currentFolder == null) return;
 
                 // current file backups
-                var backupPrefix = @"\.[0-9]{4}" + extension;
+                var backupPattern = "^" + Regex.Escape(fileName) + @"\.[0-9]{4}" + Regex.Escape(extension) + "$";
                 var currentBackups = new List<string>();
                 var allCurrentFiles = Directory.GetFiles(currentFolder, "*" + extension, SearchOption.TopDirectoryOnly);
                 foreach (var f in allCurrentFiles)
                 {
                     var f1 = Path.GetFileName(f);
-                    if (f1.StartsWith(fileName) && Regex.IsMatch(f1, backupPrefix))
+                    if (Regex.IsMatch(f1, backupPattern))
                         currentBackups.Add(f);
                 }
 
