@@ -174,7 +174,7 @@ namespace RenbeRia.Utils
             return "!" + p.Name;
           if (p.IsGroup)
           {
-            string str = string.Join(" " + upper1 + " ", p.SubConditions.Select<EqualityParameterValue, string>((Func<EqualityParameterValue, string>) (c => c.Name + this.ConvertEqualityTypeToString(c.EqualityType) + string.Join<string>("|", c.Values))));
+            string str = string.Join(" " + upper1 + " ", p.SubConditions.Select<EqualityParameterValue, string>((Func<EqualityParameterValue, string>) (c => (c.EqualityType == ParameterEqualityType.Absence ? "!" : string.Empty) + c.Name + this.ConvertEqualityTypeToString(c.EqualityType) + string.Join<string>("|", c.Values))));
             return "[" + str + "]";
           }
           return p.Name + this.ConvertEqualityTypeToString(p.EqualityType) + string.Join<string>("|", p.Values);
@@ -483,8 +483,9 @@ namespace RenbeRia.Utils
           else
             this.EqualityParameters.Add(this.GetEqualityParameterValueFromString(key));
           // The limit counts loop positions, including skipped groups. With a maximum of 3, the
-          // loop stops after the third piece and reports that further items were dropped.
-          if (this.EqualityParametersMaximumCount > 0 && index1 + 1 >= this.EqualityParametersMaximumCount)
+          // loop stops after the third piece and, when more pieces follow, reports that they were
+          // dropped.
+          if (this.EqualityParametersMaximumCount > 0 && index1 + 1 >= this.EqualityParametersMaximumCount && index1 + 1 < strArray1.Length)
           {
             errors.Add(Language.GetItem("RevitDlls", "err5"));
             break;
@@ -674,7 +675,8 @@ namespace RenbeRia.Utils
       {
         if (window == null)
           window = this.ParentWindow;
-        ObservableCollection<EqualityParameterValue> parameterValues = this.EqualityParameters;
+        // The editor gets copies, so what it changes is applied below only when it is accepted.
+        ObservableCollection<EqualityParameterValue> parameterValues = new ObservableCollection<EqualityParameterValue>(this.EqualityParameters.Select<EqualityParameterValue, EqualityParameterValue>((Func<EqualityParameterValue, EqualityParameterValue>) (p => p.Clone())));
         AllAny matchType = this.EqualityParametersMatchType;
         List<CategoryParameterNamesItem> parameterNamesByCategories;
         if (this.ParameterNamesByCategoriesOverride == null || this.ParameterNamesByCategoriesOverride.Count <= 0)
