@@ -199,11 +199,7 @@ internal class FavoritesPluginsContext : ObservableObject, IDropTarget
                 }
                 else if (dropInfo.InsertPosition == RelativeInsertPosition.BeforeTargetItem)
                 {
-                    var index = panelForInsert.Commands.IndexOf(command);
-                    if (index == 0)
-                        panelForInsert.Commands.Insert(0, favoriteCommand);
-                    else
-                        panelForInsert.Commands.Insert(index - 1, favoriteCommand);
+                    panelForInsert.Commands.Insert(panelForInsert.Commands.IndexOf(command), favoriteCommand);
                 }
                 else
                 {
@@ -227,14 +223,10 @@ internal class FavoritesPluginsContext : ObservableObject, IDropTarget
                 if (dropInfo.InsertPosition == RelativeInsertPosition.TargetItemCenter ||
                     dropInfo.InsertPosition == RelativeInsertPosition.AfterTargetItem)
                 {
-                    // Within one panel the item is moved in place. When the target is last, moving
-                    // to its index places the source at the end.
+                    // Within one panel the item is moved in place.
                     if (sourceCommand.Parent == panelTo)
                     {
-                        if (targetIndex < panelTo.Commands.Count - 1)
-                            panelTo.Commands.Move(sourceIndex, targetIndex + 1);
-                        else
-                            panelTo.Commands.Move(sourceIndex, targetIndex);
+                        Move(panelTo.Commands, sourceIndex, targetIndex + 1);
                     }
                     else
                     {
@@ -252,7 +244,7 @@ internal class FavoritesPluginsContext : ObservableObject, IDropTarget
                 {
                     if (sourceCommand.Parent == panelTo)
                     {
-                        panelTo.Commands.Move(sourceIndex, targetIndex);
+                        Move(panelTo.Commands, sourceIndex, targetIndex);
                     }
                     else
                     {
@@ -273,16 +265,22 @@ internal class FavoritesPluginsContext : ObservableObject, IDropTarget
             if (dropInfo.InsertPosition == RelativeInsertPosition.TargetItemCenter ||
                 dropInfo.InsertPosition == RelativeInsertPosition.AfterTargetItem)
             {
-                if (targetIndex < FavoriteCommands.Count - 1)
-                    FavoriteCommands.Move(sourceIndex, targetIndex + 1);
-                else
-                    FavoriteCommands.Move(sourceIndex, targetIndex);
+                Move(FavoriteCommands, sourceIndex, targetIndex + 1);
             }
             else if (dropInfo.InsertPosition == RelativeInsertPosition.BeforeTargetItem)
             {
-                FavoriteCommands.Move(sourceIndex, targetIndex);
+                Move(FavoriteCommands, sourceIndex, targetIndex);
             }
         }
+    }
+
+    /// <summary>
+    /// Moves the item at sourceIndex to stand just before the item at position (position Count: to the end),
+    /// positions counted before the move
+    /// </summary>
+    private static void Move<T>(ObservableCollection<T> items, int sourceIndex, int position)
+    {
+        items.Move(sourceIndex, sourceIndex < position ? position - 1 : position);
     }
 
     /// <summary>
