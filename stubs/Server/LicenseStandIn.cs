@@ -28,6 +28,11 @@ namespace Server
         }
 
         /// <summary>
+        /// The last line a client sent
+        /// </summary>
+        public string LastRequest { get; private set; }
+
+        /// <summary>
         /// Start listening
         /// </summary>
         public void Start()
@@ -78,7 +83,7 @@ namespace Server
                 {
                     string line;
                     while ((line = reader.ReadLine()) != null)
-                        writer.WriteLine(Answer(line.Trim()));
+                        writer.WriteLine(Answer(LastRequest = line.Trim()));
                 }
             }
             catch (Exception)

@@ -7,9 +7,12 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 using Autodesk.Windows;
 using LanleTroAPI;
+using LanleTroAPI.LicenseServer;
+using RenbeRia;
 using RenbeRia.Models;
 using RenbeRia.Services;
 using RenbeRia.Services.Internal;
+using Server;
 using Xunit;
 
 namespace Tests.Revit
@@ -103,6 +106,43 @@ namespace Tests.Revit
             var utils = typeof(BuiltInCommandsService).GetNestedType("Utils", BindingFlags.NonPublic);
             var result = utils.GetMethod(name).Invoke(null, new object[] { element });
             return result is IEnumerable<ElementId> ids ? (T)(object)ids.ToList() : (T)result;
+        }
+    }
+
+    /// <summary>
+    /// The add-in's start on the host's stand-ins with a local licence server set. Run alone: the licence tests
+    /// use the same licence-server settings and the autosave tests the same user settings.
+    /// </summary>
+    [CollectionDefinition(nameof(AppStartTests), DisableParallelization = true)]
+    [Collection(nameof(AppStartTests))]
+    public class AppStartTests
+    {
+        [Fact]
+        public void StartAsksTheLocalLicenseServerForALicenceAndTakesNoneItRefuses()
+        {
+            var port = StandIn.FreePort();
+            using var server = new LicenseStandIn(port);
+            server.Start();
+            var settings = new[] { "IsLocalLicenseServerEnable", "LocalLicenseServerIpAddress", "LocalLicenseServerPort" };
+            StandIn.SetSetting(settings[0], "True");
+            StandIn.SetSetting(settings[1], "127.0.0.1");
+            StandIn.SetSetting(settings[2], port.ToString());
+            UserConfigFile.SetValue("Revit", "MoveBackupFiles", "False", false); // the autosave tests' folder is gone
+            var app = new App();
+            var application = new UIControlledApplication(new Autodesk.Revit.ApplicationServices.Application());
+            try
+            {
+                Assert.Equal(Result.Succeeded, app.OnStartup(application));
+
+                Assert.StartsWith("TAKE Revit ", server.LastRequest);
+                Assert.False(ClientStarter.IsClientWorking());
+            }
+            finally
+            {
+                app.OnShutdown(application);
+                foreach (var name in settings)
+                    StandIn.SetSetting(name, null);
+            }
         }
     }
 }
