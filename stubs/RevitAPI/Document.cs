@@ -6,7 +6,6 @@ namespace Autodesk.Revit.DB
     using System;
     using System.Collections;
     using System.Collections.Generic;
-    using System.IO;
     using System.Linq;
     using Autodesk.Revit.ApplicationServices;
     using Autodesk.Revit.DB.Events;
@@ -64,13 +63,6 @@ namespace Autodesk.Revit.DB
             return element;
         }
 
-        public ICollection<ElementId> Delete(ElementId elementId)
-        {
-            if (!_elements.Remove(elementId.IntegerValue))
-                return new List<ElementId>();
-            return new List<ElementId> { elementId };
-        }
-
         public Element GetElement(ElementId id) => id != null && _elements.TryGetValue(id.IntegerValue, out var e) ? e : null;
 
         public Element GetElement(Reference reference) => GetElement(reference?.ElementId);
@@ -88,15 +80,6 @@ namespace Autodesk.Revit.DB
                 throw new InvalidOperationException("The document has never been saved.");
             SaveLog.Add((PathName, DateTime.Now));
             Application?.Raise(new DocumentSavedEventArgs(this, RevitAPIEventStatus.Succeeded));
-        }
-
-        /// <summary>Saves under a new path, which becomes the document's path and title; raises DocumentSavedAs.</summary>
-        public void SaveAs(string filepath)
-        {
-            PathName = filepath;
-            Title = Path.GetFileNameWithoutExtension(filepath);
-            SaveLog.Add((PathName, DateTime.Now));
-            Application?.Raise(new DocumentSavedAsEventArgs(this, RevitAPIEventStatus.Succeeded));
         }
 
         /// <summary>Closes the document (saving it first if asked); raises DocumentClosing and DocumentClosed.</summary>
@@ -155,8 +138,6 @@ namespace Autodesk.Revit.DB
 
         public string Name { get; }
 
-        public TransactionStatus GetStatus() => _status;
-
         public TransactionStatus Start()
         {
             if (_document.IsModifiable)
@@ -211,8 +192,6 @@ namespace Autodesk.Revit.DB
 
         public FilteredElementCollector OfClass(Type type) => Where(type.IsInstanceOfType);
 
-        public FilteredElementCollector OfCategory(BuiltInCategory category) => WherePasses(new ElementCategoryFilter(category));
-
         public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
 
         public FilteredElementCollector WhereElementIsNotElementType() => Where(e => !(e is ElementType));
@@ -220,10 +199,6 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector WherePasses(ElementFilter filter) => Where(filter.Passes);
 
         public Element FirstElement() => _elements.FirstOrDefault();
-
-        public IList<Element> ToElements() => _elements.ToList();
-
-        public ICollection<ElementId> ToElementIds() => _elements.Select(e => e.Id).ToList();
 
         public IEnumerator<Element> GetEnumerator() => _elements.GetEnumerator();
 
@@ -255,13 +230,6 @@ namespace Autodesk.Revit.DB
 
         public string Name { get; }
 
-        public static Workset Create(Document document, string name)
-        {
-            var table = document.GetWorksetTable();
-            var workset = new Workset(new WorksetId(table.Items.Count + 1), name);
-            table.Items.Add(workset);
-            return workset;
-        }
     }
 
     public class WorksetTable

@@ -37,7 +37,7 @@ namespace Autodesk.Revit.DB
     /// <summary>An element of a document. <see cref="Document.Add{T}"/> gives it its id.</summary>
     public class Element
     {
-        private ElementId _typeId = ElementId.InvalidElementId;
+        private readonly ElementId _typeId = ElementId.InvalidElementId;
 
         public ElementId Id { get; internal set; } = ElementId.InvalidElementId;
 
@@ -63,25 +63,12 @@ namespace Autodesk.Revit.DB
 
         public ElementId GetTypeId() => _typeId;
 
-        public void ChangeTypeId(ElementId typeId) => _typeId = typeId;
-
         public Parameter LookupParameter(string name) => Parameters.FirstOrDefault(p => p.Definition?.Name == name);
-
-        public Parameter get_Parameter(BuiltInParameter parameter) =>
-            Parameters.FirstOrDefault(p => p.Definition is InternalDefinition d && d.BuiltInParameter == parameter);
 
         public GeometryElement get_Geometry(Options options) => new GeometryElement(Geometry);
 
         public ICollection<ElementId> GetDependentElements(ElementFilter filter) =>
             Document.Elements.Where(e => e.DependsOnId == Id && (filter == null || filter.Passes(e))).Select(e => e.Id).ToList();
-
-        /// <summary>Adds a parameter to this element (the stand-in's own helper) and returns it.</summary>
-        public Parameter AddParameter(Parameter parameter)
-        {
-            parameter.Element = this;
-            Parameters.Insert(parameter);
-            return parameter;
-        }
     }
 
     public class ElementType : Element
@@ -92,14 +79,6 @@ namespace Autodesk.Revit.DB
     public class ParameterSet : IEnumerable<Parameter>
     {
         private readonly List<Parameter> _items = new List<Parameter>();
-
-        public int Size => _items.Count;
-
-        public bool Insert(Parameter parameter)
-        {
-            _items.Add(parameter);
-            return true;
-        }
 
         public IEnumerator<Parameter> GetEnumerator() => _items.GetEnumerator();
 

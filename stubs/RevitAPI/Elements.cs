@@ -14,10 +14,10 @@ namespace Autodesk.Revit.DB
 
         public SketchPlane SketchPlane { get; set; }
 
-        /// <summary>The stand-in's own: whether the work plane is shown.</summary>
-        public bool IsActiveWorkPlaneVisible { get; private set; }
-
-        public void ShowActiveWorkPlane() => IsActiveWorkPlaneVisible = true;
+        /// <summary>The host draws the work plane in the view; the stand-in draws nothing.</summary>
+        public void ShowActiveWorkPlane()
+        {
+        }
 
         public OverrideGraphicSettings GetElementOverrides(ElementId elementId) =>
             _overrides.TryGetValue(elementId.IntegerValue, out var o) ? new OverrideGraphicSettings(o) : new OverrideGraphicSettings();
@@ -163,14 +163,15 @@ namespace Autodesk.Revit.DB
 
     public class Level : Element
     {
-        public double Elevation { get; set; }
-
         public Reference GetPlaneReference() => new Reference(this);
     }
 
     public class ReferencePlane : Element
     {
-        public Plane GetPlane() => Plane.CreateByNormalAndOrigin(XYZ.BasisZ, XYZ.Zero);
+        /// <summary>The stand-in's own: the plane the element lies in.</summary>
+        public Plane Plane { get; set; }
+
+        public Plane GetPlane() => Plane;
     }
 
     /// <summary>A work plane made from a reference or a plane.</summary>
@@ -241,16 +242,9 @@ namespace Autodesk.Revit.DB
     /// <summary>A type of linked or imported file that can be reloaded.</summary>
     public abstract class LinkedFileType : ElementType
     {
-        /// <summary>The stand-in's own: how often the type was reloaded.</summary>
-        public int ReloadCount { get; private set; }
-
         public bool Loaded { get; set; } = true;
 
-        public void Reload()
-        {
-            Loaded = true;
-            ReloadCount++;
-        }
+        public void Reload() => Loaded = true;
     }
 
     public class RevitLinkType : LinkedFileType

@@ -109,7 +109,6 @@ namespace Autodesk.Revit.DB.Structure
 
     public class RebarHookType : ElementType
     {
-        public RebarStyle Style { get; set; }
     }
 
     public class RebarShape : ElementType

@@ -1,10 +1,9 @@
 // Stand-in for the host's dialogs (Autodesk.Revit.UI), written from this project's callers. It is not the host's
 // API. No one can answer a dialog here: each one closes as a user would by dismissing it (Cancel), which the
-// callers handle as such; Shown is the stand-in's own record of what was shown.
+// callers handle as such.
 namespace Autodesk.Revit.UI
 {
     using System;
-    using System.Collections.Generic;
     using Autodesk.Revit.DB;
 
     [Flags]
@@ -34,9 +33,6 @@ namespace Autodesk.Revit.UI
     {
         public TaskDialog(string title) => Title = title;
 
-        /// <summary>The stand-in's own: every task dialog shown.</summary>
-        public static List<TaskDialog> Shown { get; } = new List<TaskDialog>();
-
         public string Title { get; }
 
         public bool TitleAutoPrefix { get; set; } = true;
@@ -45,11 +41,8 @@ namespace Autodesk.Revit.UI
 
         public TaskDialogCommonButtons CommonButtons { get; set; }
 
-        public TaskDialogResult Show()
-        {
-            Shown.Add(this);
-            return CommonButtons.HasFlag(TaskDialogCommonButtons.Cancel) ? TaskDialogResult.Cancel : TaskDialogResult.Close;
-        }
+        public TaskDialogResult Show() =>
+            CommonButtons.HasFlag(TaskDialogCommonButtons.Cancel) ? TaskDialogResult.Cancel : TaskDialogResult.Close;
     }
 
     public enum ItemSelectionDialogResult

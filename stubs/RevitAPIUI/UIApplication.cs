@@ -66,10 +66,10 @@ namespace Autodesk.Revit.UI
 
         public IntPtr MainWindowHandle => IntPtr.Zero;
 
-        /// <summary>The stand-in's own: commands posted and not yet run.</summary>
-        public IList<RevitCommandId> PostedCommands => _shared.PostedCommands;
-
-        public void PostCommand(RevitCommandId commandId) => _shared.PostedCommands.Add(commandId);
+        /// <summary>The host runs a posted command after the add-in's call; the stand-in has none of its commands.</summary>
+        public void PostCommand(RevitCommandId commandId)
+        {
+        }
 
         /// <summary>
         /// The stand-in's own: raises the event that matches the arguments' type. Idling first runs the external
@@ -101,7 +101,6 @@ namespace Autodesk.Revit.UI
             public EventHandler<ViewActivatedEventArgs> ViewActivated;
             public EventHandler<DialogBoxShowingEventArgs> DialogBoxShowing;
             public UIDocument ActiveUIDocument;
-            public readonly List<RevitCommandId> PostedCommands = new List<RevitCommandId>();
         }
     }
 
@@ -193,15 +192,6 @@ namespace Autodesk.Revit.UI
 
         internal IExternalEventHandler Handler { get; }
 
-        public bool IsPending
-        {
-            get
-            {
-                lock (Pending)
-                    return Pending.Contains(this);
-            }
-        }
-
         public static ExternalEvent Create(IExternalEventHandler handler) => new ExternalEvent(handler);
 
         public void Raise()
@@ -267,15 +257,9 @@ namespace Autodesk.Revit.UI.Events
 
     public class ViewActivatedEventArgs : EventArgs
     {
-        public ViewActivatedEventArgs(Document document, View currentActiveView)
-        {
-            Document = document;
-            CurrentActiveView = currentActiveView;
-        }
+        public ViewActivatedEventArgs(Document document) => Document = document;
 
         public Document Document { get; }
-
-        public View CurrentActiveView { get; }
     }
 
     public class DialogBoxShowingEventArgs : EventArgs
@@ -284,14 +268,7 @@ namespace Autodesk.Revit.UI.Events
 
         public string DialogId { get; }
 
-        /// <summary>The stand-in's own: the result given by OverrideResult, if any.</summary>
-        public int? OverriddenResult { get; private set; }
-
-        public bool OverrideResult(int resultCode)
-        {
-            OverriddenResult = resultCode;
-            return true;
-        }
+        public bool OverrideResult(int resultCode) => true;
     }
 
     public class TaskDialogShowingEventArgs : DialogBoxShowingEventArgs

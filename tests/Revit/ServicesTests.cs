@@ -53,9 +53,9 @@ namespace Tests.Revit
             service.IsOn = true;
 
             var family = new Document("Family") { IsFamilyDocument = true };
-            host.UiApplication.Raise(new ViewActivatedEventArgs(family, null));
+            host.UiApplication.Raise(new ViewActivatedEventArgs(family));
             var inFamily = tabs.Select(t => t.IsVisible).ToArray();
-            host.UiApplication.Raise(new ViewActivatedEventArgs(host.Document, null));
+            host.UiApplication.Raise(new ViewActivatedEventArgs(host.Document));
             var inProject = tabs.Select(t => t.IsVisible).ToArray();
             service.IsOn = false;
             service.HideTabs(host.Document);

@@ -1,4 +1,3 @@
 using System.Runtime.CompilerServices;
 
-// The tests reach the library's internal services
 [assembly: InternalsVisibleTo("Tests")]

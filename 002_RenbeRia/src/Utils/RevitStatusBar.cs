@@ -22,15 +22,7 @@ namespace RenbeRia.Utils
             var mainWindow = ComponentManager.ApplicationWindow;
             if (mainWindow == IntPtr.Zero)
                 return new RevitStatusBar(IntPtr.Zero);
-            try
-            {
-                return new RevitStatusBar(FindWindowEx(mainWindow, IntPtr.Zero, "msctls_statusbar32", null));
-            }
-            catch (Exception)
-            {
-                // no window system to ask
-                return new RevitStatusBar(IntPtr.Zero);
-            }
+            return new RevitStatusBar(FindWindowEx(mainWindow, IntPtr.Zero, "msctls_statusbar32", null));
         }
 
         /// <summary>
