@@ -123,10 +123,9 @@ namespace Tests.Revit
             var port = StandIn.FreePort();
             using var server = new LicenseStandIn(port);
             server.Start();
-            var settings = new[] { "IsLocalLicenseServerEnable", "LocalLicenseServerIpAddress", "LocalLicenseServerPort" };
-            StandIn.SetSetting(settings[0], "True");
-            StandIn.SetSetting(settings[1], "127.0.0.1");
-            StandIn.SetSetting(settings[2], port.ToString());
+            Variables.IsLocalLicenseServerEnable = true;
+            Variables.LocalLicenseServerIpAddress = "127.0.0.1";
+            Variables.LocalLicenseServerPort = port;
             UserConfigFile.SetValue("Revit", "MoveBackupFiles", "False", false); // the autosave tests' folder is gone
             var app = new App();
             var application = new UIControlledApplication(new Autodesk.Revit.ApplicationServices.Application());
@@ -140,8 +139,9 @@ namespace Tests.Revit
             finally
             {
                 app.OnShutdown(application);
-                foreach (var name in settings)
-                    StandIn.SetSetting(name, null);
+                Variables.IsLocalLicenseServerEnable = false;
+                Variables.LocalLicenseServerIpAddress = string.Empty;
+                Variables.LocalLicenseServerPort = null;
             }
         }
     }
