@@ -65,8 +65,9 @@ public partial class App
             if (HasSameProcess())
                 Environment.Exit(0);
 
-            // Moves data out of the "ModPlus" folder under AppData into "ModPlus Data". Any
-            // failure is swallowed, so startup goes on with whatever was moved.
+            // Moves data out of the old program folder under AppData into the data folder the
+            // program reads (UpdaterSettings.AppDataDirectory). Any failure is swallowed, so
+            // startup goes on with whatever was moved.
             RenameAppDataDirectory();
 
             // Перенос реестра
@@ -265,13 +266,13 @@ public partial class App
     /// </summary>
     public static void ExtractCleaner()
     {
-        // Only the first running mpCleaner is looked at. Close frees this Process object only; it
-        // does not end mpCleaner.
+        // Only the first running mpCleaner is looked at; it is written and started again once it
+        // has exited.
         var cleaner = Process.GetProcessesByName("mpCleaner");
         if (cleaner.Any())
         {
+            cleaner[0].EnableRaisingEvents = true;
             cleaner[0].Exited += App_Exited;
-            cleaner[0].Close();
         }
         else
             DoExtractCleaner();
@@ -547,7 +548,7 @@ public partial class App
     }
 
     /// <summary>
-    /// Переименовывает папку ModPlus в AppData в папку ModPlus Data
+    /// Переносит данные из старой папки в AppData в папку данных программы (UpdaterSettings.AppDataDirectory)
     /// </summary>
     private void RenameAppDataDirectory()
     {
@@ -555,7 +556,7 @@ public partial class App
         {
             var appDataDirName = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             var targetDir = Path.Combine(appDataDirName, "ModPlus");
-            var sourceDir = Path.Combine(appDataDirName, "ModPlus Data");
+            var sourceDir = UpdaterSettings.AppDataDirectory;
             if (!Directory.Exists(targetDir))
                 return;
 
