@@ -93,7 +93,8 @@ namespace rensaRen.TimeCheckers
                     if(news == null || !news.Any())
                         return CheckResult.NoNewsItems;
 
-                    var newsItem = news.FirstOrDefault(i => !listOfShowedIds.Contains(i.Id));
+                    var newsItem = news.FirstOrDefault(i => !listOfShowedIds.Contains(i.Id) &&
+                        (showAll || i.Scope == NewsItemScope.Important || userItemNotificationStateIds.Contains((int)i.Scope)));
                     var dispatcher = System.Windows.Application.Current.Dispatcher;
                     
                     if (newsItem == null || dispatcher == null)
@@ -101,23 +102,20 @@ namespace rensaRen.TimeCheckers
 
                     var strId = Convert.ToString((int)newsItem.Id);
 
-                    if (showAll || newsItem.Scope == NewsItemScope.Important || userItemNotificationStateIds.Contains((int)newsItem.Scope))
+                    // UI должен выполняться в главном потоке, тогда все ок
+                    await dispatcher.BeginInvoke(new Action(() =>
                     {
-                        // UI должен выполняться в главном потоке, тогда все ок
-                        await dispatcher.BeginInvoke(new Action(() =>
-                        {
-                            _newsOnSite = new NewsOnSite(
-                                Language.RusWebLanguages.Contains(Language.CurrentLanguageName)
-                                    ? newsItem.NameRu
-                                    : newsItem.NameEn,
-                                strId, 
-                                newsItem.Url);
+                        _newsOnSite = new NewsOnSite(
+                            Language.RusWebLanguages.Contains(Language.CurrentLanguageName)
+                                ? newsItem.NameRu
+                                : newsItem.NameEn,
+                            strId, 
+                            newsItem.Url);
 
-                            UpdaterHelpers.ShowCustomBalloon(
-                                _newsOnSite,
-                                PopupAnimation.None);
-                        }));
-                    }
+                        UpdaterHelpers.ShowCustomBalloon(
+                            _newsOnSite,
+                            PopupAnimation.None);
+                    }));
 
                     return news.Count > 1 ? CheckResult.WasSeveralNewsItems : CheckResult.WasOneNewsItem;
                 }
