@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Newtonsoft.Json;
 using rensaRen;
 using rensaRen.Utils;
@@ -91,18 +89,5 @@ namespace Tests.Tray
 
         private static string LanguageFile(string name, string version, string text) =>
             $"<ModPlus Name=\"{name}\" Version=\"{version}\"><AutoUpdater><h32>{text}</h32></AutoUpdater></ModPlus>";
-
-        private static bool WaitFor(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (watch.Elapsed < TimeSpan.FromSeconds(30))
-            {
-                if (condition())
-                    return true;
-                Thread.Sleep(100);
-            }
-
-            return false;
-        }
     }
 }

@@ -92,6 +92,22 @@ namespace Tests.Tray
 
         protected static string FileVersion(string path) => System.Diagnostics.FileVersionInfo.GetVersionInfo(path).FileVersion;
 
+        /// <summary>
+        /// Waits up to 30 s for the condition
+        /// </summary>
+        protected static bool WaitFor(Func<bool> condition)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                if (condition())
+                    return true;
+                System.Threading.Thread.Sleep(100);
+            }
+
+            return false;
+        }
+
         public void Dispose()
         {
             _restore.ForEach(r => r());

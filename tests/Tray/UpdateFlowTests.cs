@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Threading;
 using System.Threading.Tasks;
 using rensaRen;
 using rensaRen.Updaters;
@@ -145,6 +148,48 @@ namespace Tests.Tray
             Assert.False(File.Exists(Path.Combine(parent, "evil.dll")));
             Assert.False(File.Exists(Path.Combine(parent, "evil2.dll")));
             Assert.Empty(Directory.GetFiles(CurDir, "*.dll", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public async Task SelfUpdateEndsWithTheNewProgramInPlaceAndStartedAgain()
+        {
+            var version = typeof(UpdaterHelpers).Assembly.GetName().Version;
+            var remote = new Version(version.Major, version.Minor + 1, 0, 0);
+            var started = Path.Combine(StandIn.Data, "build", "started.txt");
+            var program = Path.Combine(StandIn.Data, "build", "rensaRen.exe");
+            WriteProgram(program, started);
+            WriteBytes($"{StorageHost}/AutoUpdater/AutoUpdater_{remote}.mpif", Zip(("rensaRen.exe", program)));
+            var components = new List<ComponentDto> { new ComponentDto { ComponentType = ComponentType.AutoUpdater, Version = remote } };
+            var item = (UpdaterUpdateItem)new ModuleChecker(components).CheckForUpdates().Single();
+            UpdaterHelpers.CancellationTokenSource = new CancellationTokenSource();
+
+            // the helper that ModuleInstaller writes out and starts ends with the new program started again
+            using (var storage = StorageApiClient.CreateClient())
+                await new ModuleInstaller().Install(storage, item);
+
+            Assert.True(WaitFor(() => File.Exists(started)));
+            Assert.Equal(File.ReadAllBytes(program), File.ReadAllBytes(Path.Combine(CurDir, "rensaRen.exe")));
+            Assert.True(File.Exists(Path.Combine(CurDir, "updMsg.txt")));
+        }
+
+        /// <summary>
+        /// A program that, started, writes the given file
+        /// </summary>
+        private static void WriteProgram(string path, string writes)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            var name = new AssemblyName(Path.GetFileNameWithoutExtension(path) + "_" + Guid.NewGuid().ToString("N"));
+            var assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(name, AssemblyBuilderAccess.Save, Path.GetDirectoryName(path));
+            var type = assembly.DefineDynamicModule(Path.GetFileName(path), Path.GetFileName(path)).DefineType("Program", TypeAttributes.Public);
+            var main = type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), Type.EmptyTypes);
+            var il = main.GetILGenerator();
+            il.Emit(OpCodes.Ldstr, writes);
+            il.Emit(OpCodes.Ldstr, string.Empty);
+            il.Emit(OpCodes.Call, typeof(File).GetMethod(nameof(File.WriteAllText), new[] { typeof(string), typeof(string) }));
+            il.Emit(OpCodes.Ret);
+            type.CreateType();
+            assembly.SetEntryPoint(main, PEFileKinds.ConsoleApplication);
+            assembly.Save(Path.GetFileName(path));
         }
 
         private static PluginDto Plugin(string name, string version) => new PluginDto
