@@ -37,8 +37,6 @@ namespace Autodesk.Revit.DB
     /// <summary>An element of a document. <see cref="Document.Add{T}"/> gives it its id.</summary>
     public class Element
     {
-        private readonly ElementId _typeId = ElementId.InvalidElementId;
-
         public ElementId Id { get; internal set; } = ElementId.InvalidElementId;
 
         public Document Document { get; internal set; }
@@ -61,7 +59,7 @@ namespace Autodesk.Revit.DB
         /// <summary>The stand-in's own: geometry returned by get_Geometry.</summary>
         public List<GeometryObject> Geometry { get; } = new List<GeometryObject>();
 
-        public ElementId GetTypeId() => _typeId;
+        public ElementId GetTypeId() => ElementId.InvalidElementId;
 
         public Parameter LookupParameter(string name) => Parameters.FirstOrDefault(p => p.Definition?.Name == name);
 
