@@ -1,6 +1,6 @@
 // Stand-in for the host's API (Autodesk.Revit.DB): ids, elements and parameters, written from this project's
 // callers so its logic runs on elements a test builds. It is not the host's API. Setters the host does not have
-// (Category, GroupId, ...) and DependsOnId are the stand-in's own, for building test elements.
+// (Category, GroupId, ...), DependsOnId and TypeId are the stand-in's own, for building test elements.
 namespace Autodesk.Revit.DB
 {
     using System;
@@ -59,7 +59,10 @@ namespace Autodesk.Revit.DB
         /// <summary>The stand-in's own: geometry returned by get_Geometry.</summary>
         public List<GeometryObject> Geometry { get; } = new List<GeometryObject>();
 
-        public ElementId GetTypeId() => ElementId.InvalidElementId;
+        /// <summary>The stand-in's own: the id of the element's type, returned by GetTypeId.</summary>
+        public ElementId TypeId { get; set; } = ElementId.InvalidElementId;
+
+        public ElementId GetTypeId() => TypeId;
 
         public Parameter LookupParameter(string name) => Parameters.FirstOrDefault(p => p.Definition?.Name == name);
 

@@ -89,6 +89,25 @@ namespace Tests.Revit
             Assert.Equal(wall.Id, Call<ElementId>("GetHostId", parent));
         }
 
+        [Fact]
+        public void ReloadLinksReloadsTheTypesOfTheSelectedModelAndCadLinks()
+        {
+            var host = new Host();
+            var modelLinkType = host.Add(new RevitLinkType { Loaded = false });
+            var cadLinkType = host.Add(new CADLinkType { Loaded = false });
+            var modelLink = host.Add(new RevitLinkInstance { TypeId = modelLinkType.Id });
+            var cadLink = host.Add(new ImportInstance { IsLinked = true, TypeId = cadLinkType.Id });
+            host.UiApplication.ActiveUIDocument.Selection.SetElementIds(new List<ElementId> { modelLink.Id, cadLink.Id });
+            RenbeRia.ModPlus.RevitEvent = new AutoSaverEvent();
+            var reload = typeof(BuiltInCommandsService).GetNestedType("ReloadLinkCommandHandler", BindingFlags.NonPublic);
+
+            ((System.Windows.Input.ICommand)System.Activator.CreateInstance(reload)).Execute(null);
+            host.UiApplication.Raise(new IdlingEventArgs());
+
+            Assert.True(modelLinkType.Loaded);
+            Assert.True(cadLinkType.Loaded);
+        }
+
         /// <summary>
         /// The rules the service sets for a selection (read from its private rule set)
         /// </summary>
