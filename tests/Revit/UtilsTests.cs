@@ -136,6 +136,28 @@ namespace Tests.Revit
         }
 
         [Fact]
+        public void RebarBarTypeListsFollowTheChosenTypeAndAreKeptByACopy()
+        {
+            var host = new Host();
+            host.Add(new RebarBarType { Name = "A16", BarDiameter = 16.0.MmToFt() });
+            var wrapper = new RebarBarTypeWrapper();
+            wrapper.SetCreationNominalDiameters(new[] { 10.0, 12.0 });
+            wrapper.SetRebarBarTypeNames(new[] { "A16" });
+            wrapper.RebarBarTypeName = "A16";
+            var shown = new System.Collections.Generic.List<double>();
+            wrapper.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(wrapper.NominalDiameters))
+                    shown = wrapper.NominalDiameters;
+            };
+
+            wrapper.RebarBarTypeName = wrapper.RebarBarTypeNames[0];
+            Assert.Equal(new[] { 10.0, 12.0 }, shown);
+            wrapper.SetFrom(wrapper.Clone());
+            Assert.Equal(new[] { "A16" }, wrapper.RebarBarTypeNames.Skip(1));
+        }
+
+        [Fact]
         public void ConditionsAndCategoriesReadBackTheirXml()
         {
             var group = new EqualityParameterValue { IsGroup = true };

@@ -83,6 +83,7 @@ public class RebarBarTypeWrapper : ObservableObject, ICloneable<RebarBarTypeWrap
                 NominalDiameterMm = diameter;
 
             OnPropertyChanged(nameof(IsEnabledDiameterSelection));
+            OnPropertyChanged(nameof(NominalDiameters));
             OnPropertyChanged();
             // The cached Revit type is dropped so GetRebarBarType resolves it again for the new
             // name.
@@ -323,10 +324,10 @@ public class RebarBarTypeWrapper : ObservableObject, ICloneable<RebarBarTypeWrap
     /// <param name="names">Enumerable всех имеющихся типов</param>
     public void SetRebarBarTypeNames(IEnumerable<string> names)
     {
-        // Create stays first. Diameters are refilled before the current name is checked, so
-        // NominalDiameters is ready when it is announced.
-        RebarBarTypeNames.Clear();
-        RebarBarTypeNames.Add(_create);
+        // A new list with create first: bound views take it up, and a clone sharing the old one keeps
+        // its names. Diameters are refilled before the current name is checked, so NominalDiameters
+        // is ready when it is announced.
+        RebarBarTypeNames = new List<string> { _create };
         RebarBarTypeNames.AddRange(names);
         OnPropertyChanged(nameof(RebarBarTypeNames));
         FillDiametersByTypes();
