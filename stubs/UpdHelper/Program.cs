@@ -17,11 +17,19 @@ namespace UpdHelper
         public static void Main()
         {
             var folder = AppDomain.CurrentDomain.BaseDirectory;
-            var sessionId = Process.GetCurrentProcess().SessionId;
-            foreach (var process in Process.GetProcessesByName("rensaRen").Where(p => p.SessionId == sessionId))
+            try
             {
-                process.Kill();
-                process.WaitForExit();
+                // a process that ends while the processes are listed throws here; the update is installed all the same
+                var sessionId = Process.GetCurrentProcess().SessionId;
+                foreach (var process in Process.GetProcessesByName("rensaRen").Where(p => p.SessionId == sessionId))
+                {
+                    process.Kill();
+                    process.WaitForExit();
+                }
+            }
+            catch (Exception exception)
+            {
+                Console.Error.WriteLine(exception);
             }
 
             try
