@@ -27,10 +27,13 @@ namespace Tests.Tray
         [Fact]
         public void LanguagesAreDownloadedWhenNewerAndRead()
         {
-            StandIn.Write(Languages + "Langs.xml", "<Languages><lang Name=\"en-US\" Version=\"2.0.0.0\" /><lang Name=\"ru-RU\" Version=\"1.0.0.0\" /></Languages>");
+            // a version that does not parse, on the server (de-DE) and in a local file (aa-AA), leaves the rest to run
+            StandIn.Write(Languages + "Langs.xml", "<Languages><lang Name=\"de-DE\" Version=\"new\" /><lang Name=\"en-US\" Version=\"2.0.0.0\" /><lang Name=\"ru-RU\" Version=\"1.0.0.0\" /></Languages>");
             StandIn.Write(Languages + "en-US.xml", LanguageFile("en-US", "2.0.0.0", "Update error"));
             StandIn.Write(Languages + "ru-RU.xml", LanguageFile("ru-RU", "1.0.0.0", "Ошибка обновления"));
             Directory.CreateDirectory(Path.Combine(CurDir, "Languages"));
+            File.WriteAllText(Path.Combine(CurDir, "Languages", "aa-AA.xml"), LanguageFile("aa-AA", "x", "Broken"));
+            File.WriteAllText(Path.Combine(CurDir, "Languages", "de-DE.xml"), LanguageFile("de-DE", "1.0.0.0", "Alt"));
             File.WriteAllText(Path.Combine(CurDir, "Languages", "en-US.xml"), LanguageFile("en-US", "1.0.0.0", "Old text"));
             RegistryUtils.SetValue("CurrentLanguage", "en-US");
 

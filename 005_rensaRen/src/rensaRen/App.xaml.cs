@@ -256,7 +256,7 @@ public partial class App
         UpdaterSettings.SaveSettings();
 
         // Рудаление иконки из системного трея
-        IconViewModel.Dispose();
+        IconViewModel?.Dispose();
 
         base.OnExit(e);
     }

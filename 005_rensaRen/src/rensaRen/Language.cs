@@ -76,8 +76,8 @@ namespace rensaRen
         /// <returns>True - successfully, otherwise - false</returns>
         public static bool DownloadLanguages(out bool hasAnyLocalFiles)
         {
-            // Set to true only for a local file that parses and carries both Name and Version
-            // attributes, or after at least one successful download.
+            // Set to true only for a local file that parses and carries a Name and a parsable
+            // Version attribute, or after at least one successful download.
             hasAnyLocalFiles = false;
             try
             {
@@ -102,11 +102,11 @@ namespace rensaRen
 
                     var name = localLoc.Attribute("Name");
                     var ver = localLoc.Attribute("Version");
-                    if (name != null && ver != null)
+                    // A file whose Version attribute is not a version is skipped like a malformed
+                    // file, so the other files and the remote step still run.
+                    if (name != null && ver != null && Version.TryParse(ver.Value, out var localVersion))
                     {
-                        // A malformed Version attribute makes Version.Parse throw. The outer catch
-                        // then returns false for the whole method, including the remote step.
-                        localTemp.Add(new LocalLang { Name = name.Value, File = localFile, Version = Version.Parse(ver.Value) });
+                        localTemp.Add(new LocalLang { Name = name.Value, File = localFile, Version = localVersion });
                         hasAnyLocalFiles = true;
                     }
                 }
@@ -136,7 +136,9 @@ namespace rensaRen
                             var temp = localTemp.FirstOrDefault(x => x.Name.Equals(nameAttr.Value));
                             if (temp != null)
                             {
-                                if (Version.Parse(verAttr.Value) > temp.Version)
+                                // A remote version that does not parse updates nothing, and the
+                                // loop goes on with the other languages.
+                                if (Version.TryParse(verAttr.Value, out var remoteVersion) && remoteVersion > temp.Version)
                                 {
                                     if (DownLoadLanguageFile(temp.Name, tempDirectory))
                                         anyUpdate = true;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -20,6 +21,10 @@ namespace rensaRen
         private readonly string _fileFullName;
         private readonly string _mainNodeName;
         private XElement _xDoc;
+
+        // A serializer made with a root attribute builds a new assembly each time, so one is kept
+        // per type.
+        private static readonly ConcurrentDictionary<Type, XmlSerializer> RootSerializers = new ConcurrentDictionary<Type, XmlSerializer>();
 
         /// <inheritdoc />
         public UpdateItemsSaveService()
@@ -86,7 +91,7 @@ namespace rensaRen
                         IsNullable = !type.IsValueType
                     };
 
-                    var serializer = new XmlSerializer(type, xRoot);
+                    var serializer = RootSerializers.GetOrAdd(type, t => new XmlSerializer(t, xRoot));
                     using (var reader = typeElement.CreateReader())
                         return (T)serializer.Deserialize(reader);
                 }

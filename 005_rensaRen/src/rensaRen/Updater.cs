@@ -219,7 +219,9 @@ namespace rensaRen
                                     // check was started by a click.
                                     if (updateItemsData.HasUpdatesToInstall() && byClick)
                                     {
-                                        // show progress on download
+                                        // show progress on download; the window of a failed
+                                        // earlier pass is closed first
+                                        progressWindow?.Close();
                                         progressWindow = new ProgressWindow();
                                         progressWindow.Show();
                                         // Invoking an empty action at Render priority makes the
@@ -298,8 +300,8 @@ namespace rensaRen
                                     
                                     log.Add("Update extensions");
 
-                                    // UpdateCui returns false on every path, so the message is
-                                    // never asked to open the configurator for the menu update.
+                                    // UpdateCui returns true when the standard menus were
+                                    // refilled, so the message asks to open the configurator.
                                     var needToOpenConfigForUpdateCui = UpdateCui(pluginInstallItems, progressWindow);
                                     log.Add("Update CUI");
 
@@ -643,7 +645,7 @@ namespace rensaRen
                     UpdaterHelpers.FillStandardCui("Revit", _errors);
                 }
 
-                return false;
+                return true;
             }
 
             return false;

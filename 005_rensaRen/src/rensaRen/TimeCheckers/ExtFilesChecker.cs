@@ -30,12 +30,21 @@ namespace rensaRen.TimeCheckers
                             if (Application.Current.Dispatcher != null)
                                 await Application.Current.Dispatcher.BeginInvoke(new Action(async () =>
                                 {
-                                    using (var storageClient = StorageApiClient.CreateClient())
-                                    using (var apiClient = await UpdateApiClient.CreateClientAsync())
+                                    // The action runs on the dispatcher after this loop's catch has
+                                    // been left, so its failures are handled here.
+                                    try
                                     {
-                                        var extFilesUpdater = new ExtFilesUpdate();
+                                        using (var storageClient = StorageApiClient.CreateClient())
+                                        using (var apiClient = await UpdateApiClient.CreateClientAsync())
+                                        {
+                                            var extFilesUpdater = new ExtFilesUpdate();
 
-                                        await extFilesUpdater.UpdateExtGeneralFiles(apiClient, storageClient, null);
+                                            await extFilesUpdater.UpdateExtGeneralFiles(apiClient, storageClient, null);
+                                        }
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        UpdaterHelpers.ProcessException(e);
                                     }
                                 }));
                         }

@@ -231,11 +231,11 @@ namespace rensaRen.Utils
             // The first top-level dll in the function folder stands for the whole function.
             if (!string.IsNullOrEmpty(directoryPath) && System.IO.Directory.Exists(directoryPath))
                 filePath = System.IO.Directory.GetFiles(directoryPath, "*.dll", System.IO.SearchOption.TopDirectoryOnly).FirstOrDefault();
-            // Version.Parse throws when the file has no parsable FileVersion, and the exception
-            // leaves the constructor.
+            // A file with no parsable FileVersion counts as not installed.
             return !string.IsNullOrEmpty(filePath) &&
                    System.IO.File.Exists(filePath) &&
-                   Version.Parse(System.Diagnostics.FileVersionInfo.GetVersionInfo(filePath).FileVersion) >= itemVersion;
+                   Version.TryParse(System.Diagnostics.FileVersionInfo.GetVersionInfo(filePath).FileVersion, out var fileVersion) &&
+                   fileVersion >= itemVersion;
         }
     }
 
