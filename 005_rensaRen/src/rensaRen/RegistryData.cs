@@ -32,14 +32,14 @@ namespace rensaRen
             {
                 foreach (var name in regKey.GetSubKeyNames())
                 {
-                    var plKey = regKey.OpenSubKey(name);
+                    using var plKey = regKey.OpenSubKey(name);
                     if (plKey == null) continue;
                     var plKeyVersionKeys = plKey.GetSubKeyNames();
                     if (plKeyVersionKeys.Any())
                     {
                         foreach (var pluginVersionKey in plKeyVersionKeys)
                         {
-                            var vk = plKey.OpenSubKey(pluginVersionKey);
+                            using var vk = plKey.OpenSubKey(pluginVersionKey);
                             if (vk == null) continue;
                             var pluginKey = name + "$" + pluginVersionKey;
                             // Matching is case-sensitive List.Contains. A file that differs only
@@ -115,7 +115,9 @@ namespace rensaRen
                     {
                         foreach (var versionSubKeysName in versionSubKeysNames)
                         {
-                            var onOffString = key.OpenSubKey(versionSubKeysName)?.GetValue("OnOff") as string;
+                            string onOffString;
+                            using (var versionKey = key.OpenSubKey(versionSubKeysName))
+                                onOffString = versionKey?.GetValue("OnOff") as string;
                             if (!string.IsNullOrEmpty(onOffString) &&
                                 HasPluginFile(name + "_" + versionSubKeysName + ".dll") &&
                                 (!bool.TryParse(onOffString, out var b) || b))
@@ -205,7 +207,7 @@ namespace rensaRen
                                                             if (!string.IsNullOrEmpty(sfName))
                                                             {
                                                                 subFunctionOrder += sfName + "$";
-                                                                functionKey?.CreateSubKey(sfName);
+                                                                functionKey?.CreateSubKey(sfName)?.Dispose();
                                                             }
                                                         }
 
@@ -242,7 +244,7 @@ namespace rensaRen
                                                             stkpOrder += name + "$";
                                                             // Functions inside a stacked panel store only a key.
                                                             // Their WH and sub-functions are not written.
-                                                            stkpKey?.CreateSubKey(name);
+                                                            stkpKey?.CreateSubKey(name)?.Dispose();
                                                         }
                                                     }
 
@@ -263,13 +265,13 @@ namespace rensaRen
         }
 
         /// <summary>
-        /// The suffix match means "a.dll" also matches "xa.dll". The Functions folder is scanned
-        /// recursively on every call.
+        /// The file name must match whole, so "a.dll" does not match "xa.dll". The Functions folder
+        /// is scanned recursively on every call.
         /// </summary>
         private static bool HasPluginFile(string fileName)
         {
             var files =
-                Directory.GetFiles(Path.Combine(UpdaterSettings.CurDir, "Functions"), "*" + fileName,
+                Directory.GetFiles(Path.Combine(UpdaterSettings.CurDir, "Functions"), fileName,
                     SearchOption.AllDirectories);
             return files.Any();
         }

@@ -67,7 +67,7 @@ public class ExtFilesUpdate
             if (needToUpdate)
             {
                 string mpifFileName = Path.Combine(UpdaterSettings.GetRandomInstallationDirectory(), ExtGeneralFilesMpif);
-                var stream = await storageClient.DownloadExtGeneralFilesMpif();
+                using var stream = await storageClient.DownloadExtGeneralFilesMpif();
                 // An empty or null download writes nothing, so the File.Exists check below skips
                 // installation.
                 if (stream is not null && stream.Length > 0)
@@ -77,8 +77,6 @@ public class ExtFilesUpdate
                         stream.Position = 0;
                         await stream.CopyToAsync(fileStream);
                     }
-
-                    stream.Dispose();
                 }
 
                 if (File.Exists(mpifFileName))

@@ -38,7 +38,7 @@ namespace rensaRen.Updaters
                     {
                         // Download failures are logged here and not rethrown, so the later
                         // existence check simply finds no file and stops.
-                        var stream = await storageClient.DownloadAutoUpdaterMpif(updaterUpdateItem.InstallationFileName);
+                        using var stream = await storageClient.DownloadAutoUpdaterMpif(updaterUpdateItem.InstallationFileName);
                         if (stream is null || stream.Length == 0)
                         {
                             // error
@@ -54,8 +54,6 @@ namespace rensaRen.Updaters
                                 stream.Position = 0;
                                 await stream.CopyToAsync(fileStream);
                             }
-
-                            stream.Dispose();
                         }
                     }
                     catch (Exception exception)
@@ -87,8 +85,10 @@ namespace rensaRen.Updaters
                     }
                 }
             }
-            catch
+            catch (Exception exception)
             {
+                UpdaterHelpers.ProcessException(exception);
+
                 // Any failure removes the whole Temp folder, including partial or previously
                 // downloaded packages.
                 if (Directory.Exists(Path.Combine(UpdaterSettings.CurDir, "Temp")))

@@ -62,10 +62,10 @@ namespace rensaRen.Updaters
 
                             foreach (var localPluginFile in pluginsResult)
                             {
-                                // Matching is by substring of the path, so one remote plugin may
-                                // match several files; each newer match adds the same item again.
-                                if (localPluginFile.ToLower().Contains(pluginToCheck.Name.ToLower()) &&
-                                    localPluginFile.ToLower().Contains(supportedExternalVersion))
+                                // The file is the plugin's own "Name_ExternalVersion.dll"; the first
+                                // newer one adds the item, once.
+                                if (Path.GetFileName(localPluginFile).Equals(
+                                        $"{pluginToCheck.Name}_{supportedExternalVersion}.dll", StringComparison.OrdinalIgnoreCase))
                                 {
                                     var localPluginVersionInfo = FileVersionInfo.GetVersionInfo(localPluginFile);
 
@@ -88,6 +88,8 @@ namespace rensaRen.Updaters
                                         {
                                             _updateMessage.HasImportantUpdates = true;
                                         }
+
+                                        break;
                                     }
                                     else if (NeedUpdateByFileCheck(localPluginFile, Version.Parse(pluginToCheck.Version), out localVersion))
                                     {
@@ -99,6 +101,8 @@ namespace rensaRen.Updaters
                                         {
                                             _updateMessage.HasImportantUpdates = true;
                                         }
+
+                                        break;
                                     }
                                 }
                             }
@@ -121,9 +125,11 @@ namespace rensaRen.Updaters
 
                         foreach (var localPluginFile in pluginsResult)
                         {
-                            // Only the name is matched here, so files for any product version can
-                            // trigger the update.
-                            if (localPluginFile.ToLower().Contains(pluginToCheck.Name.ToLower()))
+                            // The plugin's own file, "Name.dll" or "Name_ExternalVersion.dll" of any
+                            // product version, can trigger the update.
+                            var localPluginName = Path.GetFileNameWithoutExtension(localPluginFile);
+                            if (localPluginName.Equals(pluginToCheck.Name, StringComparison.OrdinalIgnoreCase) ||
+                                localPluginName.StartsWith(pluginToCheck.Name + "_", StringComparison.OrdinalIgnoreCase))
                             {
                                 var pluginLocalVersionInfo = FileVersionInfo.GetVersionInfo(localPluginFile);
                                 if (!string.IsNullOrEmpty(pluginLocalVersionInfo.ProductName) &&
@@ -139,6 +145,8 @@ namespace rensaRen.Updaters
                                     {
                                         _updateMessage.HasImportantUpdates = true;
                                     }
+
+                                    break;
                                 }
                                 else if (NeedUpdateByFileCheck(localPluginFile, Version.Parse(pluginToCheck.Version),out localVersion))
                                 {
@@ -150,6 +158,8 @@ namespace rensaRen.Updaters
                                     {
                                         _updateMessage.HasImportantUpdates = true;
                                     }
+
+                                    break;
                                 }
                             }
                         }

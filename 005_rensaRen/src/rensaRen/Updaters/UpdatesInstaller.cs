@@ -89,19 +89,21 @@ namespace rensaRen.Updaters
                                 updatePluginItem.Version);
                     }
 
-                    if (stream != null && stream.Length > 0L)
+                    using (stream)
                     {
-                        stream.Seek(0L, SeekOrigin.Begin);
-                        using (var fileStream = new FileStream(
-                            filePath,
-                            FileMode.Create))
+                        if (stream != null && stream.Length > 0L)
                         {
-                            stream.Position = 0;
-                            await stream.CopyToAsync(fileStream);
-                        }
+                            stream.Seek(0L, SeekOrigin.Begin);
+                            using (var fileStream = new FileStream(
+                                filePath,
+                                FileMode.Create))
+                            {
+                                stream.Position = 0;
+                                await stream.CopyToAsync(fileStream);
+                            }
 
-                        stream.Dispose();
-                        updateItem.UpdatesFolder = installationDirectory;
+                            updateItem.UpdatesFolder = installationDirectory;
+                        }
                     }
                 }
                 catch (Exception exception)

@@ -98,7 +98,7 @@ namespace rensaRen.Utils
                 #region string
 
                 if (typeof(T) == typeof(string))
-                    return (T)regKey.GetValue(name, string.Empty);
+                    return (T)(object)regKey.GetValue(name, string.Empty).ToString();
 
                 #endregion
 
