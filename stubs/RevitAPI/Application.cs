@@ -53,6 +53,9 @@ namespace Autodesk.Revit.ApplicationServices
     /// <summary>The running application and its open documents.</summary>
     public class Application : ControlledApplication
     {
+        /// <summary>The stand-in's own: true while the host runs the add-in's handlers in its API context.</summary>
+        public static bool InApiContext { get; set; }
+
         public DocumentSet Documents { get; } = new DocumentSet();
 
         /// <summary>The stand-in's own: opens a document (as the user would) and raises DocumentOpened.</summary>

@@ -96,6 +96,16 @@ namespace Autodesk.Revit.DB
 
     public class FillPatternElement : Element
     {
+        /// <summary>The stand-in's own: the pattern the element holds.</summary>
+        public FillPattern Pattern { get; set; } = new FillPattern();
+
+        public FillPattern GetFillPattern() => Pattern;
+    }
+
+    public class FillPattern
+    {
+        /// <summary>Settable in the stand-in (the host derives it from the pattern's lines).</summary>
+        public bool IsSolidFill { get; set; }
     }
 
     public class GraphicsStyle : Element
@@ -244,7 +254,13 @@ namespace Autodesk.Revit.DB
     {
         public bool Loaded { get; set; } = true;
 
-        public void Reload() => Loaded = true;
+        /// <summary>As in the host, only in its API context.</summary>
+        public void Reload()
+        {
+            if (!ApplicationServices.Application.InApiContext)
+                throw new System.InvalidOperationException("Reload is called outside the API context.");
+            Loaded = true;
+        }
     }
 
     public class RevitLinkType : LinkedFileType

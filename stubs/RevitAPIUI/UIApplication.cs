@@ -80,9 +80,18 @@ namespace Autodesk.Revit.UI
             switch (args)
             {
                 case IdlingEventArgs a:
-                    foreach (var externalEvent in ExternalEvent.TakePending())
-                        externalEvent.Handler.Execute(this);
-                    _shared.Idling?.Invoke(this, a);
+                    Application.InApiContext = true;
+                    try
+                    {
+                        foreach (var externalEvent in ExternalEvent.TakePending())
+                            externalEvent.Handler.Execute(this);
+                        _shared.Idling?.Invoke(this, a);
+                    }
+                    finally
+                    {
+                        Application.InApiContext = false;
+                    }
+
                     break;
                 case ViewActivatedEventArgs a:
                     _shared.ViewActivated?.Invoke(this, a);

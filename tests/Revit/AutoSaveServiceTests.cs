@@ -43,6 +43,16 @@ namespace Tests.Revit
 
             Assert.Single(host.Document.SaveLog);
             Assert.True(File.Exists(Path.Combine(_folder, "Model.os$")));
+
+            // a failed save waits a minute before the next try
+            host.Document.PathName = string.Empty;
+            host.Application.Raise(new DocumentChangedEventArgs(host.Document));
+            Thread.Sleep(2500);
+            host.UiApplication.Raise(new IdlingEventArgs());
+            host.UiApplication.Raise(new IdlingEventArgs());
+            var info = Documents()[host.Document.GetHashCode()];
+            Assert.False(info.NeedSave);
+            Assert.True(info.Modified && info.JobTime > DateTime.Now.AddSeconds(50));
         }
 
         [Fact]
@@ -52,9 +62,7 @@ namespace Tests.Revit
             var created = host.Application.Create(new Document("Project2"));
             host.UiApplication.ActiveUIDocument = new UIDocument(created);
             host.Application.Raise(new DocumentChangedEventArgs(created));
-            var documents = (ConcurrentDictionary<int, DocInfo>)typeof(AutoSaveService)
-                .GetField("_documents", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_service);
-            var info = documents[created.GetHashCode()];
+            var info = Documents()[created.GetHashCode()];
             Assert.True(info.JobTime > DateTime.Now.AddMinutes(14));
             info.JobTime = DateTime.Now;
 
@@ -123,6 +131,9 @@ namespace Tests.Revit
             _service = new AutoSaveService(new UIControlledApplication(application));
             return new Host(model, application);
         }
+
+        private ConcurrentDictionary<int, DocInfo> Documents() => (ConcurrentDictionary<int, DocInfo>)typeof(AutoSaveService)
+            .GetField("_documents", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_service);
 
         private void WriteBackups(int from, int to)
         {

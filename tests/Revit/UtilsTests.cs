@@ -67,7 +67,8 @@ namespace Tests.Revit
         {
             var host = new Host();
             var view = host.Add(new View());
-            var pattern = host.Add(new FillPatternElement());
+            host.Add(new FillPatternElement()); // a hatch, collected first
+            var pattern = host.Add(new FillPatternElement { Pattern = { IsSolidFill = true } });
             var wall = host.Add(new Wall(), BuiltInCategory.OST_Walls);
             var red = new Color(255, 0, 0);
 
@@ -155,6 +156,9 @@ namespace Tests.Revit
             Assert.Equal(new[] { 10.0, 12.0 }, shown);
             wrapper.SetFrom(wrapper.Clone());
             Assert.Equal(new[] { "A16" }, wrapper.RebarBarTypeNames.Skip(1));
+            var copy = wrapper.Clone();
+            copy.TrySet("unknown", 12);
+            Assert.Equal(12.0, copy.NominalDiameterMm);
         }
 
         [Fact]
@@ -172,6 +176,7 @@ namespace Tests.Revit
             Assert.Equal(group.UniqName, read.UniqName);
             Assert.Equal(new[] { "100", "200" }, read.SubConditions[0].Values);
             Assert.Equal("OST_Doors", category.GetAsXElement().Element("SourceBuiltInCategory").Value);
+            Assert.Null(new CategoryParameterNamesItem().Clone().InstanceParameters);
         }
 
         /// <summary>

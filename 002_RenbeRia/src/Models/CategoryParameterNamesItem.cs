@@ -63,13 +63,13 @@ public class CategoryParameterNamesItem : ICloneable<CategoryParameterNamesItem>
     {
         Category = category;
         // Both lists are stored sorted by Name, so the result does not depend on the order the
-        // caller passes. A null list makes OrderBy throw.
+        // caller passes. A null list stays null.
         var comparer = new OrdinalStringComparer();
-        InstanceParameters = instanceParameters
+        InstanceParameters = instanceParameters?
             .OrderBy(s => s.Name, comparer)
             .ToList();
 
-        TypeParameters = typeParameters
+        TypeParameters = typeParameters?
             .OrderBy(s => s.Name, comparer)
             .ToList();
     }
@@ -101,7 +101,7 @@ public class CategoryParameterNamesItem : ICloneable<CategoryParameterNamesItem>
     {
         // The copy goes through the constructor, so it holds fresh DisplayParameter copies and its
         // lists are sorted again.
-        var category = Category.Clone();
+        var category = Category?.Clone();
         return new CategoryParameterNamesItem(
             category,
             InstanceParameters?.Select(p => p.Clone()).ToList(),

@@ -118,14 +118,16 @@ namespace RenbeRia.Models
         }
 
         /// <summary>
-        /// The clone copies selection and category. IsVisible is not copied and starts as true.
+        /// The clone copies selection and category, with the text an unknown category was read from.
+        /// IsVisible is not copied and starts as true.
         /// </summary>
         public RevitBuiltInCategory Clone()
         {
             var result = new RevitBuiltInCategory(SourceBuiltInCategory)
             {
                 _isSelected = _isSelected,
-                SourceBuiltInCategory = SourceBuiltInCategory
+                SourceBuiltInCategory = SourceBuiltInCategory,
+                _loadedBuiltInCategory = _loadedBuiltInCategory
             };
 
             return result;

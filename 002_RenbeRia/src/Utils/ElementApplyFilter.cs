@@ -804,10 +804,11 @@ namespace RenbeRia.Utils
       foreach (EqualityParameterValue equalityParameterValue in (IEnumerable<EqualityParameterValue>) equalityParameterValues)
       {
         // A group inside Any mode is still evaluated with All semantics over its sub-conditions.
-        // If the group fails, the code falls through and looks up the group's own Name as a
-        // parameter.
+        // If the group fails, the next condition is tried.
         if (equalityParameterValue.IsGroup && ElementApplyFilter.IsValidElementByAllEqualityParameters(element, equalityParameterValue.SubConditions, tolerance))
           return true;
+        if (equalityParameterValue.IsGroup)
+          continue;
         bool flag = false;
         ElementApplyFilter.ParameterWrapper parameter = ElementApplyFilter.GetParameter(element, equalityParameterValue.Name);
         if (parameter != null && ElementApplyFilter.CanCheckInInstance(element, parameter))
@@ -1049,14 +1050,13 @@ namespace RenbeRia.Utils
           case ParameterEqualityType.Contains:
             // A value with a leading '*' matches on the suffix and one with a trailing '*' matches
             // on the prefix, and the result of the first such value is returned at once. The
-            // remaining text is used as a regex pattern as it is. A lone "*" is treated as a
-            // literal substring.
+            // remaining text is matched literally. A lone "*" is treated as a literal substring.
             if (str.Length > 1 && str.Contains("*"))
             {
               if (str.StartsWith("*"))
-                return Regex.IsMatch(value, str.Substring(1) + "$");
+                return Regex.IsMatch(value, Regex.Escape(str.Substring(1)) + "$");
               if (str.EndsWith("*"))
-                return Regex.IsMatch(value, "^" + str.Substring(0, str.Length - 1));
+                return Regex.IsMatch(value, "^" + Regex.Escape(str.Substring(0, str.Length - 1)));
             }
             if (value.Contains(str))
               return true;
@@ -1065,9 +1065,9 @@ namespace RenbeRia.Utils
             if (str.Length > 1 && str.Contains("*"))
             {
               if (str.StartsWith("*"))
-                return !Regex.IsMatch(value, str.Substring(1) + "$");
+                return !Regex.IsMatch(value, Regex.Escape(str.Substring(1)) + "$");
               if (str.EndsWith("*"))
-                return !Regex.IsMatch(value, "^" + str.Substring(0, str.Length - 1));
+                return !Regex.IsMatch(value, "^" + Regex.Escape(str.Substring(0, str.Length - 1)));
             }
             if (!value.Contains(str))
               return true;

@@ -160,9 +160,9 @@ namespace RenbeRia.Utils
             int id = doc.GetHashCode();
             if (!_patternForColorize.TryGetValue(id, out var solidPattern))
             {
-                // Takes whichever fill pattern element the collector yields first; a document
-                // without any yields a null id, and that null is cached as well.
-                solidPattern = new FilteredElementCollector(doc).OfClass(typeof(FillPatternElement)).OfType<FillPatternElement>().FirstOrDefault()?.Id;
+                // Takes the first solid fill pattern element; a document without one yields a null
+                // id, and that null is cached as well.
+                solidPattern = new FilteredElementCollector(doc).OfClass(typeof(FillPatternElement)).OfType<FillPatternElement>().FirstOrDefault(p => p.GetFillPattern().IsSolidFill)?.Id;
                 _patternForColorize.Add(id, solidPattern);
             }
 

@@ -152,6 +152,8 @@ public class RebarBarTypeWrapper : ObservableObject, ICloneable<RebarBarTypeWrap
             _rebarBarTypeName = _rebarBarTypeName,
             CreationDeformationType = CreationDeformationType,
             RebarBarTypeNames = RebarBarTypeNames,
+            _creationNominalDiameters = _creationNominalDiameters,
+            _nominalDiametersByRebarBarTypes = _nominalDiametersByRebarBarTypes,
         };
 
     /// <summary>

@@ -525,6 +525,7 @@ namespace RenbeRia.Services.Internal
                                         // If the save fails, the document stays modified and is
                                         // retried about one minute later by the thread loop.
                                         docInfo.Modified = true;
+                                        docInfo.NeedSave = false;
                                         docInfo.JobTime = DateTime.Now.AddMinutes(1);
                                         AddLogWarning(
                                             string.Format(
@@ -772,7 +773,7 @@ namespace RenbeRia.Services.Internal
                 // collected now, while the document is still open, so that their "_backup" folders
                 // can be moved after the close.
                 _closingDocumentHash = doc.GetHashCode();
-                if (MoveBackupFiles && _documents.TryGetValue(_closingDocumentHash, out var docInfo))
+                if (MoveBackupFolders && _documents.TryGetValue(_closingDocumentHash, out var docInfo))
                 {
                     // Link instances are grouped by type, so each linked file is read once through
                     // its first instance. Unloaded links and links whose document cannot be

@@ -1078,11 +1078,13 @@ namespace RenbeRia.Services.Internal
                         }
 
                         // Reload
-                        if (imageTypes.Any() || cadLinkTypes.Any())
+                        if (imageTypes.Any() || cadLinkTypes.Any() || revitLinkTypes.Any())
                         {
                             // Image and CAD types reload inside one transaction run through
                             // RevitEvent, so all of them succeed or the transaction does not
-                            // commit.
+                            // commit. The click is outside the API context, so Revit link types
+                            // reload in the same run, after the transaction, since they reload
+                            // with no transaction.
                             ModPlus.RevitEvent.Run(() =>
                             {
                                 using var t = new Transaction(uiDoc.Document, Language.GetItem("RevitDlls", "h127"));
@@ -1098,14 +1100,10 @@ namespace RenbeRia.Services.Internal
                                 }
 
                                 t.Commit();
-                            });
-                        }
 
-                        // Revit link types reload directly, with no transaction.
-                        if (revitLinkTypes.Any())
-                        {
-                            foreach (var revitLinkType in revitLinkTypes)
-                                revitLinkType.Reload();
+                                foreach (var revitLinkType in revitLinkTypes)
+                                    revitLinkType.Reload();
+                            });
                         }
                     }
                 });
