@@ -127,6 +127,14 @@ internal class TabContextMenuService : BaseTabService
                             continue;
                         }
 
+                        // The items act on the active document and its view, so the selected tab of
+                        // another document (in another pane) gets no menu.
+                        if (!UiApplication.ActiveUIDocument.Document.Equals(document))
+                        {
+                            tabItem.ContextMenu = null;
+                            continue;
+                        }
+
                         // The view is captured once per rebuild. Later clicks act on this view
                         // even if another view was activated before the timer fired again.
                         var activeGraphicalView = UiApplication.ActiveUIDocument.ActiveGraphicalView;
@@ -276,8 +284,9 @@ internal class TabContextMenuService : BaseTabService
                             };
                             // Enablement is checked each time the menu opens, since the file can
                             // be saved, moved or deleted after the menu is built. An unsaved
-                            // document has no file on disk, so the item stays disabled.
-                            tabItem.ContextMenuOpening += (s, a) =>
+                            // document has no file on disk, so the item stays disabled. The
+                            // handlers belong to this menu, so a rebuild drops them with it.
+                            contextMenu.Opened += (s, a) =>
                                 miWorkWithFile.IsEnabled = File.Exists(document.PathName);
 
                             miWorkWithFile.Click += (s, a) => SafeExecute.Execute(() =>
@@ -289,7 +298,7 @@ internal class TabContextMenuService : BaseTabService
                             {
                                 Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm7"),
                             };
-                            tabItem.ContextMenuOpening += (s, a) =>
+                            contextMenu.Opened += (s, a) =>
                                 miCopyFilePath.IsEnabled = File.Exists(document.PathName);
 
                             miCopyFilePath.Click += (s, a) => SafeExecute.Execute(() =>
@@ -375,7 +384,7 @@ internal class TabContextMenuService : BaseTabService
                             };
 
                             // With a single open view there is nothing else to close.
-                            tabItem.ContextMenuOpening += (s, a) =>
+                            contextMenu.Opened += (s, a) =>
                                 miCloseAllExceptThis.IsEnabled = UiApplication.ActiveUIDocument.GetOpenUIViews().Count > 1;
 
                             miCloseAllExceptThis.Click += (s, a) => SafeExecute.Execute(() =>
@@ -407,7 +416,7 @@ internal class TabContextMenuService : BaseTabService
                             // the template's visual tree may not exist while the menu is being
                             // built. The ??= keeps the first button found.
                             Button? closeButton = null;
-                            tabItem.ContextMenuOpening += (s, a) =>
+                            contextMenu.Opened += (s, a) =>
                             {
                                 closeButton ??= tabItem.GetVisualDescendents<Button>()
                                     .FirstOrDefault(c => c.Name == "mDocumentCloseButton");
@@ -473,7 +482,7 @@ internal class TabContextMenuService : BaseTabService
 
                             // The count includes linked documents, so the item can be enabled even
                             // when there is no other top-level document to act on.
-                            tabItem.ContextMenuOpening += (s, a) =>
+                            contextMenu.Opened += (s, a) =>
                                 miSaveOther.IsEnabled = UiApplication.Application.Documents.Size > 1;
 
                             miSaveOther.Click += (s, a) => SafeExecute.Execute(() =>
@@ -505,9 +514,9 @@ internal class TabContextMenuService : BaseTabService
                             miCloseAllDontSave.Click += (s, a) => SafeExecute.Execute(() =>
                             {
                                 var activeDocument = UiApplication.ActiveUIDocument.Document;
-                                // Unlike the save handlers, this enumerates the live collection
-                                // while closing documents.
-                                var documents = UiApplication.Application.Documents.OfType<Document>();
+                                // The collection is copied before the loop because closing
+                                // documents changes the application's document set.
+                                var documents = UiApplication.Application.Documents.OfType<Document>().ToList();
                                 foreach (var d in documents)
                                 {
                                     if (d.Equals(activeDocument) || d.IsLinked)
@@ -533,13 +542,13 @@ internal class TabContextMenuService : BaseTabService
                                 Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm15")
                             };
 
-                            tabItem.ContextMenuOpening += (s, a) =>
+                            contextMenu.Opened += (s, a) =>
                                 miSaveOtherDontSave.IsEnabled = UiApplication.Application.Documents.Size > 1;
 
                             miSaveOtherDontSave.Click += (s, a) => SafeExecute.Execute(() =>
                             {
                                 var activeDocument = UiApplication.ActiveUIDocument.Document;
-                                var documents = UiApplication.Application.Documents.OfType<Document>();
+                                var documents = UiApplication.Application.Documents.OfType<Document>().ToList();
                                 foreach (var d in documents)
                                 {
                                     if (d.Equals(activeDocument) || d.IsLinked)
