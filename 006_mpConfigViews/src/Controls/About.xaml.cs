@@ -23,13 +23,16 @@ namespace mpConfig.Views.Controls
                 .Where(File.Exists)
                 .Select(f => $"{Path.GetFileName(f)} {FileVersionInfo.GetVersionInfo(f).FileVersion}");
             ThemeManager.ChangeTheme(Resources, ThemeManager.GetTheme(Variables.ConfiguratorStyle));
-            // The theme subscription is added on every Loaded event and never removed, so each
-            // reload adds another handler.
+            // The theme subscription is made on Loaded; one made on an earlier load is dropped
+            // first, so a reload adds no second handler.
             Loaded += (_, _) =>
             {
-                ThemeManager.IsThemeChanged += (_, themeArgs) => ThemeManager.ChangeTheme(Resources, themeArgs.Theme);
+                ThemeManager.IsThemeChanged -= OnThemeChanged;
+                ThemeManager.IsThemeChanged += OnThemeChanged;
             };
         }
+
+        private void OnThemeChanged(object sender, ThemeChangedEventArgs e) => ThemeManager.ChangeTheme(Resources, e.Theme);
 
         private void WebSite_OnClick(object sender, RoutedEventArgs e)
         {

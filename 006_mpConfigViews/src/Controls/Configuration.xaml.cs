@@ -16,12 +16,16 @@ namespace mpConfig.Views.Controls
         {
             InitializeComponent();
             ThemeManager.ChangeTheme(Resources, ThemeManager.GetTheme(Variables.ConfiguratorStyle));
-            // The theme subscription is added on every Loaded event and never removed.
+            // The theme subscription is made on Loaded; one made on an earlier load is dropped
+            // first, so a reload adds no second handler.
             Loaded += (_, _) =>
             {
-                ThemeManager.IsThemeChanged += (_, themeArgs) => ThemeManager.ChangeTheme(Resources, themeArgs.Theme);
+                ThemeManager.IsThemeChanged -= OnThemeChanged;
+                ThemeManager.IsThemeChanged += OnThemeChanged;
             };
         }
+
+        private void OnThemeChanged(object sender, ThemeChangedEventArgs e) => ThemeManager.ChangeTheme(Resources, e.Theme);
 
         /// <summary>
         /// The inner list boxes would otherwise consume the wheel; the event is marked handled and
