@@ -430,6 +430,10 @@ namespace LanleTroAPI.Windows.Controls
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            // Attached again below: a handler of an earlier load is dropped, so a reload neither
+            // doubles it nor runs it for the selection set here.
+            CbLicenseServerType.SelectionChanged -= CbLicenseServerType_OnSelectionChanged;
+
             // Local takes precedence when both stored flags are true. Index 0 is the fallback.
             if (IsLocalLicenseServerEnable)
                 CbLicenseServerType.SelectedIndex = 1;
