@@ -60,7 +60,7 @@ namespace RenbeRia.Utils
             }
 
             // Если длинна ссылки пуста - то не пересоздавать размер
-            return referenceArray.Size < dimension.References.Size;
+            return !referenceArray.IsEmpty && referenceArray.Size < dimension.References.Size;
 
         }
         
