@@ -109,8 +109,7 @@ namespace LanleTroAPI.Web
 
             await HttpClientUtils.HandleErrorAsync(response);
 
-            var content = await response.Content.ReadAsStringAsync();
-            return content;
+            return await response.Content.ReadAsStringAsync();
         }
 
         /// <summary>
