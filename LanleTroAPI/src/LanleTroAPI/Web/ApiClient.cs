@@ -324,10 +324,10 @@ namespace LanleTroAPI.Web
             // The server expects the date as day.month.year text, for example 2.3.2024 is sent as
             // "02.03.2024". The invariant culture keeps the separators fixed whatever the user's
             // locale.
-            var sd = date.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
+            var sinceDateText = date.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
             var query = new
             {
-                sinceDate = sd
+                sinceDate = sinceDateText
             };
             var queryString = HttpClientUtils.ToQueryString(query);
             var response = await HttpClient.GetAsync(LanleTroPlatformRoute + "/news" + queryString);
