@@ -194,13 +194,13 @@ internal class TabContextMenuService : BaseTabService
                         // open sheet
                         try
                         {
-                            var miRender = new MenuItem
+                            var miOpenSheet = new MenuItem
                             {
                                 Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm4"),
                                 ToolTip = LanleTroAPI.Language.GetItem(Revitdlls, "tcm5")
                             };
-                            ToolTipService.SetInitialShowDelay(miRender, 200);
-                            ToolTipService.SetShowOnDisabled(miRender, true);
+                            ToolTipService.SetInitialShowDelay(miOpenSheet, 200);
+                            ToolTipService.SetShowOnDisabled(miOpenSheet, true);
                             List<Sheet> sheets;
                             // Schedules are placed on sheets through ScheduleSheetInstance, not
                             // Viewport, so they need a separate lookup of the owning sheet.
@@ -233,7 +233,7 @@ internal class TabContextMenuService : BaseTabService
                             // that do not appear until the next rebuild.
                             if (sheets.Any())
                             {
-                                miRender.Click += (s, a) => SafeExecute.Execute(() =>
+                                miOpenSheet.Click += (s, a) => SafeExecute.Execute(() =>
                                 {
                                     var ids = new List<ElementId>();
 
@@ -262,10 +262,10 @@ internal class TabContextMenuService : BaseTabService
                             {
                                 // ShowOnDisabled lets the tooltip explain why the disabled item is
                                 // unavailable.
-                                miRender.IsEnabled = false;
+                                miOpenSheet.IsEnabled = false;
                             }
 
-                            contextMenu.Items.Add(miRender);
+                            contextMenu.Items.Add(miOpenSheet);
                         }
                         catch
                         {
@@ -537,15 +537,15 @@ internal class TabContextMenuService : BaseTabService
                         // close other, not save
                         try
                         {
-                            var miSaveOtherDontSave = new MenuItem
+                            var miCloseOtherDontSave = new MenuItem
                             {
                                 Header = LanleTroAPI.Language.GetItem(Revitdlls, "tcm15")
                             };
 
                             contextMenu.Opened += (s, a) =>
-                                miSaveOtherDontSave.IsEnabled = UiApplication.Application.Documents.Size > 1;
+                                miCloseOtherDontSave.IsEnabled = UiApplication.Application.Documents.Size > 1;
 
-                            miSaveOtherDontSave.Click += (s, a) => SafeExecute.Execute(() =>
+                            miCloseOtherDontSave.Click += (s, a) => SafeExecute.Execute(() =>
                             {
                                 var activeDocument = UiApplication.ActiveUIDocument.Document;
                                 var documents = UiApplication.Application.Documents.OfType<Document>().ToList();
@@ -557,7 +557,7 @@ internal class TabContextMenuService : BaseTabService
                                 }
                             });
 
-                            contextMenu.Items.Add(miSaveOtherDontSave);
+                            contextMenu.Items.Add(miCloseOtherDontSave);
                         }
                         catch
                         {
