@@ -593,12 +593,10 @@ internal class TabContextMenuService : BaseTabService
         var documentPanes = GetDocumentPanes(documentPaneGroupControl);
         foreach (var pane in documentPanes)
         {
-            ((System.Windows.Data.CollectionView)pane.Items).SortDescriptions.Clear();
-            // The cast assumes the pane's Items is a CollectionView. Any other view type throws,
-            // and this method has no catch of its own.
+            pane.Items.SortDescriptions.Clear();
             if (_sort)
-                ((System.Windows.Data.CollectionView)pane.Items).SortDescriptions.Add(new SortDescription("ToolTip", ListSortDirection.Ascending));
-            ((System.Windows.Data.CollectionView)pane.Items).Refresh();
+                pane.Items.SortDescriptions.Add(new SortDescription("ToolTip", ListSortDirection.Ascending));
+            pane.Items.Refresh();
         }
 
         // обновляем окраску вкладок
