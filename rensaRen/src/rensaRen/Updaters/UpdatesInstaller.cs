@@ -177,7 +177,7 @@ namespace rensaRen.Updaters
                                 {
                                     _updateMessage.AddMessageAboutInstalledPluginUpdate(pluginUpdateItem);
 
-                                    if (!File.Exists(GetPluginFileFile(pluginUpdateItem)))
+                                    if (!File.Exists(GetPluginFile(pluginUpdateItem)))
                                     {
                                         continue;
                                     }
@@ -267,7 +267,7 @@ namespace rensaRen.Updaters
             return Path.GetFullPath(path).StartsWith(baseFull, StringComparison.OrdinalIgnoreCase);
         }
 
-        private static string GetPluginFileFile(IPluginData plugin)
+        private static string GetPluginFile(IPluginData plugin)
         {
             return GetPluginFile(plugin.Name, plugin.AvailProductExternalVersion, plugin.ProductFor);
         }
