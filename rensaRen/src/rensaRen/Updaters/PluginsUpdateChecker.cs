@@ -37,7 +37,7 @@ namespace rensaRen.Updaters
                 // Creates the folder so the file search below does not throw on a first run.
                 Directory.CreateDirectory(functionsDir);
 
-                var pluginsResult = Directory.GetFiles(functionsDir, "*.dll", SearchOption.AllDirectories);
+                var localPluginFiles = Directory.GetFiles(functionsDir, "*.dll", SearchOption.AllDirectories);
 
                 foreach (var remotePlugin in _remotePlugins.Where(f => f.IsPublished))
                 {
@@ -60,7 +60,7 @@ namespace rensaRen.Updaters
                             pluginToCheck.InstallationFileName =
                                 $"{pluginToCheck.Name}_{supportedExternalVersion}_{pluginToCheck.Version}.mpif";
 
-                            foreach (var localPluginFile in pluginsResult)
+                            foreach (var localPluginFile in localPluginFiles)
                             {
                                 // The file is the plugin's own "Name_ExternalVersion.dll"; the first
                                 // newer one adds the item, once.
@@ -123,7 +123,7 @@ namespace rensaRen.Updaters
                         // Without an external version the package name is Name_Version.mpif.
                         pluginToCheck.InstallationFileName = $"{pluginToCheck.Name}_{pluginToCheck.Version}.mpif";
 
-                        foreach (var localPluginFile in pluginsResult)
+                        foreach (var localPluginFile in localPluginFiles)
                         {
                             // The plugin's own file, "Name.dll" or "Name_ExternalVersion.dll" of any
                             // product version, can trigger the update.

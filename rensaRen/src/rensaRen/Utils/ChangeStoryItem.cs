@@ -134,10 +134,10 @@ namespace rensaRen.Utils
             var result = string.Empty;
             string prod = string.Empty;
 
-            var productAttr = item.Attribute("Product");
-            if (productAttr != null)
+            var attribute = item.Attribute("Product");
+            if (attribute != null)
             {
-                prod = productAttr.Value;
+                prod = attribute.Value;
                 result += $"{prod}: ";
             }
 
@@ -147,22 +147,22 @@ namespace rensaRen.Utils
             // Items without a Product attribute are listed under "Core".
             ComponentDisplayName = string.IsNullOrEmpty(prod) ? $"Core: {name}" : $"{prod}: {name}";
 
-            productAttr = item.Attribute("Version");
-            if (productAttr != null)
+            attribute = item.Attribute("Version");
+            if (attribute != null)
             {
-                result += $"{productAttr.Value} ";
+                result += $"{attribute.Value} ";
             }
 
-            productAttr = item.Attribute("Date");
-            if (productAttr != null)
+            attribute = item.Attribute("Date");
+            if (attribute != null)
             {
-                result += $"({productAttr.Value})";
+                result += $"({attribute.Value})";
             }
 
-            productAttr = item.Attribute("Link");
-            if (productAttr != null)
+            attribute = item.Attribute("Link");
+            if (attribute != null)
             {
-                _url = "https://product-site.example" + productAttr.Value;
+                _url = "https://product-site.example" + attribute.Value;
             }
 
             return result;
@@ -194,8 +194,8 @@ namespace rensaRen.Utils
                 filePath = System.IO.Path.Combine(UpdaterSettings.DwgBaseDirectory, "mpDwgBase.xml");
                 if (System.IO.File.Exists(filePath))
                 {
-                    var v = System.Xml.Linq.XDocument.Load(filePath);
-                    if (Version.TryParse(v.Root?.Attribute("version")?.Value ?? string.Empty, out var curVersion))
+                    var dwgBase = System.Xml.Linq.XDocument.Load(filePath);
+                    if (Version.TryParse(dwgBase.Root?.Attribute("version")?.Value ?? string.Empty, out var curVersion))
                     {
                         return curVersion >= itemVersion;
                     }

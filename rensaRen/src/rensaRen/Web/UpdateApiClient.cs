@@ -33,13 +33,13 @@ namespace rensaRen.Web
         {
             // The service address is read from a remote text file so it can be changed without a
             // client update. An empty result falls back to ReserveUrl.
-            var snapshotUrl = await TryGetBaseAddress(UrlFile);
+            var baseAddress = await TryGetBaseAddress(UrlFile);
 
             // The downloaded text is used as is. Surrounding whitespace or a line break would end
             // up inside the base address.
-            return string.IsNullOrEmpty(snapshotUrl)
+            return string.IsNullOrEmpty(baseAddress)
                 ? new UpdateApiClient(ReserveUrl)
-                : new UpdateApiClient(snapshotUrl);
+                : new UpdateApiClient(baseAddress);
         }
 
         /// <summary>
