@@ -11,7 +11,7 @@ namespace rensaRen.Web
     {
         private const string StorageBaseUrl = @"https://storage.cadtools.example/";
         /// <summary>
-        /// Never assigned in the shown code, so the early-return checks depend only on its default
+        /// Nothing assigns it, so the early-return checks depend only on its default
         /// value.
         /// </summary>
         private bool _disable;
