@@ -284,7 +284,7 @@ namespace RenbeRia.Services.Internal
 
         private static Autodesk.Windows.RibbonButton AddButton_OpenView()
         {
-            var b = new Autodesk.Windows.RibbonButton
+            return new Autodesk.Windows.RibbonButton
             {
                 Id = "MODPLUS_VIEWPORT_OPENVIEW",
                 Orientation = Orientation.Vertical,
@@ -302,13 +302,11 @@ namespace RenbeRia.Services.Internal
                 Image = GetSmallIcon("mprOpenView"),
                 LargeImage = GetLargeIcon("mprOpenView")
             };
-
-            return b;
         }
 
         private static Autodesk.Windows.RibbonButton AddButton_SelectElementsInGorup()
         {
-            var b = new Autodesk.Windows.RibbonButton
+            return new Autodesk.Windows.RibbonButton
             {
                 Id = "MODPLUS_SELECT_ELEMENTS_IN_GROUP",
                 Orientation = Orientation.Vertical,
@@ -326,13 +324,11 @@ namespace RenbeRia.Services.Internal
                 Image = GetSmallIcon("mprSelectElementsInGroup"),
                 LargeImage = GetLargeIcon("mprSelectElementsInGroup")
             };
-
-            return b;
         }
 
         private static Autodesk.Windows.RibbonButton AddButton_SelectElementsInAssembly()
         {
-            var b = new Autodesk.Windows.RibbonButton
+            return new Autodesk.Windows.RibbonButton
             {
                 Id = "MODPLUS_SELECT_ELEMENTS_IN_ASSEMBLY",
                 Orientation = Orientation.Vertical,
@@ -350,13 +346,11 @@ namespace RenbeRia.Services.Internal
                 Image = GetSmallIcon("mprSelectElementsInAssembly"),
                 LargeImage = GetLargeIcon("mprSelectElementsInAssembly")
             };
-
-            return b;
         }
 
         private static Autodesk.Windows.RibbonButton AddButton_SelectParentGorups()
         {
-            var b = new Autodesk.Windows.RibbonButton
+            return new Autodesk.Windows.RibbonButton
             {
                 Id = "MODPLUS_SELECT_PARENT_GROUPS",
                 Orientation = Orientation.Vertical,
@@ -374,13 +368,11 @@ namespace RenbeRia.Services.Internal
                 Image = GetSmallIcon("mprSelectElementsInGroup"),
                 LargeImage = GetLargeIcon("mprSelectElementsInGroup")
             };
-
-            return b;
         }
 
         private static Autodesk.Windows.RibbonButton AddButton_SelectParentAssemblies()
         {
-            var b = new Autodesk.Windows.RibbonButton
+            return new Autodesk.Windows.RibbonButton
             {
                 Id = "MODPLUS_SELECT_PARENT_ASSEMBLIES",
                 Orientation = Orientation.Vertical,
@@ -398,13 +390,11 @@ namespace RenbeRia.Services.Internal
                 Image = GetSmallIcon("mprSelectElementsInAssembly"),
                 LargeImage = GetLargeIcon("mprSelectElementsInAssembly")
             };
-
-            return b;
         }
 
         private static Autodesk.Windows.RibbonButton AddButton_SelectElementsInBeamSystem()
         {
-            var b = new Autodesk.Windows.RibbonButton
+            return new Autodesk.Windows.RibbonButton
             {
                 Id = "MODPLUS_SELECT_ELEMENTS_IN_BEAM_SYSTEM",
                 Orientation = Orientation.Vertical,
@@ -422,13 +412,11 @@ namespace RenbeRia.Services.Internal
                 Image = GetSmallIcon("mprSelectElementsInBeamSystem"),
                 LargeImage = GetLargeIcon("mprSelectElementsInBeamSystem")
             };
-
-            return b;
         }
 
         private static Autodesk.Windows.RibbonButton AddButton_SelectFamilyComponents()
         {
-            var b = new Autodesk.Windows.RibbonButton
+            return new Autodesk.Windows.RibbonButton
             {
                 Id = "MODPLUS_SELECT_FAMILY_COMPONENTS",
                 Orientation = Orientation.Vertical,
@@ -446,13 +434,11 @@ namespace RenbeRia.Services.Internal
                 Image = GetSmallIcon("mprSelectFamilyComponents"),
                 LargeImage = GetLargeIcon("mprSelectFamilyComponents")
             };
-
-            return b;
         }
 
         private static Autodesk.Windows.RibbonButton AddButton_SelectParentFamily()
         {
-            var b = new Autodesk.Windows.RibbonButton
+            return new Autodesk.Windows.RibbonButton
             {
                 Id = "MODPLUS_SELECT_PARENT_FAMILY",
                 Orientation = Orientation.Vertical,
@@ -470,13 +456,11 @@ namespace RenbeRia.Services.Internal
                 Image = GetSmallIcon("mprSelectFamilyComponents"),
                 LargeImage = GetLargeIcon("mprSelectFamilyComponents")
             };
-
-            return b;
         }
 
         private static Autodesk.Windows.RibbonButton AddButton_WorkPlaneByHostPlane()
         {
-            var b = new Autodesk.Windows.RibbonButton
+            return new Autodesk.Windows.RibbonButton
             {
                 Id = "MODPLUS_WORK_PLANE_BY_HOST_PLANE",
                 Orientation = Orientation.Vertical,
@@ -494,13 +478,11 @@ namespace RenbeRia.Services.Internal
                 Image = GetSmallIcon("mprWorkPlaneByHostPlane"),
                 LargeImage = GetLargeIcon("mprWorkPlaneByHostPlane")
             };
-
-            return b;
         }
 
         private static Autodesk.Windows.RibbonButton AddButton_SelectRebarsInSystem()
         {
-            var b = new Autodesk.Windows.RibbonButton
+            return new Autodesk.Windows.RibbonButton
             {
                 Id = "MODPLUS_SELECT_REBARS_IN_SYSTEM",
                 Orientation = Orientation.Vertical,
@@ -518,13 +500,11 @@ namespace RenbeRia.Services.Internal
                 Image = GetSmallIcon("mprSelectRebarsInSystem"),
                 LargeImage = GetLargeIcon("mprSelectRebarsInSystem")
             };
-
-            return b;
         }
 
         private static Autodesk.Windows.RibbonButton AddButton_SelectRebarsInHost()
         {
-            var b = new Autodesk.Windows.RibbonButton
+            return new Autodesk.Windows.RibbonButton
             {
                 Id = "MODPLUS_SELECT_REBARS_IN_HOST",
                 Orientation = Orientation.Vertical,
@@ -542,13 +522,11 @@ namespace RenbeRia.Services.Internal
                 Image = GetSmallIcon("mprSelectRebarsInSystem"),
                 LargeImage = GetLargeIcon("mprSelectRebarsInSystem")
             };
-
-            return b;
         }
 
         private static Autodesk.Windows.RibbonButton AddButton_SelectHost()
         {
-            var b = new Autodesk.Windows.RibbonButton
+            return new Autodesk.Windows.RibbonButton
             {
                 Id = "MODPLUS_SELECT_HOST",
                 Orientation = Orientation.Vertical,
@@ -566,13 +544,11 @@ namespace RenbeRia.Services.Internal
                 Image = GetSmallIcon("mprSelectHost"),
                 LargeImage = GetLargeIcon("mprSelectHost")
             };
-
-            return b;
         }
 
         private static Autodesk.Windows.RibbonButton AddButton_SelectDimensionReferencedElements()
         {
-            var b = new Autodesk.Windows.RibbonButton
+            return new Autodesk.Windows.RibbonButton
             {
                 Id = "MODPLUS_SELECT_DIMENSION_REFERENCED_ELEMENTS",
                 Orientation = Orientation.Vertical,
@@ -590,13 +566,11 @@ namespace RenbeRia.Services.Internal
                 Image = GetSmallIcon("mprSelectDimensionReferencedElements"),
                 LargeImage = GetLargeIcon("mprSelectDimensionReferencedElements")
             };
-
-            return b;
         }
 
         private static Autodesk.Windows.RibbonButton AddButton_ReloadLink()
         {
-            var b = new Autodesk.Windows.RibbonButton
+            return new Autodesk.Windows.RibbonButton
             {
                 Id = "MODPLUS_RELOAD_LINK",
                 Orientation = Orientation.Vertical,
@@ -614,8 +588,6 @@ namespace RenbeRia.Services.Internal
                 Image = GetSmallIcon("mprReloadLink"),
                 LargeImage = GetLargeIcon("mprReloadLink")
             };
-
-            return b;
         }
 
         /// <summary>
