@@ -911,11 +911,11 @@ namespace RenbeRia.Services.Internal
                         var ids = new List<ElementId>();
                         foreach (var element in uiDoc.Selection.GetElementIds().Select(uiDoc.Document.GetElement))
                         {
-                            if (element is AreaReinforcement e1)
-                                ids.AddRange(e1.GetRebarInSystemIds());
+                            if (element is AreaReinforcement areaReinforcement)
+                                ids.AddRange(areaReinforcement.GetRebarInSystemIds());
 
-                            if (element is PathReinforcement e2)
-                                ids.AddRange(e2.GetRebarInSystemIds());
+                            if (element is PathReinforcement pathReinforcement)
+                                ids.AddRange(pathReinforcement.GetRebarInSystemIds());
                         }
 
                         if (ids.Any())
@@ -1211,9 +1211,9 @@ namespace RenbeRia.Services.Internal
                     return wall.StackedWallOwnerId;
                 }
 
-                if (element is DividedSurface { Host: { } ds })
+                if (element is DividedSurface { Host: { } dividedSurfaceHost })
                 {
-                    return ds.Id;
+                    return dividedSurfaceHost.Id;
                 }
 
                 // InvalidElementId means no host; callers test for it and for null.
