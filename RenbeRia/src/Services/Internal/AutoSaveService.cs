@@ -236,13 +236,13 @@ namespace RenbeRia.Services.Internal
             {
                 return new RelayCommand<System.Windows.Window>(win =>
                 {
-                    var f = new FolderPicker
+                    var folderPicker = new FolderPicker
                     {
                         InputPath = Directory.Exists(BackupDirectory) ? BackupDirectory : Path.GetTempPath(),
                         Title = Language.GetItem(LangItem, "s13")
                     };
-                    if (f.ShowDialog(win, true) == true)
-                        BackupDirectory = f.ResultPath;
+                    if (folderPicker.ShowDialog(win, true) == true)
+                        BackupDirectory = folderPicker.ResultPath;
                 });
             }
         }
@@ -611,13 +611,13 @@ namespace RenbeRia.Services.Internal
                 sender is UIApplication app &&
                 _documents.TryGetValue(app.ActiveUIDocument.Document.GetHashCode(), out var docInfo))
             {
-                var tD = new TaskDialog(Language.GetItem(LangItem, "s7"))
+                var taskDialog = new TaskDialog(Language.GetItem(LangItem, "s7"))
                 {
                     TitleAutoPrefix = false,
                     MainInstruction = a.Message,
                     CommonButtons = TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No | TaskDialogCommonButtons.Cancel
                 };
-                var result = tD.Show();
+                var result = taskDialog.Show();
 
                 if (result == TaskDialogResult.Cancel)
                     e.OverrideResult((int)TaskDialogResult.Cancel);
@@ -945,8 +945,8 @@ namespace RenbeRia.Services.Internal
                 var allCurrentFiles = Directory.GetFiles(currentFolder, "*" + extension, SearchOption.TopDirectoryOnly);
                 foreach (var f in allCurrentFiles)
                 {
-                    var f1 = Path.GetFileName(f);
-                    if (Regex.IsMatch(f1, backupPattern))
+                    var name = Path.GetFileName(f);
+                    if (Regex.IsMatch(name, backupPattern))
                         currentBackups.Add(f);
                 }
 
