@@ -1049,7 +1049,7 @@ namespace RenbeRia.Services.Internal
         /// folder of the same name already there is deleted first, so only the latest folder
         /// remains. The method returns false when there is nothing to move.
         /// </summary>
-        internal static bool IsBackupDirectoryExists(string fileNameWithoutExtension, string currentDirectory, string backupDirectory)
+        internal static bool MoveBackupDirectory(string fileNameWithoutExtension, string currentDirectory, string backupDirectory)
         {
             var folderName = fileNameWithoutExtension + "_backup";
             var currentBackupFileFolder = Path.Combine(currentDirectory, folderName);
@@ -1076,7 +1076,7 @@ namespace RenbeRia.Services.Internal
                 if (currentFolder == null) return;
                 var movedCount = 0;
                 var fileName = Path.GetFileNameWithoutExtension(path);
-                if (IsBackupDirectoryExists(fileName, currentFolder, backupFolder))
+                if (MoveBackupDirectory(fileName, currentFolder, backupFolder))
                     movedCount++;
                 // Folders of linked models recorded at closing are moved too.
                 foreach (var linePath in docInfo.LineFilePathNames)
@@ -1084,7 +1084,7 @@ namespace RenbeRia.Services.Internal
                     var lineFolder = new FileInfo(linePath).DirectoryName;
                     if (string.IsNullOrEmpty(lineFolder))
                         continue;
-                    if (IsBackupDirectoryExists(Path.GetFileNameWithoutExtension(linePath), lineFolder, backupFolder))
+                    if (MoveBackupDirectory(Path.GetFileNameWithoutExtension(linePath), lineFolder, backupFolder))
                         movedCount++;
                 }
 
