@@ -16,9 +16,9 @@ internal class AndOrVisibilityConverter : IValueConverter
     {
         // The parameter must be an AndOr value, not a string. Any other parameter or value type
         // collapses the control.
-        if (value is AndOr sheetAndOr &&
+        if (value is AndOr valueAndOr &&
             parameter is AndOr desiredAndOr &&
-            sheetAndOr == desiredAndOr)
+            valueAndOr == desiredAndOr)
             return Visibility.Visible;
         return Visibility.Collapsed;
     }
