@@ -272,7 +272,7 @@ public partial class App
         if (cleaner.Any())
         {
             cleaner[0].EnableRaisingEvents = true;
-            cleaner[0].Exited += App_Exited;
+            cleaner[0].Exited += Cleaner_Exited;
         }
         else
             DoExtractCleaner();
@@ -325,7 +325,7 @@ public partial class App
         });
     }
 
-    private static void App_Exited(object sender, EventArgs e)
+    private static void Cleaner_Exited(object sender, EventArgs e)
     {
         DoExtractCleaner();
     }
@@ -555,29 +555,29 @@ public partial class App
         try
         {
             var appDataDirName = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            var targetDir = Path.Combine(appDataDirName, "ModPlus");
-            var sourceDir = UpdaterSettings.AppDataDirectory;
-            if (!Directory.Exists(targetDir))
+            var oldDir = Path.Combine(appDataDirName, "ModPlus");
+            var newDir = UpdaterSettings.AppDataDirectory;
+            if (!Directory.Exists(oldDir))
                 return;
 
             // The folder is migrated only when it holds ModPlus.ico or a UserData folder.
             // Otherwise it is left untouched.
-            if (!File.Exists(Path.Combine(targetDir, "ModPlus.ico")) &&
-                !Directory.Exists(Path.Combine(targetDir, "UserData")))
+            if (!File.Exists(Path.Combine(oldDir, "ModPlus.ico")) &&
+                !Directory.Exists(Path.Combine(oldDir, "UserData")))
                 return;
 
-            Directory.CreateDirectory(sourceDir);
+            Directory.CreateDirectory(newDir);
             // The tree is mirrored first, because File.Move does not create missing destination
             // folders.
-            CreateSubDirectories(targetDir, sourceDir);
-            foreach (var file in Directory.GetFiles(targetDir, "*", SearchOption.AllDirectories))
+            CreateSubDirectories(oldDir, newDir);
+            foreach (var file in Directory.GetFiles(oldDir, "*", SearchOption.AllDirectories))
             {
-                var fileToPath = file.Replace(targetDir, sourceDir);
+                var fileToPath = file.Replace(oldDir, newDir);
                 File.SetAttributes(file, FileAttributes.Normal);
                 File.Move(file, fileToPath);
             }
 
-            var newPathToIcon = Path.Combine(sourceDir, "ModPlus.ico");
+            var newPathToIcon = Path.Combine(newDir, "ModPlus.ico");
             if (File.Exists(newPathToIcon))
             {
                 using (var uninstallSubKey =
@@ -589,7 +589,7 @@ public partial class App
 
             // After the files are moved, only empty subfolders remain. Top-level files are already
             // moved, and the "ModPlus" folder itself is kept.
-            foreach (var dir in Directory.GetDirectories(targetDir, "*", SearchOption.TopDirectoryOnly))
+            foreach (var dir in Directory.GetDirectories(oldDir, "*", SearchOption.TopDirectoryOnly))
             {
                 try
                 {
@@ -616,9 +616,9 @@ public partial class App
                  Directory.GetDirectories(fromDirectory, "*", SearchOption.TopDirectoryOnly))
         {
             var directoryName = Path.GetFileName(subDirectoryPath);
-            var subDirectoryPath2 = Path.Combine(destDirectory, directoryName);
-            Directory.CreateDirectory(subDirectoryPath2);
-            CreateSubDirectories(subDirectoryPath, subDirectoryPath2);
+            var destSubDirectoryPath = Path.Combine(destDirectory, directoryName);
+            Directory.CreateDirectory(destSubDirectoryPath);
+            CreateSubDirectories(subDirectoryPath, destSubDirectoryPath);
         }
     }
 }
