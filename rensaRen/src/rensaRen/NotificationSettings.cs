@@ -47,12 +47,12 @@ namespace rensaRen
             var savedStateIds = UpdaterSettings.NewsItemNotificationStateIds;
             // Scope -1 ("All") comes first, then ids 1 to 8 with keys nn{id}/nnd{id}. Each one
             // starts checked if its id was saved.
-            var workIds = new[] { 1, 2, 3, 4, 5, 6, 7, 8 };
+            var scopeIds = new[] { 1, 2, 3, 4, 5, 6, 7, 8 };
             var states = new List<NewsItemNotificationState>
             {
                 new NewsItemNotificationState(-1, GetLangItem("nnAll"), GetLangItem("nndAll"), savedStateIds.Contains(-1))
             };
-            states.AddRange(workIds.Select(id =>
+            states.AddRange(scopeIds.Select(id =>
                 new NewsItemNotificationState(
                     id,
                     GetLangItem($"nn{id}"),

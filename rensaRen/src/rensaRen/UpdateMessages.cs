@@ -32,10 +32,10 @@ namespace rensaRen
             UpdaterHelpers.ShowCustomBalloon(new BalloonMessage(needToOpenConfigForUpdateCui, message, MessageByErrors(errors), true), PopupAnimation.Fade);
         }
         
-        private static string MessageByErrors(IEnumerable<KeyError> messages)
+        private static string MessageByErrors(IEnumerable<KeyError> errors)
         {
             var res = string.Empty;
-            foreach (var error in messages)
+            foreach (var error in errors)
             {
                 // Error kinds not listed here add no text, so the error list can render empty.
                 switch (error)
