@@ -295,8 +295,7 @@ namespace rensaRen
                                     // the registry.
                                     UpdaterHelpers.AddToRegistry(pluginInstallItems.Where(p => !p.Install).ToList());
 
-                                    var extFilesResult = await new ExtFilesUpdate().UpdateExtGeneralFiles(apiClient, storageClient, components);
-                                    var extGeneralFilesUpdated = extFilesResult;
+                                    var extGeneralFilesUpdated = await new ExtFilesUpdate().UpdateExtGeneralFiles(apiClient, storageClient, components);
                                     
                                     log.Add("Update extensions");
 
