@@ -68,10 +68,10 @@ public class DisplayParameter : ObservableObject, ICloneable<DisplayParameter>
         else
         {
             // INVALID is excluded, so a parameter without a real built-in id gets no key.
-            if (parameter.Definition is Autodesk.Revit.DB.InternalDefinition id &&
-                id.BuiltInParameter != Autodesk.Revit.DB.BuiltInParameter.INVALID)
+            if (parameter.Definition is Autodesk.Revit.DB.InternalDefinition internalDefinition &&
+                internalDefinition.BuiltInParameter != Autodesk.Revit.DB.BuiltInParameter.INVALID)
             {
-                Key = id.BuiltInParameter.ToString();
+                Key = internalDefinition.BuiltInParameter.ToString();
             }
             else
             {

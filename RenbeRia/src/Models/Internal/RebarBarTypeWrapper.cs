@@ -43,14 +43,14 @@ public class RebarBarTypeWrapper : ObservableObject, ICloneable<RebarBarTypeWrap
     /// Initializes a new instance of the <see cref="RebarBarTypeWrapper"/> class.
     /// </summary>
     /// <param name="rebarBarTypeName">Rebar bar type name</param>
-    /// <param name="nominalDiameterMmMm">Nominal diameter in mm</param>
-    public RebarBarTypeWrapper(string rebarBarTypeName, double nominalDiameterMmMm)
+    /// <param name="nominalDiameterMm">Nominal diameter in mm</param>
+    public RebarBarTypeWrapper(string rebarBarTypeName, double nominalDiameterMm)
         : this()
     {
         // Fields are set directly: no events are raised and the name is not checked against the
         // service cache.
         _rebarBarTypeName = rebarBarTypeName;
-        _nominalDiameterMm = nominalDiameterMmMm;
+        _nominalDiameterMm = nominalDiameterMm;
     }
 
     /// <summary>

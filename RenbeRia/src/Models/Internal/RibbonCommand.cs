@@ -101,12 +101,12 @@ public class RibbonCommand : ObservableObject
     /// <summary>
     /// Same ID
     /// </summary>
-    /// <param name="ribbonCommand">Command</param>
+    /// <param name="favoriteCommand">Command</param>
     /// <returns>True if see the same ID</returns>
-    public bool SameId(Internal.FavoriteCommand ribbonCommand)
+    public bool SameId(FavoriteCommand favoriteCommand)
     {
         // Ordinal, case-sensitive comparison of command ids.
-        return Id == ribbonCommand.Id;
+        return Id == favoriteCommand.Id;
     }
 
     /// <summary>
