@@ -100,8 +100,8 @@ namespace RenbeRia.Models
                 _loadedBuiltInCategory = value;
                 // Text that does not parse as a BuiltInCategory maps to INVALID, while the
                 // original text is kept.
-                SourceBuiltInCategory = Enum.TryParse(value, out BuiltInCategory b)
-                    ? b
+                SourceBuiltInCategory = Enum.TryParse(value, out BuiltInCategory parsedCategory)
+                    ? parsedCategory
                     : Autodesk.Revit.DB.BuiltInCategory.INVALID;
             }
         }
