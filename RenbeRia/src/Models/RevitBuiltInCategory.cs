@@ -123,14 +123,12 @@ namespace RenbeRia.Models
         /// </summary>
         public RevitBuiltInCategory Clone()
         {
-            var result = new RevitBuiltInCategory(SourceBuiltInCategory)
+            return new RevitBuiltInCategory(SourceBuiltInCategory)
             {
                 _isSelected = _isSelected,
                 SourceBuiltInCategory = SourceBuiltInCategory,
                 _loadedBuiltInCategory = _loadedBuiltInCategory
             };
-
-            return result;
         }
 
         /// <summary>

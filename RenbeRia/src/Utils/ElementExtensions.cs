@@ -73,7 +73,7 @@ namespace RenbeRia.Utils
         public static bool Is(this Element element, ElementId elementId)
         {
             // A null id returns false. The element itself must not be null.
-            return elementId != (ElementId)null && elementId.Equals(element.Id);
+            return elementId != null && elementId.Equals(element.Id);
         }
 
         /// <summary>Преобразует ElementId в BuiltInCategory с помощью простого приведения (int)BuiltInCategory</summary>
