@@ -157,16 +157,16 @@ namespace RenbeRia.Utils
     {
       get
       {
-        string upper1 = Language.GetCommonItem("and").ToUpper();
-        string upper2 = Language.GetCommonItem("or").ToUpper();
-        string str1 = string.Empty;
+        string andText = Language.GetCommonItem("and").ToUpper();
+        string orText = Language.GetCommonItem("or").ToUpper();
+        string joiner = string.Empty;
         // The top-level joiner is the localized AND for All or OR for Any. Groups always join
         // their parts with AND. This is the format that SetParametersFromStringRepresentation
         // parses.
         if (EqualityParameters.Any<EqualityParameterValue>())
-          str1 = EqualityParametersMatchType == AllAny.All ? upper1 : upper2;
-        string str2 = " " + str1 + " ";
-        return string.Join(str2, (IEnumerable<string>) EqualityParameters.Select<EqualityParameterValue, string>((Func<EqualityParameterValue, string>) (p =>
+          joiner = EqualityParametersMatchType == AllAny.All ? andText : orText;
+        string separator = " " + joiner + " ";
+        return string.Join(separator, (IEnumerable<string>) EqualityParameters.Select<EqualityParameterValue, string>((Func<EqualityParameterValue, string>) (p =>
         {
           if (!p.IsGroup && p.EqualityType == ParameterEqualityType.Presence)
             return p.Name ?? "";
@@ -174,8 +174,8 @@ namespace RenbeRia.Utils
             return "!" + p.Name;
           if (p.IsGroup)
           {
-            string str = string.Join(" " + upper1 + " ", p.SubConditions.Select<EqualityParameterValue, string>((Func<EqualityParameterValue, string>) (c => (c.EqualityType == ParameterEqualityType.Absence ? "!" : string.Empty) + c.Name + this.ConvertEqualityTypeToString(c.EqualityType) + string.Join<string>("|", c.Values))));
-            return "[" + str + "]";
+            string groupText = string.Join(" " + andText + " ", p.SubConditions.Select<EqualityParameterValue, string>((Func<EqualityParameterValue, string>) (c => (c.EqualityType == ParameterEqualityType.Absence ? "!" : string.Empty) + c.Name + this.ConvertEqualityTypeToString(c.EqualityType) + string.Join<string>("|", c.Values))));
+            return "[" + groupText + "]";
           }
           return p.Name + this.ConvertEqualityTypeToString(p.EqualityType) + string.Join<string>("|", p.Values);
         })).ToList<string>());
@@ -298,19 +298,19 @@ namespace RenbeRia.Utils
     /// </summary>
     public XElement GetAsXElement()
     {
-      XElement xelement1 = new XElement((XName) "ElementApplyFilter");
-      XElement xelement2 = new XElement((XName) "Categories");
+      XElement xParent = new XElement((XName) "ElementApplyFilter");
+      XElement xCategories = new XElement((XName) "Categories");
       foreach (RevitBuiltInCategory category in (Collection<RevitBuiltInCategory>) this.Categories)
-        xelement2.Add((object) category.GetAsXElement());
-      xelement1.Add((object) xelement2);
-      xelement1.SetElementValue((XName) "AndOr", (object) this.AndOr.ToString());
-      xelement1.SetElementValue((XName) "EqualityParametersMatchType", (object) this.EqualityParametersMatchType.ToString());
-      xelement1.SetElementValue((XName) "ShowHostObjectsCategories", (object) this.ShowHostObjectsCategories.ToString());
-      XElement xelement3 = new XElement((XName) "EqualityParameters");
+        xCategories.Add((object) category.GetAsXElement());
+      xParent.Add((object) xCategories);
+      xParent.SetElementValue((XName) "AndOr", (object) this.AndOr.ToString());
+      xParent.SetElementValue((XName) "EqualityParametersMatchType", (object) this.EqualityParametersMatchType.ToString());
+      xParent.SetElementValue((XName) "ShowHostObjectsCategories", (object) this.ShowHostObjectsCategories.ToString());
+      XElement xEqualityParameters = new XElement((XName) "EqualityParameters");
       foreach (EqualityParameterValue equalityParameter in (Collection<EqualityParameterValue>) this.EqualityParameters)
-        xelement3.Add((object) equalityParameter.GetAsXElement());
-      xelement1.Add((object) xelement3);
-      return xelement1;
+        xEqualityParameters.Add((object) equalityParameter.GetAsXElement());
+      xParent.Add((object) xEqualityParameters);
+      return xParent;
     }
 
     /// <summary>
@@ -321,10 +321,10 @@ namespace RenbeRia.Utils
     public void SetFromXElement(XElement xElement)
     {
       this.Categories.Clear();
-      XElement xelement1 = xElement.Element((XName) "Categories");
-      if (xelement1 != null)
+      XElement xCategories = xElement.Element((XName) "Categories");
+      if (xCategories != null)
       {
-        foreach (XElement element in xelement1.Elements((XName) "RevitBuiltInCategory"))
+        foreach (XElement element in xCategories.Elements((XName) "RevitBuiltInCategory"))
         {
           BuiltInCategory result;
           if (Enum.TryParse<BuiltInCategory>(element.Value, out result))
@@ -332,23 +332,23 @@ namespace RenbeRia.Utils
         }
         this.OnPropertyChanged("Categories");
       }
-      XElement xelement2 = xElement.Element((XName) "AndOr");
-      AndOr result1;
-      if (xelement2 != null && Enum.TryParse<AndOr>(xelement2.Value, out result1))
-        this.AndOr = result1;
-      XElement xelement3 = xElement.Element((XName) "EqualityParametersMatchType");
-      AllAny result2;
-      if (xelement3 != null && Enum.TryParse<AllAny>(xelement3.Value, out result2))
-        this.EqualityParametersMatchType = result2;
-      XElement xelement4 = xElement.Element((XName) "ShowHostObjectsCategories");
-      bool result3;
-      if (xelement4 != null && bool.TryParse(xelement4.Value, out result3))
-        this.ShowHostObjectsCategories = result3;
+      XElement xAndOr = xElement.Element((XName) "AndOr");
+      AndOr andOr;
+      if (xAndOr != null && Enum.TryParse<AndOr>(xAndOr.Value, out andOr))
+        this.AndOr = andOr;
+      XElement xMatchType = xElement.Element((XName) "EqualityParametersMatchType");
+      AllAny matchType;
+      if (xMatchType != null && Enum.TryParse<AllAny>(xMatchType.Value, out matchType))
+        this.EqualityParametersMatchType = matchType;
+      XElement xShowHostObjectsCategories = xElement.Element((XName) "ShowHostObjectsCategories");
+      bool showHostObjectsCategories;
+      if (xShowHostObjectsCategories != null && bool.TryParse(xShowHostObjectsCategories.Value, out showHostObjectsCategories))
+        this.ShowHostObjectsCategories = showHostObjectsCategories;
       this.EqualityParameters.Clear();
-      XElement xelement5 = xElement.Element((XName) "EqualityParameters");
-      if (xelement5 == null)
+      XElement xEqualityParameters = xElement.Element((XName) "EqualityParameters");
+      if (xEqualityParameters == null)
         return;
-      foreach (XElement element in xelement5.Elements((XName) "EqualityParameterValue"))
+      foreach (XElement element in xEqualityParameters.Elements((XName) "EqualityParameterValue"))
       {
         EqualityParameterValue parameterValue = new EqualityParameterValue();
         parameterValue.SetFromXElement(element);
@@ -367,29 +367,29 @@ namespace RenbeRia.Utils
         throw new LanleTroAPI.Exceptions.UserException("String Representation is empty", true, false);
       errors = new List<string>();
       this.Categories.Clear();
-      List<RevitBuiltInCategory> list1;
+      List<RevitBuiltInCategory> overrideCategories;
       if (this.SourceCategoriesOverride == null)
       {
-        list1 = (List<RevitBuiltInCategory>) null;
+        overrideCategories = (List<RevitBuiltInCategory>) null;
       }
       else
       {
         List<BuiltInCategory> sourceCategoriesOverride = this.SourceCategoriesOverride;
-        list1 = sourceCategoriesOverride.Select<BuiltInCategory, RevitBuiltInCategory>((Func<BuiltInCategory, RevitBuiltInCategory>) (c => new RevitBuiltInCategory(c))).ToList<RevitBuiltInCategory>();
+        overrideCategories = sourceCategoriesOverride.Select<BuiltInCategory, RevitBuiltInCategory>((Func<BuiltInCategory, RevitBuiltInCategory>) (c => new RevitBuiltInCategory(c))).ToList<RevitBuiltInCategory>();
       }
-      List<RevitBuiltInCategory> list2 = list1;
+      List<RevitBuiltInCategory> sourceCategories = overrideCategories;
       // An empty override list counts as no override, so the factory list built from the display
       // flags is used.
-      if (list2 == null || list2.Count == 0)
+      if (sourceCategories == null || sourceCategories.Count == 0)
       {
         RevitBuiltInCategoryFactory builtInCategoryFactory = new RevitBuiltInCategoryFactory();
-        list2 = this.ShowHostObjectsCategories ? builtInCategoryFactory.GetHostObjectsRevitBuiltInCategories() : builtInCategoryFactory.GetRevitBuiltInCategories(this.ShowCategoriesThatAllowBoundParameters, this.ShowCategoriesOfTypeModel, this.ShowCategoriesOfTypeAnalyticModel, this.ShowCategoriesOfTypeAnnotation, this.ShowCategoriesOfLines);
+        sourceCategories = this.ShowHostObjectsCategories ? builtInCategoryFactory.GetHostObjectsRevitBuiltInCategories() : builtInCategoryFactory.GetRevitBuiltInCategories(this.ShowCategoriesThatAllowBoundParameters, this.ShowCategoriesOfTypeModel, this.ShowCategoriesOfTypeAnalyticModel, this.ShowCategoriesOfTypeAnnotation, this.ShowCategoriesOfLines);
       }
       foreach (string name in ((IEnumerable<string>) stringRepresentation.Split(',')).Select<string, string>((Func<string, string>) (s => s.Trim())))
       {
         // Each comma-separated name is matched, ignoring case, against either the display name or
         // the BuiltInCategory name. Duplicate names add the same category more than once.
-        RevitBuiltInCategory builtInCategory = list2.FirstOrDefault<RevitBuiltInCategory>((Func<RevitBuiltInCategory, bool>) (c => c.DisplayName.Equals(name, StringComparison.CurrentCultureIgnoreCase) || c.BuiltInCategoryName.Equals(name, StringComparison.CurrentCultureIgnoreCase)));
+        RevitBuiltInCategory builtInCategory = sourceCategories.FirstOrDefault<RevitBuiltInCategory>((Func<RevitBuiltInCategory, bool>) (c => c.DisplayName.Equals(name, StringComparison.CurrentCultureIgnoreCase) || c.BuiltInCategoryName.Equals(name, StringComparison.CurrentCultureIgnoreCase)));
         if (builtInCategory != null)
           this.Categories.Add(builtInCategory);
         else
@@ -413,8 +413,8 @@ namespace RenbeRia.Utils
       }
       else
       {
-        string str1 = " " + Language.GetCommonItem("and").ToUpper() + " ";
-        string str2 = " " + Language.GetCommonItem("or").ToUpper() + " ";
+        string andSeparator = " " + Language.GetCommonItem("and").ToUpper() + " ";
+        string orSeparator = " " + Language.GetCommonItem("or").ToUpper() + " ";
         Dictionary<string, string> groupParameters = new Dictionary<string, string>();
         // Each bracketed group is swapped for a GROUP_PARAMETERn token before splitting, so the
         // AND or OR inside a group does not split the top-level list. Identical group texts reuse
@@ -432,43 +432,43 @@ namespace RenbeRia.Utils
         string separator = "ABRA-CADABRA";
         // AND is checked before OR. A string that holds both at the top level is therefore split
         // only on AND, and the OR parts stay inside single conditions.
-        if (stringRepresentation.Contains(str1))
+        if (stringRepresentation.Contains(andSeparator))
         {
           this.EqualityParametersMatchType = AllAny.All;
-          separator = str1;
+          separator = andSeparator;
         }
-        else if (stringRepresentation.Contains(str2))
+        else if (stringRepresentation.Contains(orSeparator))
         {
           this.EqualityParametersMatchType = AllAny.Any;
-          separator = str2;
+          separator = orSeparator;
         }
-        string[] strArray1 = stringRepresentation.Split(new string[1]
+        string[] conditionTexts = stringRepresentation.Split(new string[1]
         {
           separator
         }, StringSplitOptions.None);
-        for (int index1 = 0; index1 < strArray1.Length; ++index1)
+        for (int index = 0; index < conditionTexts.Length; ++index)
         {
-          string key = strArray1[index1];
-          string str3;
-          if (groupParameters.TryGetValue(key, out str3))
+          string key = conditionTexts[index];
+          string groupText;
+          if (groupParameters.TryGetValue(key, out groupText))
           {
             if (!this.DisableGroupEqualityParameters)
             {
               // The surrounding '[' and ']' are removed. Sub-conditions inside a group are always
               // joined with AND.
-              str3 = str3.Substring(1, str3.Length - 2);
+              groupText = groupText.Substring(1, groupText.Length - 2);
               EqualityParameterValue equalityParameterValue = new EqualityParameterValue()
               {
                 IsGroup = true
               };
-              string[] strArray2 = str3.Split(new string[1]
+              string[] subConditionTexts = groupText.Split(new string[1]
               {
-                str1
+                andSeparator
               }, StringSplitOptions.None);
-              for (int index2 = 0; index2 < strArray2.Length; ++index2)
+              for (int subIndex = 0; subIndex < subConditionTexts.Length; ++subIndex)
               {
-                string str4 = strArray2[index2];
-                equalityParameterValue.SubConditions.Add(this.GetEqualityParameterValueFromString(str4));
+                string subConditionText = subConditionTexts[subIndex];
+                equalityParameterValue.SubConditions.Add(this.GetEqualityParameterValueFromString(subConditionText));
               }
               this.EqualityParameters.Add(equalityParameterValue);
             }
@@ -485,7 +485,7 @@ namespace RenbeRia.Utils
           // The limit counts loop positions, including skipped groups. With a maximum of 3, the
           // loop stops after the third piece and, when more pieces follow, reports that they were
           // dropped.
-          if (this.EqualityParametersMaximumCount > 0 && index1 + 1 >= this.EqualityParametersMaximumCount && index1 + 1 < strArray1.Length)
+          if (this.EqualityParametersMaximumCount > 0 && index + 1 >= this.EqualityParametersMaximumCount && index + 1 < conditionTexts.Length)
           {
             errors.Add(Language.GetItem("RevitDlls", "err5"));
             break;
@@ -503,20 +503,20 @@ namespace RenbeRia.Utils
       {
         if (value.Contains(equalityType))
         {
-          string[] strArray = value.Split(new string[1]
+          string[] parts = value.Split(new string[1]
           {
             equalityType
           }, StringSplitOptions.None);
-          string empty = string.Empty;
+          string name = string.Empty;
           // Every piece except the last is joined back into the name without the operator, so
           // "a=b=c" gives the name "ab" and the value "c".
-          for (int index = 0; index < strArray.Length - 1; ++index)
-            empty += strArray[index];
-          string s = strArray[strArray.Length - 1];
+          for (int index = 0; index < parts.Length - 1; ++index)
+            name += parts[index];
+          string valuesText = parts[parts.Length - 1];
           return new EqualityParameterValue()
           {
-            Name = empty,
-            Values = s.Split('|').ToList<string>(),
+            Name = name,
+            Values = valuesText.Split('|').ToList<string>(),
             EqualityType = this.ConvertStringToParameterEqualityType(equalityType),
             IsGroup = false
           };
@@ -634,16 +634,16 @@ namespace RenbeRia.Utils
         CustomDialog customDialog = new CustomDialog();
         customDialog.Title = Language.GetItem("RevitDlls", "h47");
         List<BuiltInCategory> sourceCategoriesOverride = this.SourceCategoriesOverride;
-        List<RevitBuiltInCategory> source1;
+        List<RevitBuiltInCategory> overrideCategories;
         if (sourceCategoriesOverride == null)
-          source1 = (List<RevitBuiltInCategory>) null;
+          overrideCategories = (List<RevitBuiltInCategory>) null;
         else
-          source1 = sourceCategoriesOverride.Select<BuiltInCategory, RevitBuiltInCategory>((Func<BuiltInCategory, RevitBuiltInCategory>) (c => new RevitBuiltInCategory(c))).ToList<RevitBuiltInCategory>();
-        List<RevitBuiltInCategory> builtInCategories1 = source1;
-        if (builtInCategories1 == null || builtInCategories1.Count == 0)
+          overrideCategories = sourceCategoriesOverride.Select<BuiltInCategory, RevitBuiltInCategory>((Func<BuiltInCategory, RevitBuiltInCategory>) (c => new RevitBuiltInCategory(c))).ToList<RevitBuiltInCategory>();
+        List<RevitBuiltInCategory> sourceCategories = overrideCategories;
+        if (sourceCategories == null || sourceCategories.Count == 0)
         {
           RevitBuiltInCategoryFactory builtInCategoryFactory = new RevitBuiltInCategoryFactory();
-          builtInCategories1 = this.ShowHostObjectsCategories ? builtInCategoryFactory.GetHostObjectsRevitBuiltInCategories() : builtInCategoryFactory.GetRevitBuiltInCategories(this.ShowCategoriesThatAllowBoundParameters, this.ShowCategoriesOfTypeModel, this.ShowCategoriesOfTypeAnalyticModel, this.ShowCategoriesOfTypeAnnotation, this.ShowCategoriesOfLines);
+          sourceCategories = this.ShowHostObjectsCategories ? builtInCategoryFactory.GetHostObjectsRevitBuiltInCategories() : builtInCategoryFactory.GetRevitBuiltInCategories(this.ShowCategoriesThatAllowBoundParameters, this.ShowCategoriesOfTypeModel, this.ShowCategoriesOfTypeAnalyticModel, this.ShowCategoriesOfTypeAnnotation, this.ShowCategoriesOfLines);
         }
         CategoriesListEditViewModel viewModel = new CategoriesListEditViewModel((Action<CategoriesListEditViewModel>) (model =>
         {
@@ -661,7 +661,7 @@ namespace RenbeRia.Utils
           foreach (RevitBuiltInCategory builtInCategory in categories.Where<RevitBuiltInCategory>((Func<RevitBuiltInCategory, bool>) (category => this.Categories.All<RevitBuiltInCategory>((Func<RevitBuiltInCategory, bool>) (c => c.SourceBuiltInCategory != category.SourceBuiltInCategory)))).ToList<RevitBuiltInCategory>())
             this.Categories.Add(builtInCategory);
           this.OnPropertyChanged("Categories");
-        }), (Action<CategoriesListEditViewModel>) (_ => DialogManager.HideMetroDialogAsync(window, (BaseLanleTroDialog) customDialog, (MetroDialogSettings) null)), this.Categories, builtInCategories1);
+        }), (Action<CategoriesListEditViewModel>) (_ => DialogManager.HideMetroDialogAsync(window, (BaseLanleTroDialog) customDialog, (MetroDialogSettings) null)), this.Categories, sourceCategories);
         CategoriesListEdit categoriesListEdit = new CategoriesListEdit();
         categoriesListEdit.DataContext = (object) viewModel;
         customDialog.Content = (object) categoriesListEdit;
@@ -750,11 +750,11 @@ namespace RenbeRia.Utils
         return false;
       foreach (EqualityParameterValue equalityParameterValue in (IEnumerable<EqualityParameterValue>) equalityParameterValues)
       {
-        bool flag1 = false;
-        bool flag2 = false;
+        bool isValid = false;
+        bool isFound = false;
         if (equalityParameterValue.IsGroup)
         {
-          flag1 = ElementApplyFilter.IsValidElementByAllEqualityParameters(element, equalityParameterValue.SubConditions, tolerance);
+          isValid = ElementApplyFilter.IsValidElementByAllEqualityParameters(element, equalityParameterValue.SubConditions, tolerance);
         }
         else
         {
@@ -764,9 +764,9 @@ namespace RenbeRia.Utils
           // the door width and height on instances.
           if (parameter != null && ElementApplyFilter.CanCheckInInstance(element, parameter))
           {
-            flag2 = true;
+            isFound = true;
             if (ElementApplyFilter.IsSuitableParameter(parameter, equalityParameterValue, tolerance))
-              flag1 = true;
+              isValid = true;
           }
           else
           {
@@ -776,19 +776,19 @@ namespace RenbeRia.Utils
               parameter = ElementApplyFilter.GetParameter(element.Document.GetElement(typeId), equalityParameterValue.Name);
               if (parameter != null)
               {
-                flag2 = true;
+                isFound = true;
                 if (ElementApplyFilter.IsSuitableParameter(parameter, equalityParameterValue, tolerance))
-                  flag1 = true;
+                  isValid = true;
               }
             }
           }
         }
-        // flag2 records whether the parameter was found at all. Absence succeeds only when it was
-        // found on neither the instance nor the type. For a group, flag2 stays false, so a group
+        // isFound records whether the parameter was found at all. Absence succeeds only when it was
+        // found on neither the instance nor the type. For a group, isFound stays false, so a group
         // whose EqualityType is Absence also passes here.
-        if (equalityParameterValue.EqualityType == ParameterEqualityType.Absence && !flag2)
-          flag1 = true;
-        if (!flag1)
+        if (equalityParameterValue.EqualityType == ParameterEqualityType.Absence && !isFound)
+          isValid = true;
+        if (!isValid)
           return false;
       }
       return true;
@@ -809,11 +809,11 @@ namespace RenbeRia.Utils
           return true;
         if (equalityParameterValue.IsGroup)
           continue;
-        bool flag = false;
+        bool isFound = false;
         ElementApplyFilter.ParameterWrapper parameter = ElementApplyFilter.GetParameter(element, equalityParameterValue.Name);
         if (parameter != null && ElementApplyFilter.CanCheckInInstance(element, parameter))
         {
-          flag = true;
+          isFound = true;
           if (ElementApplyFilter.IsSuitableParameter(parameter, equalityParameterValue, tolerance))
             return true;
         }
@@ -825,7 +825,7 @@ namespace RenbeRia.Utils
             parameter = ElementApplyFilter.GetParameter(element.Document.GetElement(typeId), equalityParameterValue.Name);
             if (parameter != null)
             {
-              flag = true;
+              isFound = true;
               if (ElementApplyFilter.IsSuitableParameter(parameter, equalityParameterValue, tolerance))
                 return true;
             }
@@ -833,7 +833,7 @@ namespace RenbeRia.Utils
         }
         // Absence is satisfied as soon as one condition's parameter is missing from both the
         // instance and the type.
-        if (equalityParameterValue.EqualityType == ParameterEqualityType.Absence && !flag)
+        if (equalityParameterValue.EqualityType == ParameterEqualityType.Absence && !isFound)
           return true;
       }
       return false;
@@ -846,7 +846,7 @@ namespace RenbeRia.Utils
       // On instances, the door width and height are skipped, so the caller reads them from the
       // door type instead. The same two parameters are excluded from the instance list when
       // parameter names are gathered.
-      if (parameter.Parameter is Parameter parameter1 && parameter1.Definition is InternalDefinition definition
+      if (parameter.Parameter is Parameter revitParameter && revitParameter.Definition is InternalDefinition definition
           && (definition.BuiltInParameter == BuiltInParameter.DOOR_WIDTH || definition.BuiltInParameter == BuiltInParameter.DOOR_HEIGHT))
         return false;
       return true;
@@ -872,15 +872,15 @@ namespace RenbeRia.Utils
             return true;
           break;
         case StorageType.Integer:
-          if (parameter.Definition is InternalDefinition definition1 && definition1.BuiltInParameter == BuiltInParameter.ELEM_PARTITION_PARAM)
+          if (parameter.Definition is InternalDefinition worksetDefinition && worksetDefinition.BuiltInParameter == BuiltInParameter.ELEM_PARTITION_PARAM)
           {
             // The workset parameter stores an integer id. It is compared by workset name, and an
             // empty string is used when the table or workset is not available.
             WorksetId worksetId = new WorksetId(parameter.AsInteger());
-            string str = parameter.Element.Document.GetWorksetTable()?.GetWorkset(worksetId)?.Name ?? string.Empty;
-            return ElementApplyFilter.IsSuitableParameterValue(str, equalityParameterValue);
+            string worksetName = parameter.Element.Document.GetWorksetTable()?.GetWorkset(worksetId)?.Name ?? string.Empty;
+            return ElementApplyFilter.IsSuitableParameterValue(worksetName, equalityParameterValue);
           }
-          if (parameter.Definition is InternalDefinition definition2 && definition2.BuiltInParameter == BuiltInParameter.IFC_PARAMETERS)
+          if (parameter.Definition is InternalDefinition ifcDefinition && ifcDefinition.BuiltInParameter == BuiltInParameter.IFC_PARAMETERS)
             return ElementApplyFilter.IsSuitableParameterValue(parameter.AsValueString(), equalityParameterValue);
           if (ElementApplyFilter.IsSuitableParameterValue((long) parameter.AsInteger(), equalityParameterValue))
             return true;
@@ -908,17 +908,17 @@ namespace RenbeRia.Utils
           return ElementApplyFilter.IsSuitableParameterValue((long) element.Id.IntegerValue, equalityParameterValue);
         // For an instance, TypeID resolves the type element's id. When the instance has no type,
         // control falls through and returns false.
-        Element element1 = element.Document.GetElement(element.GetTypeId());
-        if (element1 != null)
-          return ElementApplyFilter.IsSuitableParameterValue((long) element1.Id.IntegerValue, equalityParameterValue);
+        Element typeElement = element.Document.GetElement(element.GetTypeId());
+        if (typeElement != null)
+          return ElementApplyFilter.IsSuitableParameterValue((long) typeElement.Id.IntegerValue, equalityParameterValue);
       }
       if (identifier == "Group")
       {
         if (element.GroupId != (ElementId) null)
         {
-          Element element1 = element.Document.GetElement(element.GroupId);
-          if (element1 != null)
-            return equalityParameterValue.EqualityType == ParameterEqualityType.Presence || ElementApplyFilter.IsSuitableParameterValue(element1.Name, equalityParameterValue);
+          Element group = element.Document.GetElement(element.GroupId);
+          if (group != null)
+            return equalityParameterValue.EqualityType == ParameterEqualityType.Presence || ElementApplyFilter.IsSuitableParameterValue(group.Name, equalityParameterValue);
         }
         // The element is not in a group, or its group cannot be resolved. Only Absence succeeds in
         // that case.
@@ -929,9 +929,9 @@ namespace RenbeRia.Utils
       {
         if (element.AssemblyInstanceId != (ElementId) null)
         {
-          Element element1 = element.Document.GetElement(element.AssemblyInstanceId);
-          if (element1 != null)
-            return equalityParameterValue.EqualityType == ParameterEqualityType.Presence || ElementApplyFilter.IsSuitableParameterValue(element1.Name, equalityParameterValue);
+          Element assembly = element.Document.GetElement(element.AssemblyInstanceId);
+          if (assembly != null)
+            return equalityParameterValue.EqualityType == ParameterEqualityType.Presence || ElementApplyFilter.IsSuitableParameterValue(assembly.Name, equalityParameterValue);
         }
         if (equalityParameterValue.EqualityType == ParameterEqualityType.Absence)
           return true;
@@ -1034,8 +1034,8 @@ namespace RenbeRia.Utils
     {
       foreach (string str in (IEnumerable<string>) equalityParameterValue.Values)
       {
-        double result1;
-        double result2;
+        double conditionNumber;
+        double parameterNumber;
         switch (equalityParameterValue.EqualityType)
         {
           case ParameterEqualityType.Equal:
@@ -1075,19 +1075,19 @@ namespace RenbeRia.Utils
           case ParameterEqualityType.Less:
             // The numeric operators on a string parameter need both the condition value and the
             // parameter text to parse as numbers. Otherwise that value does not match.
-            if (LanleTroAPI.IO.String.TryToDouble(str, out result1) && value.TryGetNumericValue(out result2) && result2 < result1)
+            if (LanleTroAPI.IO.String.TryToDouble(str, out conditionNumber) && value.TryGetNumericValue(out parameterNumber) && parameterNumber < conditionNumber)
               return true;
             continue;
           case ParameterEqualityType.LessOrEqual:
-            if (LanleTroAPI.IO.String.TryToDouble(str, out result1) && value.TryGetNumericValue(out result2) && result2 <= result1)
+            if (LanleTroAPI.IO.String.TryToDouble(str, out conditionNumber) && value.TryGetNumericValue(out parameterNumber) && parameterNumber <= conditionNumber)
               return true;
             continue;
           case ParameterEqualityType.More:
-            if (LanleTroAPI.IO.String.TryToDouble(str, out result1) && value.TryGetNumericValue(out result2) && result2 > result1)
+            if (LanleTroAPI.IO.String.TryToDouble(str, out conditionNumber) && value.TryGetNumericValue(out parameterNumber) && parameterNumber > conditionNumber)
               return true;
             continue;
           case ParameterEqualityType.MoreOrEqual:
-            if (LanleTroAPI.IO.String.TryToDouble(str, out result1) && value.TryGetNumericValue(out result2) && result2 >= result1)
+            if (LanleTroAPI.IO.String.TryToDouble(str, out conditionNumber) && value.TryGetNumericValue(out parameterNumber) && parameterNumber >= conditionNumber)
               return true;
             continue;
           default:
@@ -1171,30 +1171,30 @@ namespace RenbeRia.Utils
         case "Assembly":
           return new ElementApplyFilter.ParameterWrapper(identifier, element);
         default:
-          Guid? nullable1 = new Guid?();
-          BuiltInParameter? nullable2 = new BuiltInParameter?();
-          Guid result1;
-          if (Guid.TryParse(identifier, out result1))
-            nullable1 = new Guid?(result1);
-          BuiltInParameter result2;
-          if (Enum.TryParse<BuiltInParameter>(identifier, out result2))
-            nullable2 = new BuiltInParameter?(result2);
+          Guid? guid = new Guid?();
+          BuiltInParameter? builtInParameter = new BuiltInParameter?();
+          Guid parsedGuid;
+          if (Guid.TryParse(identifier, out parsedGuid))
+            guid = new Guid?(parsedGuid);
+          BuiltInParameter parsedBuiltInParameter;
+          if (Enum.TryParse<BuiltInParameter>(identifier, out parsedBuiltInParameter))
+            builtInParameter = new BuiltInParameter?(parsedBuiltInParameter);
           foreach (Parameter parameter in element.Parameters.OfType<Parameter>().Where<Parameter>((Func<Parameter, bool>) (p => p.Definition != null)))
           {
             // Lookup order: a shared parameter by GUID, then a built-in parameter by enum name
             // (negative id), then the definition name, and finally LookupParameter. The first
             // match wins, so when several parameters share a name, the first one in the parameter
             // set is used.
-            if (parameter.IsShared && nullable1.HasValue && parameter.GUID == nullable1.Value)
+            if (parameter.IsShared && guid.HasValue && parameter.GUID == guid.Value)
               return new ElementApplyFilter.ParameterWrapper(parameter, element);
             Definition definition1 = parameter.Definition;
-            if (parameter.Id.IsNegative() && nullable2.HasValue && definition1 is InternalDefinition definition && definition.BuiltInParameter == nullable2.Value)
+            if (parameter.Id.IsNegative() && builtInParameter.HasValue && definition1 is InternalDefinition definition && definition.BuiltInParameter == builtInParameter.Value)
               return new ElementApplyFilter.ParameterWrapper(parameter, element);
             if (parameter.Definition.Name == identifier)
               return new ElementApplyFilter.ParameterWrapper(parameter, element);
           }
-          Parameter parameter1 = element.LookupParameter(identifier);
-          return parameter1 == null ? (ElementApplyFilter.ParameterWrapper) null : new ElementApplyFilter.ParameterWrapper(parameter1, element);
+          Parameter foundParameter = element.LookupParameter(identifier);
+          return foundParameter == null ? (ElementApplyFilter.ParameterWrapper) null : new ElementApplyFilter.ParameterWrapper(foundParameter, element);
       }
     }
 
