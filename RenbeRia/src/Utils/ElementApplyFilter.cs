@@ -367,17 +367,15 @@ namespace RenbeRia.Utils
         throw new LanleTroAPI.Exceptions.UserException("String Representation is empty", true, false);
       errors = new List<string>();
       this.Categories.Clear();
-      List<RevitBuiltInCategory> overrideCategories;
+      List<RevitBuiltInCategory> sourceCategories;
       if (this.SourceCategoriesOverride == null)
       {
-        overrideCategories = (List<RevitBuiltInCategory>) null;
+        sourceCategories = (List<RevitBuiltInCategory>) null;
       }
       else
       {
-        List<BuiltInCategory> sourceCategoriesOverride = this.SourceCategoriesOverride;
-        overrideCategories = sourceCategoriesOverride.Select<BuiltInCategory, RevitBuiltInCategory>((Func<BuiltInCategory, RevitBuiltInCategory>) (c => new RevitBuiltInCategory(c))).ToList<RevitBuiltInCategory>();
+        sourceCategories = this.SourceCategoriesOverride.Select<BuiltInCategory, RevitBuiltInCategory>((Func<BuiltInCategory, RevitBuiltInCategory>) (c => new RevitBuiltInCategory(c))).ToList<RevitBuiltInCategory>();
       }
-      List<RevitBuiltInCategory> sourceCategories = overrideCategories;
       // An empty override list counts as no override, so the factory list built from the display
       // flags is used.
       if (sourceCategories == null || sourceCategories.Count == 0)
@@ -633,13 +631,11 @@ namespace RenbeRia.Utils
           window = this.ParentWindow;
         CustomDialog customDialog = new CustomDialog();
         customDialog.Title = Language.GetItem("RevitDlls", "h47");
-        List<BuiltInCategory> sourceCategoriesOverride = this.SourceCategoriesOverride;
-        List<RevitBuiltInCategory> overrideCategories;
-        if (sourceCategoriesOverride == null)
-          overrideCategories = (List<RevitBuiltInCategory>) null;
+        List<RevitBuiltInCategory> sourceCategories;
+        if (this.SourceCategoriesOverride == null)
+          sourceCategories = (List<RevitBuiltInCategory>) null;
         else
-          overrideCategories = sourceCategoriesOverride.Select<BuiltInCategory, RevitBuiltInCategory>((Func<BuiltInCategory, RevitBuiltInCategory>) (c => new RevitBuiltInCategory(c))).ToList<RevitBuiltInCategory>();
-        List<RevitBuiltInCategory> sourceCategories = overrideCategories;
+          sourceCategories = this.SourceCategoriesOverride.Select<BuiltInCategory, RevitBuiltInCategory>((Func<BuiltInCategory, RevitBuiltInCategory>) (c => new RevitBuiltInCategory(c))).ToList<RevitBuiltInCategory>();
         if (sourceCategories == null || sourceCategories.Count == 0)
         {
           RevitBuiltInCategoryFactory builtInCategoryFactory = new RevitBuiltInCategoryFactory();
@@ -690,12 +686,10 @@ namespace RenbeRia.Utils
           DataContext = (object) viewModel
         };
         window?.ShowOverlay();
-        bool? nullable = parametersEditWindow.ShowDialog();
+        bool? dialogResult = parametersEditWindow.ShowDialog();
         window?.HideOverlay();
-        bool? dialogResult = nullable;
-        bool flag = false;
         // Any dialog result other than an explicit false, including null, applies the changes.
-        if (dialogResult.GetValueOrDefault() == flag & dialogResult.HasValue)
+        if (dialogResult == false)
           return;
         ObservableCollection<EqualityParameterValue> equalityParameterValues = viewModel.EqualityParameterValues;
         for (int index = this.EqualityParameters.Count - 1; index >= 0; --index)
@@ -1187,8 +1181,7 @@ namespace RenbeRia.Utils
             // set is used.
             if (parameter.IsShared && guid.HasValue && parameter.GUID == guid.Value)
               return new ElementApplyFilter.ParameterWrapper(parameter, element);
-            Definition definition1 = parameter.Definition;
-            if (parameter.Id.IsNegative() && builtInParameter.HasValue && definition1 is InternalDefinition definition && definition.BuiltInParameter == builtInParameter.Value)
+            if (parameter.Id.IsNegative() && builtInParameter.HasValue && parameter.Definition is InternalDefinition definition && definition.BuiltInParameter == builtInParameter.Value)
               return new ElementApplyFilter.ParameterWrapper(parameter, element);
             if (parameter.Definition.Name == identifier)
               return new ElementApplyFilter.ParameterWrapper(parameter, element);
