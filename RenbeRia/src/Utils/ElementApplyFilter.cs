@@ -148,7 +148,7 @@ namespace RenbeRia.Utils
     {
       get
       {
-        return string.Join(", ", this.Categories.Select<RevitBuiltInCategory, string>((Func<RevitBuiltInCategory, string>) (c => c.DisplayName)));
+        return string.Join(", ", this.Categories.Select<RevitBuiltInCategory, string>(c => c.DisplayName));
       }
     }
 
@@ -166,7 +166,7 @@ namespace RenbeRia.Utils
         if (EqualityParameters.Any<EqualityParameterValue>())
           joiner = EqualityParametersMatchType == AllAny.All ? andText : orText;
         string separator = " " + joiner + " ";
-        return string.Join(separator, (IEnumerable<string>) EqualityParameters.Select<EqualityParameterValue, string>((Func<EqualityParameterValue, string>) (p =>
+        return string.Join(separator, EqualityParameters.Select<EqualityParameterValue, string>(p =>
         {
           if (!p.IsGroup && p.EqualityType == ParameterEqualityType.Presence)
             return p.Name ?? "";
@@ -174,11 +174,11 @@ namespace RenbeRia.Utils
             return "!" + p.Name;
           if (p.IsGroup)
           {
-            string groupText = string.Join(" " + andText + " ", p.SubConditions.Select<EqualityParameterValue, string>((Func<EqualityParameterValue, string>) (c => (c.EqualityType == ParameterEqualityType.Absence ? "!" : string.Empty) + c.Name + this.ConvertEqualityTypeToString(c.EqualityType) + string.Join<string>("|", c.Values))));
+            string groupText = string.Join(" " + andText + " ", p.SubConditions.Select<EqualityParameterValue, string>(c => (c.EqualityType == ParameterEqualityType.Absence ? "!" : string.Empty) + c.Name + this.ConvertEqualityTypeToString(c.EqualityType) + string.Join<string>("|", c.Values)));
             return "[" + groupText + "]";
           }
           return p.Name + this.ConvertEqualityTypeToString(p.EqualityType) + string.Join<string>("|", p.Values);
-        })).ToList<string>());
+        }).ToList<string>());
       }
     }
 
@@ -187,7 +187,7 @@ namespace RenbeRia.Utils
     {
       get
       {
-        return (ICommand) new RelayCommand<LanleTroWindow>(new Action<LanleTroWindow>(this.EditCategoriesList), (Func<object, bool>) null);
+        return new RelayCommand<LanleTroWindow>(new Action<LanleTroWindow>(this.EditCategoriesList), null);
       }
     }
 
@@ -196,7 +196,7 @@ namespace RenbeRia.Utils
     {
       get
       {
-        return (ICommand) new RelayCommand<LanleTroWindow>(new Action<LanleTroWindow>(this.EditFilterParameters), (Func<object, bool>) null);
+        return new RelayCommand<LanleTroWindow>(new Action<LanleTroWindow>(this.EditFilterParameters), null);
       }
     }
 
@@ -205,11 +205,11 @@ namespace RenbeRia.Utils
     {
       get
       {
-        return (ICommand) new RelayCommand(() => SafeExecute.Execute((Action) (() =>
+        return new RelayCommand(() => SafeExecute.Execute(() =>
         {
           Clipboard.Clear();
           this.CopyToClipboard(this.CategoriesString);
-        }), (string) null), (Func<object, bool>) (_ => !string.IsNullOrEmpty(this.CategoriesString)));
+        }, null), _ => !string.IsNullOrEmpty(this.CategoriesString));
       }
     }
 
@@ -218,7 +218,7 @@ namespace RenbeRia.Utils
     {
       get
       {
-        return (ICommand) new RelayCommand(() => SafeExecute.Execute((Action) (() =>
+        return new RelayCommand(() => SafeExecute.Execute(() =>
         {
           List<string> errors;
           this.SetCategoriesFromStringRepresentation(this.GetFromClipboard(), out errors);
@@ -227,8 +227,8 @@ namespace RenbeRia.Utils
           ResultService resultService = new ResultService();
           foreach (string str in errors)
             resultService.Add(str, LanleTroAPI.Enums.ResultItemType.Error);
-          resultService.Show((string) null, "; ");
-        }), (string) null), (Func<object, bool>) (_ => Clipboard.ContainsText()));
+          resultService.Show(null, "; ");
+        }, null), _ => Clipboard.ContainsText());
       }
     }
 
@@ -237,11 +237,11 @@ namespace RenbeRia.Utils
     {
       get
       {
-        return (ICommand) new RelayCommand(() => SafeExecute.Execute((Action) (() =>
+        return new RelayCommand(() => SafeExecute.Execute(() =>
         {
           Clipboard.Clear();
           this.CopyToClipboard(this.EqualityParametersString);
-        }), (string) null), (Func<object, bool>) (_ => !string.IsNullOrEmpty(this.EqualityParametersString)));
+        }, null), _ => !string.IsNullOrEmpty(this.EqualityParametersString));
       }
     }
 
@@ -250,7 +250,7 @@ namespace RenbeRia.Utils
     {
       get
       {
-        return (ICommand) new RelayCommand(() => SafeExecute.Execute((Action) (() =>
+        return new RelayCommand(() => SafeExecute.Execute(() =>
         {
           List<string> errors;
           this.SetParametersFromStringRepresentation(this.GetFromClipboard(), out errors);
@@ -259,8 +259,8 @@ namespace RenbeRia.Utils
           ResultService resultService = new ResultService();
           foreach (string str in errors)
             resultService.Add(str, LanleTroAPI.Enums.ResultItemType.Error);
-          resultService.Show((string) null, "; ");
-        }), (string) null), (Func<object, bool>) (_ => Clipboard.ContainsText()));
+          resultService.Show(null, "; ");
+        }, null), _ => Clipboard.ContainsText());
       }
     }
 
@@ -279,16 +279,16 @@ namespace RenbeRia.Utils
       // An empty filter matches nothing rather than everything.
       if (this.IsEmpty())
         return false;
-      List<BuiltInCategory> builtInCategories = this.Categories.Select<RevitBuiltInCategory, BuiltInCategory>((Func<RevitBuiltInCategory, BuiltInCategory>) (c => c.SourceBuiltInCategory)).ToList<BuiltInCategory>();
+      List<BuiltInCategory> builtInCategories = this.Categories.Select<RevitBuiltInCategory, BuiltInCategory>(c => c.SourceBuiltInCategory).ToList<BuiltInCategory>();
       AndOr andOr = this.AndOr;
       // When only one side of the filter is set, the mode is forced to Or, so an unused empty side
       // cannot veto every element under And.
       if (!this.EqualityParameters.Any<EqualityParameterValue>() || !this.Categories.Any<RevitBuiltInCategory>())
         andOr = AndOr.Or;
       if (andOr != AndOr.And)
-        return this.IsValidByCategory(element, (IEnumerable<BuiltInCategory>) builtInCategories) || (this.EqualityParametersMatchType == AllAny.Any ? ElementApplyFilter.IsValidElementByAnyEqualityParameters(element, (IList<EqualityParameterValue>) this.EqualityParameters, this.Tolerance) : ElementApplyFilter.IsValidElementByAllEqualityParameters(element, (IList<EqualityParameterValue>) this.EqualityParameters, this.Tolerance));
-      if (this.IsValidByCategory(element, (IEnumerable<BuiltInCategory>) builtInCategories))
-        return this.EqualityParametersMatchType == AllAny.Any ? ElementApplyFilter.IsValidElementByAnyEqualityParameters(element, (IList<EqualityParameterValue>) this.EqualityParameters, this.Tolerance) : ElementApplyFilter.IsValidElementByAllEqualityParameters(element, (IList<EqualityParameterValue>) this.EqualityParameters, this.Tolerance);
+        return this.IsValidByCategory(element, builtInCategories) || (this.EqualityParametersMatchType == AllAny.Any ? ElementApplyFilter.IsValidElementByAnyEqualityParameters(element, this.EqualityParameters, this.Tolerance) : ElementApplyFilter.IsValidElementByAllEqualityParameters(element, this.EqualityParameters, this.Tolerance));
+      if (this.IsValidByCategory(element, builtInCategories))
+        return this.EqualityParametersMatchType == AllAny.Any ? ElementApplyFilter.IsValidElementByAnyEqualityParameters(element, this.EqualityParameters, this.Tolerance) : ElementApplyFilter.IsValidElementByAllEqualityParameters(element, this.EqualityParameters, this.Tolerance);
       return false;
     }
 
@@ -298,18 +298,18 @@ namespace RenbeRia.Utils
     /// </summary>
     public XElement GetAsXElement()
     {
-      XElement xParent = new XElement((XName) "ElementApplyFilter");
-      XElement xCategories = new XElement((XName) "Categories");
-      foreach (RevitBuiltInCategory category in (Collection<RevitBuiltInCategory>) this.Categories)
-        xCategories.Add((object) category.GetAsXElement());
-      xParent.Add((object) xCategories);
-      xParent.SetElementValue((XName) "AndOr", (object) this.AndOr.ToString());
-      xParent.SetElementValue((XName) "EqualityParametersMatchType", (object) this.EqualityParametersMatchType.ToString());
-      xParent.SetElementValue((XName) "ShowHostObjectsCategories", (object) this.ShowHostObjectsCategories.ToString());
-      XElement xEqualityParameters = new XElement((XName) "EqualityParameters");
-      foreach (EqualityParameterValue equalityParameter in (Collection<EqualityParameterValue>) this.EqualityParameters)
-        xEqualityParameters.Add((object) equalityParameter.GetAsXElement());
-      xParent.Add((object) xEqualityParameters);
+      XElement xParent = new XElement("ElementApplyFilter");
+      XElement xCategories = new XElement("Categories");
+      foreach (RevitBuiltInCategory category in this.Categories)
+        xCategories.Add(category.GetAsXElement());
+      xParent.Add(xCategories);
+      xParent.SetElementValue("AndOr", this.AndOr.ToString());
+      xParent.SetElementValue("EqualityParametersMatchType", this.EqualityParametersMatchType.ToString());
+      xParent.SetElementValue("ShowHostObjectsCategories", this.ShowHostObjectsCategories.ToString());
+      XElement xEqualityParameters = new XElement("EqualityParameters");
+      foreach (EqualityParameterValue equalityParameter in this.EqualityParameters)
+        xEqualityParameters.Add(equalityParameter.GetAsXElement());
+      xParent.Add(xEqualityParameters);
       return xParent;
     }
 
@@ -321,10 +321,10 @@ namespace RenbeRia.Utils
     public void SetFromXElement(XElement xElement)
     {
       this.Categories.Clear();
-      XElement xCategories = xElement.Element((XName) "Categories");
+      XElement xCategories = xElement.Element("Categories");
       if (xCategories != null)
       {
-        foreach (XElement element in xCategories.Elements((XName) "RevitBuiltInCategory"))
+        foreach (XElement element in xCategories.Elements("RevitBuiltInCategory"))
         {
           BuiltInCategory result;
           if (Enum.TryParse<BuiltInCategory>(element.Value, out result))
@@ -332,23 +332,23 @@ namespace RenbeRia.Utils
         }
         this.OnPropertyChanged("Categories");
       }
-      XElement xAndOr = xElement.Element((XName) "AndOr");
+      XElement xAndOr = xElement.Element("AndOr");
       AndOr andOr;
       if (xAndOr != null && Enum.TryParse<AndOr>(xAndOr.Value, out andOr))
         this.AndOr = andOr;
-      XElement xMatchType = xElement.Element((XName) "EqualityParametersMatchType");
+      XElement xMatchType = xElement.Element("EqualityParametersMatchType");
       AllAny matchType;
       if (xMatchType != null && Enum.TryParse<AllAny>(xMatchType.Value, out matchType))
         this.EqualityParametersMatchType = matchType;
-      XElement xShowHostObjectsCategories = xElement.Element((XName) "ShowHostObjectsCategories");
+      XElement xShowHostObjectsCategories = xElement.Element("ShowHostObjectsCategories");
       bool showHostObjectsCategories;
       if (xShowHostObjectsCategories != null && bool.TryParse(xShowHostObjectsCategories.Value, out showHostObjectsCategories))
         this.ShowHostObjectsCategories = showHostObjectsCategories;
       this.EqualityParameters.Clear();
-      XElement xEqualityParameters = xElement.Element((XName) "EqualityParameters");
+      XElement xEqualityParameters = xElement.Element("EqualityParameters");
       if (xEqualityParameters == null)
         return;
-      foreach (XElement element in xEqualityParameters.Elements((XName) "EqualityParameterValue"))
+      foreach (XElement element in xEqualityParameters.Elements("EqualityParameterValue"))
       {
         EqualityParameterValue parameterValue = new EqualityParameterValue();
         parameterValue.SetFromXElement(element);
@@ -370,11 +370,11 @@ namespace RenbeRia.Utils
       List<RevitBuiltInCategory> sourceCategories;
       if (this.SourceCategoriesOverride == null)
       {
-        sourceCategories = (List<RevitBuiltInCategory>) null;
+        sourceCategories = null;
       }
       else
       {
-        sourceCategories = this.SourceCategoriesOverride.Select<BuiltInCategory, RevitBuiltInCategory>((Func<BuiltInCategory, RevitBuiltInCategory>) (c => new RevitBuiltInCategory(c))).ToList<RevitBuiltInCategory>();
+        sourceCategories = this.SourceCategoriesOverride.Select<BuiltInCategory, RevitBuiltInCategory>(c => new RevitBuiltInCategory(c)).ToList<RevitBuiltInCategory>();
       }
       // An empty override list counts as no override, so the factory list built from the display
       // flags is used.
@@ -383,15 +383,15 @@ namespace RenbeRia.Utils
         RevitBuiltInCategoryFactory builtInCategoryFactory = new RevitBuiltInCategoryFactory();
         sourceCategories = this.ShowHostObjectsCategories ? builtInCategoryFactory.GetHostObjectsRevitBuiltInCategories() : builtInCategoryFactory.GetRevitBuiltInCategories(this.ShowCategoriesThatAllowBoundParameters, this.ShowCategoriesOfTypeModel, this.ShowCategoriesOfTypeAnalyticModel, this.ShowCategoriesOfTypeAnnotation, this.ShowCategoriesOfLines);
       }
-      foreach (string name in ((IEnumerable<string>) stringRepresentation.Split(',')).Select<string, string>((Func<string, string>) (s => s.Trim())))
+      foreach (string name in stringRepresentation.Split(',').Select<string, string>(s => s.Trim()))
       {
         // Each comma-separated name is matched, ignoring case, against either the display name or
         // the BuiltInCategory name. Duplicate names add the same category more than once.
-        RevitBuiltInCategory builtInCategory = sourceCategories.FirstOrDefault<RevitBuiltInCategory>((Func<RevitBuiltInCategory, bool>) (c => c.DisplayName.Equals(name, StringComparison.CurrentCultureIgnoreCase) || c.BuiltInCategoryName.Equals(name, StringComparison.CurrentCultureIgnoreCase)));
+        RevitBuiltInCategory builtInCategory = sourceCategories.FirstOrDefault<RevitBuiltInCategory>(c => c.DisplayName.Equals(name, StringComparison.CurrentCultureIgnoreCase) || c.BuiltInCategoryName.Equals(name, StringComparison.CurrentCultureIgnoreCase));
         if (builtInCategory != null)
           this.Categories.Add(builtInCategory);
         else
-          errors.Add(string.Format(Language.GetItem("RevitDlls", "err4"), (object) name));
+          errors.Add(string.Format(Language.GetItem("RevitDlls", "err4"), name));
       }
     }
 
@@ -417,14 +417,14 @@ namespace RenbeRia.Utils
         // Each bracketed group is swapped for a GROUP_PARAMETERn token before splitting, so the
         // AND or OR inside a group does not split the top-level list. Identical group texts reuse
         // the same token.
-        stringRepresentation = Regex.Replace(stringRepresentation, "\\[.*?\\]", (MatchEvaluator) (match =>
+        stringRepresentation = Regex.Replace(stringRepresentation, "\\[.*?\\]", match =>
         {
           if (groupParameters.ContainsValue(match.Value))
-            return groupParameters.FirstOrDefault<KeyValuePair<string, string>>((Func<KeyValuePair<string, string>, bool>) (p => p.Value == match.Value)).Key;
-          string key = string.Format("GROUP_PARAMETER{0}", (object) (groupParameters.Count + 1));
+            return groupParameters.FirstOrDefault<KeyValuePair<string, string>>(p => p.Value == match.Value).Key;
+          string key = string.Format("GROUP_PARAMETER{0}", groupParameters.Count + 1);
           groupParameters.Add(key, match.Value);
           return key;
-        }));
+        });
         // This placeholder stands for "no separator found", so the split returns the whole string
         // as a single condition.
         string separator = "ABRA-CADABRA";
@@ -497,7 +497,7 @@ namespace RenbeRia.Utils
       // Longer operators are tried first so that "<=" is not split as "<" followed by "=", and
       // "!~" is not read as "~" with a name ending in "!". For example, "Width<=100" yields the
       // name "Width", the values ["100"] and LessOrEqual.
-      foreach (string equalityType in ((IEnumerable<string>) this._equalityTypes).OrderByDescending<string, int>((Func<string, int>) (s => s.Length)))
+      foreach (string equalityType in this._equalityTypes.OrderByDescending<string, int>(s => s.Length))
       {
         if (value.Contains(equalityType))
         {
@@ -551,13 +551,13 @@ namespace RenbeRia.Utils
         ParentWindow = this.ParentWindow,
         Tolerance = this.Tolerance,
         AndOr = this.AndOr,
-        Categories = new ObservableCollection<RevitBuiltInCategory>(this.Categories.Select<RevitBuiltInCategory, RevitBuiltInCategory>((Func<RevitBuiltInCategory, RevitBuiltInCategory>) (c => c.Clone()))),
-        EqualityParameters = new ObservableCollection<EqualityParameterValue>(this.EqualityParameters.Select<EqualityParameterValue, EqualityParameterValue>((Func<EqualityParameterValue, EqualityParameterValue>) (p => p.Clone()))),
+        Categories = new ObservableCollection<RevitBuiltInCategory>(this.Categories.Select<RevitBuiltInCategory, RevitBuiltInCategory>(c => c.Clone())),
+        EqualityParameters = new ObservableCollection<EqualityParameterValue>(this.EqualityParameters.Select<EqualityParameterValue, EqualityParameterValue>(p => p.Clone())),
         EqualityParametersMatchType = this.EqualityParametersMatchType,
-        ParameterNamesByCategoriesOverride = this.ParameterNamesByCategoriesOverride == null ? (List<CategoryParameterNamesItem>) null : new List<CategoryParameterNamesItem>(this.ParameterNamesByCategoriesOverride.Select<CategoryParameterNamesItem, CategoryParameterNamesItem>((Func<CategoryParameterNamesItem, CategoryParameterNamesItem>) (p => p.Clone()))),
+        ParameterNamesByCategoriesOverride = this.ParameterNamesByCategoriesOverride == null ? null : new List<CategoryParameterNamesItem>(this.ParameterNamesByCategoriesOverride.Select<CategoryParameterNamesItem, CategoryParameterNamesItem>(p => p.Clone())),
         ShowCategoriesThatAllowBoundParameters = this.ShowCategoriesThatAllowBoundParameters,
         ShowHostObjectsCategories = this.ShowHostObjectsCategories,
-        SourceCategoriesOverride = this.SourceCategoriesOverride == null ? (List<BuiltInCategory>) null : new List<BuiltInCategory>((IEnumerable<BuiltInCategory>) this.SourceCategoriesOverride),
+        SourceCategoriesOverride = this.SourceCategoriesOverride == null ? null : new List<BuiltInCategory>(this.SourceCategoriesOverride),
         DisableParametersEditIfNoCategories = this.DisableParametersEditIfNoCategories
       };
     }
@@ -571,7 +571,7 @@ namespace RenbeRia.Utils
       foreach (RevitBuiltInCategory category in categories)
       {
         ElementCategoryFilter categoryFilter = new ElementCategoryFilter(category.SourceBuiltInCategory);
-        Element instanceElement = new FilteredElementCollector(doc).WhereElementIsNotElementType().WherePasses((ElementFilter) categoryFilter).FirstElement();
+        Element instanceElement = new FilteredElementCollector(doc).WhereElementIsNotElementType().WherePasses(categoryFilter).FirstElement();
         if (instanceElement == null)
         {
           foreach (RevitLinkInstance revitLinkInstance in new FilteredElementCollector(doc).WhereElementIsNotElementType().OfClass(typeof (RevitLinkInstance)).OfType<RevitLinkInstance>())
@@ -580,7 +580,7 @@ namespace RenbeRia.Utils
             // next link.
             try
             {
-              instanceElement = new FilteredElementCollector(revitLinkInstance.GetLinkDocument()).WhereElementIsNotElementType().WherePasses((ElementFilter) categoryFilter).FirstElement();
+              instanceElement = new FilteredElementCollector(revitLinkInstance.GetLinkDocument()).WhereElementIsNotElementType().WherePasses(categoryFilter).FirstElement();
               if (instanceElement != null)
                 break;
             }
@@ -591,18 +591,18 @@ namespace RenbeRia.Utils
         }
         if (instanceElement != null)
         {
-          List<DisplayParameter> instanceParameters = instanceElement.Parameters.OfType<Parameter>().Where<Parameter>((Func<Parameter, bool>) (p =>
+          List<DisplayParameter> instanceParameters = instanceElement.Parameters.OfType<Parameter>().Where<Parameter>(p =>
           {
             if (!(p.Definition is InternalDefinition definition))
               return false;
             return definition.BuiltInParameter != BuiltInParameter.DOOR_HEIGHT && definition.BuiltInParameter != BuiltInParameter.DOOR_WIDTH;
-          })).Select<Parameter, DisplayParameter>((Func<Parameter, DisplayParameter>) (p => new DisplayParameter(p))).ToList<DisplayParameter>();
+          }).Select<Parameter, DisplayParameter>(p => new DisplayParameter(p)).ToList<DisplayParameter>();
           List<DisplayParameter> typeParameters = new List<DisplayParameter>();
           ElementId typeId = instanceElement.GetTypeId();
           // Type parameters come from the document that owns the instance, which may be a linked
           // document.
           if (typeId != null && typeId != ElementId.InvalidElementId)
-            typeParameters = instanceElement.Document.GetElement(typeId).Parameters.OfType<Parameter>().Where<Parameter>((Func<Parameter, bool>) (p => p.Definition != null)).Select<Parameter, DisplayParameter>((Func<Parameter, DisplayParameter>) (p => new DisplayParameter(p))).ToList<DisplayParameter>();
+            typeParameters = instanceElement.Document.GetElement(typeId).Parameters.OfType<Parameter>().Where<Parameter>(p => p.Definition != null).Select<Parameter, DisplayParameter>(p => new DisplayParameter(p)).ToList<DisplayParameter>();
           // A category is yielded only when it has at least one parameter. Categories with no
           // elements are omitted from the result.
           if (instanceParameters.Count > 0 || typeParameters.Count > 0)
@@ -612,10 +612,10 @@ namespace RenbeRia.Utils
         {
           // If there is no instance in the host or in any link, type parameters are taken from the
           // first element type in the host document only.
-          Element typeElement = new FilteredElementCollector(doc).WhereElementIsElementType().WherePasses((ElementFilter) categoryFilter).FirstElement();
+          Element typeElement = new FilteredElementCollector(doc).WhereElementIsElementType().WherePasses(categoryFilter).FirstElement();
           if (typeElement != null)
           {
-            List<DisplayParameter> typeParameters = typeElement.Parameters.OfType<Parameter>().Where<Parameter>((Func<Parameter, bool>) (p => p.Definition != null)).Select<Parameter, DisplayParameter>((Func<Parameter, DisplayParameter>) (p => new DisplayParameter(p))).ToList<DisplayParameter>();
+            List<DisplayParameter> typeParameters = typeElement.Parameters.OfType<Parameter>().Where<Parameter>(p => p.Definition != null).Select<Parameter, DisplayParameter>(p => new DisplayParameter(p)).ToList<DisplayParameter>();
             if (typeParameters.Count > 0)
               yield return new CategoryParameterNamesItem(category, new List<DisplayParameter>(), typeParameters);
           }
@@ -625,7 +625,7 @@ namespace RenbeRia.Utils
 
     private void EditCategoriesList(LanleTroWindow window)
     {
-      SafeExecute.Execute((Action) (() =>
+      SafeExecute.Execute(() =>
       {
         if (window == null)
           window = this.ParentWindow;
@@ -633,46 +633,46 @@ namespace RenbeRia.Utils
         customDialog.Title = Language.GetItem("RevitDlls", "h47");
         List<RevitBuiltInCategory> sourceCategories;
         if (this.SourceCategoriesOverride == null)
-          sourceCategories = (List<RevitBuiltInCategory>) null;
+          sourceCategories = null;
         else
-          sourceCategories = this.SourceCategoriesOverride.Select<BuiltInCategory, RevitBuiltInCategory>((Func<BuiltInCategory, RevitBuiltInCategory>) (c => new RevitBuiltInCategory(c))).ToList<RevitBuiltInCategory>();
+          sourceCategories = this.SourceCategoriesOverride.Select<BuiltInCategory, RevitBuiltInCategory>(c => new RevitBuiltInCategory(c)).ToList<RevitBuiltInCategory>();
         if (sourceCategories == null || sourceCategories.Count == 0)
         {
           RevitBuiltInCategoryFactory builtInCategoryFactory = new RevitBuiltInCategoryFactory();
           sourceCategories = this.ShowHostObjectsCategories ? builtInCategoryFactory.GetHostObjectsRevitBuiltInCategories() : builtInCategoryFactory.GetRevitBuiltInCategories(this.ShowCategoriesThatAllowBoundParameters, this.ShowCategoriesOfTypeModel, this.ShowCategoriesOfTypeAnalyticModel, this.ShowCategoriesOfTypeAnnotation, this.ShowCategoriesOfLines);
         }
-        CategoriesListEditViewModel viewModel = new CategoriesListEditViewModel((Action<CategoriesListEditViewModel>) (model =>
+        CategoriesListEditViewModel viewModel = new CategoriesListEditViewModel(model =>
         {
-          DialogManager.HideMetroDialogAsync(window, (BaseLanleTroDialog) customDialog, (MetroDialogSettings) null);
-          List<RevitBuiltInCategory> categories = model.Categories.Where<RevitBuiltInCategory>((Func<RevitBuiltInCategory, bool>) (c => c.IsSelected)).ToList<RevitBuiltInCategory>();
+          DialogManager.HideMetroDialogAsync(window, customDialog, null);
+          List<RevitBuiltInCategory> categories = model.Categories.Where<RevitBuiltInCategory>(c => c.IsSelected).ToList<RevitBuiltInCategory>();
           // Categories that were deselected are removed in place, iterating backwards so the
           // indexes stay valid. New selections are then appended. Existing entries keep their
           // instances and their order.
           for (int index = this.Categories.Count - 1; index >= 0; --index)
           {
             RevitBuiltInCategory category = this.Categories[index];
-            if (categories.All<RevitBuiltInCategory>((Func<RevitBuiltInCategory, bool>) (c => c.SourceBuiltInCategory != category.SourceBuiltInCategory)))
+            if (categories.All<RevitBuiltInCategory>(c => c.SourceBuiltInCategory != category.SourceBuiltInCategory))
               this.Categories.RemoveAt(index);
           }
-          foreach (RevitBuiltInCategory builtInCategory in categories.Where<RevitBuiltInCategory>((Func<RevitBuiltInCategory, bool>) (category => this.Categories.All<RevitBuiltInCategory>((Func<RevitBuiltInCategory, bool>) (c => c.SourceBuiltInCategory != category.SourceBuiltInCategory)))).ToList<RevitBuiltInCategory>())
+          foreach (RevitBuiltInCategory builtInCategory in categories.Where<RevitBuiltInCategory>(category => this.Categories.All<RevitBuiltInCategory>(c => c.SourceBuiltInCategory != category.SourceBuiltInCategory)).ToList<RevitBuiltInCategory>())
             this.Categories.Add(builtInCategory);
           this.OnPropertyChanged("Categories");
-        }), (Action<CategoriesListEditViewModel>) (_ => DialogManager.HideMetroDialogAsync(window, (BaseLanleTroDialog) customDialog, (MetroDialogSettings) null)), this.Categories, sourceCategories);
+        }, _ => DialogManager.HideMetroDialogAsync(window, customDialog, null), this.Categories, sourceCategories);
         CategoriesListEdit categoriesListEdit = new CategoriesListEdit();
-        categoriesListEdit.DataContext = (object) viewModel;
-        customDialog.Content = (object) categoriesListEdit;
-        DialogManager.ShowMetroDialogAsync(window, (BaseLanleTroDialog) customDialog, (MetroDialogSettings) null);
-      }), (string) null);
+        categoriesListEdit.DataContext = viewModel;
+        customDialog.Content = categoriesListEdit;
+        DialogManager.ShowMetroDialogAsync(window, customDialog, null);
+      }, null);
     }
 
     private void EditFilterParameters(LanleTroWindow window)
     {
-      SafeExecute.Execute((Action) (() =>
+      SafeExecute.Execute(() =>
       {
         if (window == null)
           window = this.ParentWindow;
         // The editor gets copies, so what it changes is applied below only when it is accepted.
-        ObservableCollection<EqualityParameterValue> parameterValues = new ObservableCollection<EqualityParameterValue>(this.EqualityParameters.Select<EqualityParameterValue, EqualityParameterValue>((Func<EqualityParameterValue, EqualityParameterValue>) (p => p.Clone())));
+        ObservableCollection<EqualityParameterValue> parameterValues = new ObservableCollection<EqualityParameterValue>(this.EqualityParameters.Select<EqualityParameterValue, EqualityParameterValue>(p => p.Clone()));
         AllAny matchType = this.EqualityParametersMatchType;
         List<CategoryParameterNamesItem> parameterNamesByCategories;
         if (this.ParameterNamesByCategoriesOverride == null || this.ParameterNamesByCategoriesOverride.Count <= 0)
@@ -682,8 +682,8 @@ namespace RenbeRia.Utils
         EqualityParametersEditViewModel viewModel = new EqualityParametersEditViewModel(parameterValues, matchType, parameterNamesByCategories, this.EqualityParametersMaximumCount, !this.DisableGroupEqualityParameters);
         EqualityParametersEditWindow parametersEditWindow = new EqualityParametersEditWindow()
         {
-          Owner = (Window) window,
-          DataContext = (object) viewModel
+          Owner = window,
+          DataContext = viewModel
         };
         window?.ShowOverlay();
         bool? dialogResult = parametersEditWindow.ShowDialog();
@@ -696,7 +696,7 @@ namespace RenbeRia.Utils
         {
           EqualityParameterValue equalityParameter = this.EqualityParameters[index];
           string compareUniqName = equalityParameter.UniqName;
-          if (equalityParameterValues.All<EqualityParameterValue>((Func<EqualityParameterValue, bool>) (e => e.UniqName != compareUniqName)))
+          if (equalityParameterValues.All<EqualityParameterValue>(e => e.UniqName != compareUniqName))
             this.EqualityParameters.RemoveAt(index);
         }
         foreach (EqualityParameterValue parameterValue in equalityParameterValues)
@@ -707,24 +707,24 @@ namespace RenbeRia.Utils
           if ((parameterValue.IsGroup || !string.IsNullOrEmpty(parameterValue.Name) || !string.IsNullOrEmpty(parameterValue.StringValues)) && (!parameterValue.IsGroup || parameterValue.SubConditions.Count != 0))
           {
             compareUniqName = parameterValue.UniqName;
-            if (this.EqualityParameters.All<EqualityParameterValue>((Func<EqualityParameterValue, bool>) (e => e.UniqName != compareUniqName)))
+            if (this.EqualityParameters.All<EqualityParameterValue>(e => e.UniqName != compareUniqName))
               this.EqualityParameters.Add(parameterValue);
           }
         }
         foreach (EqualityParameterValue parameterValue in equalityParameterValues)
         {
           string compareUniqName = parameterValue.UniqName;
-          EqualityParameterValue equalityParameterValue = this.EqualityParameters.FirstOrDefault<EqualityParameterValue>((Func<EqualityParameterValue, bool>) (e => e.UniqName == compareUniqName));
+          EqualityParameterValue equalityParameterValue = this.EqualityParameters.FirstOrDefault<EqualityParameterValue>(e => e.UniqName == compareUniqName);
           if (equalityParameterValue != null)
             equalityParameterValue.Index = equalityParameterValues.IndexOf(parameterValue);
         }
         // Assigning a new collection moves the CollectionChanged subscription to it through the
         // setter.
-        this.EqualityParameters = new ObservableCollection<EqualityParameterValue>((IEnumerable<EqualityParameterValue>) this.EqualityParameters.OrderBy<EqualityParameterValue, int>((Func<EqualityParameterValue, int>) (p => p.Index)));
+        this.EqualityParameters = new ObservableCollection<EqualityParameterValue>(this.EqualityParameters.OrderBy<EqualityParameterValue, int>(p => p.Index));
         this.OnPropertyChanged("EqualityParameters");
         this.EqualityParametersMatchType = viewModel.EqualityParametersMatchType;
         this.OnPropertyChanged("EqualityParametersString");
-      }), (string) null);
+      }, null);
     }
 
     private bool IsValidByCategory(
@@ -742,7 +742,7 @@ namespace RenbeRia.Utils
       // An empty list fails, so an empty group never matches.
       if (equalityParameterValues.Count == 0)
         return false;
-      foreach (EqualityParameterValue equalityParameterValue in (IEnumerable<EqualityParameterValue>) equalityParameterValues)
+      foreach (EqualityParameterValue equalityParameterValue in equalityParameterValues)
       {
         bool isValid = false;
         bool isFound = false;
@@ -795,7 +795,7 @@ namespace RenbeRia.Utils
     {
       if (equalityParameterValues.Count == 0)
         return false;
-      foreach (EqualityParameterValue equalityParameterValue in (IEnumerable<EqualityParameterValue>) equalityParameterValues)
+      foreach (EqualityParameterValue equalityParameterValue in equalityParameterValues)
       {
         // A group inside Any mode is still evaluated with All semantics over its sub-conditions.
         // If the group fails, the next condition is tried.
@@ -908,7 +908,7 @@ namespace RenbeRia.Utils
       }
       if (identifier == "Group")
       {
-        if (element.GroupId != (ElementId) null)
+        if (element.GroupId != null)
         {
           Element group = element.Document.GetElement(element.GroupId);
           if (group != null)
@@ -921,7 +921,7 @@ namespace RenbeRia.Utils
       }
       if (identifier == "Assembly")
       {
-        if (element.AssemblyInstanceId != (ElementId) null)
+        if (element.AssemblyInstanceId != null)
         {
           Element assembly = element.Document.GetElement(element.AssemblyInstanceId);
           if (assembly != null)
@@ -940,7 +940,7 @@ namespace RenbeRia.Utils
     /// </summary>
     private static bool IsSuitableParameterValue(double value, EqualityParameterValue equalityParameterValue, double tolerance)
     {
-      foreach (string s in (IEnumerable<string>) equalityParameterValue.Values)
+      foreach (string s in equalityParameterValue.Values)
       {
         double result;
         if (LanleTroAPI.IO.String.TryToDouble(s, out result))
@@ -983,7 +983,7 @@ namespace RenbeRia.Utils
 
     private static bool IsSuitableParameterValue(long value, EqualityParameterValue equalityParameterValue)
     {
-      foreach (string s in (IEnumerable<string>) equalityParameterValue.Values)
+      foreach (string s in equalityParameterValue.Values)
       {
         long result;
         // Integer comparison is exact and uses no tolerance. Values that do not parse as long are
@@ -1026,7 +1026,7 @@ namespace RenbeRia.Utils
 
     private static bool IsSuitableParameterValue(string value, EqualityParameterValue equalityParameterValue)
     {
-      foreach (string str in (IEnumerable<string>) equalityParameterValue.Values)
+      foreach (string str in equalityParameterValue.Values)
       {
         double conditionNumber;
         double parameterNumber;
@@ -1150,13 +1150,13 @@ namespace RenbeRia.Utils
 
     private List<CategoryParameterNamesItem> GetParameterNamesByCategories()
     {
-      return ElementApplyFilter.SearchParameterNamesFromInstancesInCurrentDocument((IEnumerable<RevitBuiltInCategory>) this.Categories).ToList<CategoryParameterNamesItem>();
+      return ElementApplyFilter.SearchParameterNamesFromInstancesInCurrentDocument(this.Categories).ToList<CategoryParameterNamesItem>();
     }
 
     private static ElementApplyFilter.ParameterWrapper GetParameter(Element element, string identifier)
     {
       if (element == null)
-        return (ElementApplyFilter.ParameterWrapper) null;
+        return null;
       switch (identifier)
       {
         case "ID":
@@ -1173,7 +1173,7 @@ namespace RenbeRia.Utils
           BuiltInParameter parsedBuiltInParameter;
           if (Enum.TryParse<BuiltInParameter>(identifier, out parsedBuiltInParameter))
             builtInParameter = new BuiltInParameter?(parsedBuiltInParameter);
-          foreach (Parameter parameter in element.Parameters.OfType<Parameter>().Where<Parameter>((Func<Parameter, bool>) (p => p.Definition != null)))
+          foreach (Parameter parameter in element.Parameters.OfType<Parameter>().Where<Parameter>(p => p.Definition != null))
           {
             // Lookup order: a shared parameter by GUID, then a built-in parameter by enum name
             // (negative id), then the definition name, and finally LookupParameter. The first
@@ -1187,7 +1187,7 @@ namespace RenbeRia.Utils
               return new ElementApplyFilter.ParameterWrapper(parameter, element);
           }
           Parameter foundParameter = element.LookupParameter(identifier);
-          return foundParameter == null ? (ElementApplyFilter.ParameterWrapper) null : new ElementApplyFilter.ParameterWrapper(foundParameter, element);
+          return foundParameter == null ? null : new ElementApplyFilter.ParameterWrapper(foundParameter, element);
       }
     }
 
