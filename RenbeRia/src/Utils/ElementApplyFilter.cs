@@ -71,11 +71,11 @@ namespace RenbeRia.Utils
         // The handler is moved from the old collection to the new one, so replaced collections
         // stop raising notifications.
         if (this._categories != null)
-          this._categories.CollectionChanged -= new NotifyCollectionChangedEventHandler(this.CategoriesOnCollectionChanged);
+          this._categories.CollectionChanged -= this.CategoriesOnCollectionChanged;
         this._categories = value;
         if (this._categories == null)
           return;
-        this._categories.CollectionChanged += new NotifyCollectionChangedEventHandler(this.CategoriesOnCollectionChanged);
+        this._categories.CollectionChanged += this.CategoriesOnCollectionChanged;
       }
     }
 
@@ -100,11 +100,11 @@ namespace RenbeRia.Utils
       set
       {
         if (this._equalityParameters != null)
-          this._equalityParameters.CollectionChanged -= new NotifyCollectionChangedEventHandler(this.EqualityParametersOnCollectionChanged);
+          this._equalityParameters.CollectionChanged -= this.EqualityParametersOnCollectionChanged;
         this._equalityParameters = value;
         if (this._equalityParameters == null)
           return;
-        this._equalityParameters.CollectionChanged += new NotifyCollectionChangedEventHandler(this.EqualityParametersOnCollectionChanged);
+        this._equalityParameters.CollectionChanged += this.EqualityParametersOnCollectionChanged;
       }
     }
 
@@ -137,7 +137,7 @@ namespace RenbeRia.Utils
           return true;
         // Parameters can be edited only once at least one category is chosen, when this option is
         // on.
-        return this.Categories.Any<RevitBuiltInCategory>();
+        return this.Categories.Any();
       }
     }
 
@@ -148,7 +148,7 @@ namespace RenbeRia.Utils
     {
       get
       {
-        return string.Join(", ", this.Categories.Select<RevitBuiltInCategory, string>(c => c.DisplayName));
+        return string.Join(", ", this.Categories.Select(c => c.DisplayName));
       }
     }
 
@@ -163,10 +163,10 @@ namespace RenbeRia.Utils
         // The top-level joiner is the localized AND for All or OR for Any. Groups always join
         // their parts with AND. This is the format that SetParametersFromStringRepresentation
         // parses.
-        if (EqualityParameters.Any<EqualityParameterValue>())
+        if (EqualityParameters.Any())
           joiner = EqualityParametersMatchType == AllAny.All ? andText : orText;
         string separator = " " + joiner + " ";
-        return string.Join(separator, EqualityParameters.Select<EqualityParameterValue, string>(p =>
+        return string.Join(separator, EqualityParameters.Select(p =>
         {
           if (!p.IsGroup && p.EqualityType == ParameterEqualityType.Presence)
             return p.Name ?? "";
@@ -174,11 +174,11 @@ namespace RenbeRia.Utils
             return "!" + p.Name;
           if (p.IsGroup)
           {
-            string groupText = string.Join(" " + andText + " ", p.SubConditions.Select<EqualityParameterValue, string>(c => (c.EqualityType == ParameterEqualityType.Absence ? "!" : string.Empty) + c.Name + this.ConvertEqualityTypeToString(c.EqualityType) + string.Join<string>("|", c.Values)));
+            string groupText = string.Join(" " + andText + " ", p.SubConditions.Select(c => (c.EqualityType == ParameterEqualityType.Absence ? "!" : string.Empty) + c.Name + this.ConvertEqualityTypeToString(c.EqualityType) + string.Join("|", c.Values)));
             return "[" + groupText + "]";
           }
-          return p.Name + this.ConvertEqualityTypeToString(p.EqualityType) + string.Join<string>("|", p.Values);
-        }).ToList<string>());
+          return p.Name + this.ConvertEqualityTypeToString(p.EqualityType) + string.Join("|", p.Values);
+        }).ToList());
       }
     }
 
@@ -187,7 +187,7 @@ namespace RenbeRia.Utils
     {
       get
       {
-        return new RelayCommand<LanleTroWindow>(new Action<LanleTroWindow>(this.EditCategoriesList), null);
+        return new RelayCommand<LanleTroWindow>(this.EditCategoriesList, null);
       }
     }
 
@@ -196,7 +196,7 @@ namespace RenbeRia.Utils
     {
       get
       {
-        return new RelayCommand<LanleTroWindow>(new Action<LanleTroWindow>(this.EditFilterParameters), null);
+        return new RelayCommand<LanleTroWindow>(this.EditFilterParameters, null);
       }
     }
 
@@ -222,7 +222,7 @@ namespace RenbeRia.Utils
         {
           List<string> errors;
           this.SetCategoriesFromStringRepresentation(this.GetFromClipboard(), out errors);
-          if (!errors.Any<string>())
+          if (!errors.Any())
             return;
           ResultService resultService = new ResultService();
           foreach (string str in errors)
@@ -254,7 +254,7 @@ namespace RenbeRia.Utils
         {
           List<string> errors;
           this.SetParametersFromStringRepresentation(this.GetFromClipboard(), out errors);
-          if (!errors.Any<string>())
+          if (!errors.Any())
             return;
           ResultService resultService = new ResultService();
           foreach (string str in errors)
@@ -279,11 +279,11 @@ namespace RenbeRia.Utils
       // An empty filter matches nothing rather than everything.
       if (this.IsEmpty())
         return false;
-      List<BuiltInCategory> builtInCategories = this.Categories.Select<RevitBuiltInCategory, BuiltInCategory>(c => c.SourceBuiltInCategory).ToList<BuiltInCategory>();
+      List<BuiltInCategory> builtInCategories = this.Categories.Select(c => c.SourceBuiltInCategory).ToList();
       AndOr andOr = this.AndOr;
       // When only one side of the filter is set, the mode is forced to Or, so an unused empty side
       // cannot veto every element under And.
-      if (!this.EqualityParameters.Any<EqualityParameterValue>() || !this.Categories.Any<RevitBuiltInCategory>())
+      if (!this.EqualityParameters.Any() || !this.Categories.Any())
         andOr = AndOr.Or;
       if (andOr != AndOr.And)
         return this.IsValidByCategory(element, builtInCategories) || (this.EqualityParametersMatchType == AllAny.Any ? ElementApplyFilter.IsValidElementByAnyEqualityParameters(element, this.EqualityParameters, this.Tolerance) : ElementApplyFilter.IsValidElementByAllEqualityParameters(element, this.EqualityParameters, this.Tolerance));
@@ -374,7 +374,7 @@ namespace RenbeRia.Utils
       }
       else
       {
-        sourceCategories = this.SourceCategoriesOverride.Select<BuiltInCategory, RevitBuiltInCategory>(c => new RevitBuiltInCategory(c)).ToList<RevitBuiltInCategory>();
+        sourceCategories = this.SourceCategoriesOverride.Select(c => new RevitBuiltInCategory(c)).ToList();
       }
       // An empty override list counts as no override, so the factory list built from the display
       // flags is used.
@@ -383,11 +383,11 @@ namespace RenbeRia.Utils
         RevitBuiltInCategoryFactory builtInCategoryFactory = new RevitBuiltInCategoryFactory();
         sourceCategories = this.ShowHostObjectsCategories ? builtInCategoryFactory.GetHostObjectsRevitBuiltInCategories() : builtInCategoryFactory.GetRevitBuiltInCategories(this.ShowCategoriesThatAllowBoundParameters, this.ShowCategoriesOfTypeModel, this.ShowCategoriesOfTypeAnalyticModel, this.ShowCategoriesOfTypeAnnotation, this.ShowCategoriesOfLines);
       }
-      foreach (string name in stringRepresentation.Split(',').Select<string, string>(s => s.Trim()))
+      foreach (string name in stringRepresentation.Split(',').Select(s => s.Trim()))
       {
         // Each comma-separated name is matched, ignoring case, against either the display name or
         // the BuiltInCategory name. Duplicate names add the same category more than once.
-        RevitBuiltInCategory builtInCategory = sourceCategories.FirstOrDefault<RevitBuiltInCategory>(c => c.DisplayName.Equals(name, StringComparison.CurrentCultureIgnoreCase) || c.BuiltInCategoryName.Equals(name, StringComparison.CurrentCultureIgnoreCase));
+        RevitBuiltInCategory builtInCategory = sourceCategories.FirstOrDefault(c => c.DisplayName.Equals(name, StringComparison.CurrentCultureIgnoreCase) || c.BuiltInCategoryName.Equals(name, StringComparison.CurrentCultureIgnoreCase));
         if (builtInCategory != null)
           this.Categories.Add(builtInCategory);
         else
@@ -405,7 +405,7 @@ namespace RenbeRia.Utils
       this.EqualityParameters.Clear();
       // When parameter editing requires categories and none are selected, the existing conditions
       // are still cleared, and only an error is reported.
-      if (this.DisableParametersEditIfNoCategories && !this.Categories.Any<RevitBuiltInCategory>())
+      if (this.DisableParametersEditIfNoCategories && !this.Categories.Any())
       {
         errors.Add(Language.GetItem("RevitDlls", "err7"));
       }
@@ -420,7 +420,7 @@ namespace RenbeRia.Utils
         stringRepresentation = Regex.Replace(stringRepresentation, "\\[.*?\\]", match =>
         {
           if (groupParameters.ContainsValue(match.Value))
-            return groupParameters.FirstOrDefault<KeyValuePair<string, string>>(p => p.Value == match.Value).Key;
+            return groupParameters.FirstOrDefault(p => p.Value == match.Value).Key;
           string key = string.Format("GROUP_PARAMETER{0}", groupParameters.Count + 1);
           groupParameters.Add(key, match.Value);
           return key;
@@ -514,7 +514,7 @@ namespace RenbeRia.Utils
           return new EqualityParameterValue()
           {
             Name = name,
-            Values = valuesText.Split('|').ToList<string>(),
+            Values = valuesText.Split('|').ToList(),
             EqualityType = this.ConvertStringToParameterEqualityType(equalityType),
             IsGroup = false
           };
@@ -551,10 +551,10 @@ namespace RenbeRia.Utils
         ParentWindow = this.ParentWindow,
         Tolerance = this.Tolerance,
         AndOr = this.AndOr,
-        Categories = new ObservableCollection<RevitBuiltInCategory>(this.Categories.Select<RevitBuiltInCategory, RevitBuiltInCategory>(c => c.Clone())),
-        EqualityParameters = new ObservableCollection<EqualityParameterValue>(this.EqualityParameters.Select<EqualityParameterValue, EqualityParameterValue>(p => p.Clone())),
+        Categories = new ObservableCollection<RevitBuiltInCategory>(this.Categories.Select(c => c.Clone())),
+        EqualityParameters = new ObservableCollection<EqualityParameterValue>(this.EqualityParameters.Select(p => p.Clone())),
         EqualityParametersMatchType = this.EqualityParametersMatchType,
-        ParameterNamesByCategoriesOverride = this.ParameterNamesByCategoriesOverride == null ? null : new List<CategoryParameterNamesItem>(this.ParameterNamesByCategoriesOverride.Select<CategoryParameterNamesItem, CategoryParameterNamesItem>(p => p.Clone())),
+        ParameterNamesByCategoriesOverride = this.ParameterNamesByCategoriesOverride == null ? null : new List<CategoryParameterNamesItem>(this.ParameterNamesByCategoriesOverride.Select(p => p.Clone())),
         ShowCategoriesThatAllowBoundParameters = this.ShowCategoriesThatAllowBoundParameters,
         ShowHostObjectsCategories = this.ShowHostObjectsCategories,
         SourceCategoriesOverride = this.SourceCategoriesOverride == null ? null : new List<BuiltInCategory>(this.SourceCategoriesOverride),
@@ -591,18 +591,18 @@ namespace RenbeRia.Utils
         }
         if (instanceElement != null)
         {
-          List<DisplayParameter> instanceParameters = instanceElement.Parameters.OfType<Parameter>().Where<Parameter>(p =>
+          List<DisplayParameter> instanceParameters = instanceElement.Parameters.OfType<Parameter>().Where(p =>
           {
             if (!(p.Definition is InternalDefinition definition))
               return false;
             return definition.BuiltInParameter != BuiltInParameter.DOOR_HEIGHT && definition.BuiltInParameter != BuiltInParameter.DOOR_WIDTH;
-          }).Select<Parameter, DisplayParameter>(p => new DisplayParameter(p)).ToList<DisplayParameter>();
+          }).Select(p => new DisplayParameter(p)).ToList();
           List<DisplayParameter> typeParameters = new List<DisplayParameter>();
           ElementId typeId = instanceElement.GetTypeId();
           // Type parameters come from the document that owns the instance, which may be a linked
           // document.
           if (typeId != null && typeId != ElementId.InvalidElementId)
-            typeParameters = instanceElement.Document.GetElement(typeId).Parameters.OfType<Parameter>().Where<Parameter>(p => p.Definition != null).Select<Parameter, DisplayParameter>(p => new DisplayParameter(p)).ToList<DisplayParameter>();
+            typeParameters = instanceElement.Document.GetElement(typeId).Parameters.OfType<Parameter>().Where(p => p.Definition != null).Select(p => new DisplayParameter(p)).ToList();
           // A category is yielded only when it has at least one parameter. Categories with no
           // elements are omitted from the result.
           if (instanceParameters.Count > 0 || typeParameters.Count > 0)
@@ -615,7 +615,7 @@ namespace RenbeRia.Utils
           Element typeElement = new FilteredElementCollector(doc).WhereElementIsElementType().WherePasses(categoryFilter).FirstElement();
           if (typeElement != null)
           {
-            List<DisplayParameter> typeParameters = typeElement.Parameters.OfType<Parameter>().Where<Parameter>(p => p.Definition != null).Select<Parameter, DisplayParameter>(p => new DisplayParameter(p)).ToList<DisplayParameter>();
+            List<DisplayParameter> typeParameters = typeElement.Parameters.OfType<Parameter>().Where(p => p.Definition != null).Select(p => new DisplayParameter(p)).ToList();
             if (typeParameters.Count > 0)
               yield return new CategoryParameterNamesItem(category, new List<DisplayParameter>(), typeParameters);
           }
@@ -635,7 +635,7 @@ namespace RenbeRia.Utils
         if (this.SourceCategoriesOverride == null)
           sourceCategories = null;
         else
-          sourceCategories = this.SourceCategoriesOverride.Select<BuiltInCategory, RevitBuiltInCategory>(c => new RevitBuiltInCategory(c)).ToList<RevitBuiltInCategory>();
+          sourceCategories = this.SourceCategoriesOverride.Select(c => new RevitBuiltInCategory(c)).ToList();
         if (sourceCategories == null || sourceCategories.Count == 0)
         {
           RevitBuiltInCategoryFactory builtInCategoryFactory = new RevitBuiltInCategoryFactory();
@@ -644,17 +644,17 @@ namespace RenbeRia.Utils
         CategoriesListEditViewModel viewModel = new CategoriesListEditViewModel(model =>
         {
           DialogManager.HideMetroDialogAsync(window, customDialog, null);
-          List<RevitBuiltInCategory> categories = model.Categories.Where<RevitBuiltInCategory>(c => c.IsSelected).ToList<RevitBuiltInCategory>();
+          List<RevitBuiltInCategory> categories = model.Categories.Where(c => c.IsSelected).ToList();
           // Categories that were deselected are removed in place, iterating backwards so the
           // indexes stay valid. New selections are then appended. Existing entries keep their
           // instances and their order.
           for (int index = this.Categories.Count - 1; index >= 0; --index)
           {
             RevitBuiltInCategory category = this.Categories[index];
-            if (categories.All<RevitBuiltInCategory>(c => c.SourceBuiltInCategory != category.SourceBuiltInCategory))
+            if (categories.All(c => c.SourceBuiltInCategory != category.SourceBuiltInCategory))
               this.Categories.RemoveAt(index);
           }
-          foreach (RevitBuiltInCategory builtInCategory in categories.Where<RevitBuiltInCategory>(category => this.Categories.All<RevitBuiltInCategory>(c => c.SourceBuiltInCategory != category.SourceBuiltInCategory)).ToList<RevitBuiltInCategory>())
+          foreach (RevitBuiltInCategory builtInCategory in categories.Where(category => this.Categories.All(c => c.SourceBuiltInCategory != category.SourceBuiltInCategory)).ToList())
             this.Categories.Add(builtInCategory);
           this.OnPropertyChanged("Categories");
         }, _ => DialogManager.HideMetroDialogAsync(window, customDialog, null), this.Categories, sourceCategories);
@@ -672,7 +672,7 @@ namespace RenbeRia.Utils
         if (window == null)
           window = this.ParentWindow;
         // The editor gets copies, so what it changes is applied below only when it is accepted.
-        ObservableCollection<EqualityParameterValue> parameterValues = new ObservableCollection<EqualityParameterValue>(this.EqualityParameters.Select<EqualityParameterValue, EqualityParameterValue>(p => p.Clone()));
+        ObservableCollection<EqualityParameterValue> parameterValues = new ObservableCollection<EqualityParameterValue>(this.EqualityParameters.Select(p => p.Clone()));
         AllAny matchType = this.EqualityParametersMatchType;
         List<CategoryParameterNamesItem> parameterNamesByCategories;
         if (this.ParameterNamesByCategoriesOverride == null || this.ParameterNamesByCategoriesOverride.Count <= 0)
@@ -696,7 +696,7 @@ namespace RenbeRia.Utils
         {
           EqualityParameterValue equalityParameter = this.EqualityParameters[index];
           string compareUniqName = equalityParameter.UniqName;
-          if (equalityParameterValues.All<EqualityParameterValue>(e => e.UniqName != compareUniqName))
+          if (equalityParameterValues.All(e => e.UniqName != compareUniqName))
             this.EqualityParameters.RemoveAt(index);
         }
         foreach (EqualityParameterValue parameterValue in equalityParameterValues)
@@ -707,20 +707,20 @@ namespace RenbeRia.Utils
           if ((parameterValue.IsGroup || !string.IsNullOrEmpty(parameterValue.Name) || !string.IsNullOrEmpty(parameterValue.StringValues)) && (!parameterValue.IsGroup || parameterValue.SubConditions.Count != 0))
           {
             compareUniqName = parameterValue.UniqName;
-            if (this.EqualityParameters.All<EqualityParameterValue>(e => e.UniqName != compareUniqName))
+            if (this.EqualityParameters.All(e => e.UniqName != compareUniqName))
               this.EqualityParameters.Add(parameterValue);
           }
         }
         foreach (EqualityParameterValue parameterValue in equalityParameterValues)
         {
           string compareUniqName = parameterValue.UniqName;
-          EqualityParameterValue equalityParameterValue = this.EqualityParameters.FirstOrDefault<EqualityParameterValue>(e => e.UniqName == compareUniqName);
+          EqualityParameterValue equalityParameterValue = this.EqualityParameters.FirstOrDefault(e => e.UniqName == compareUniqName);
           if (equalityParameterValue != null)
             equalityParameterValue.Index = equalityParameterValues.IndexOf(parameterValue);
         }
         // Assigning a new collection moves the CollectionChanged subscription to it through the
         // setter.
-        this.EqualityParameters = new ObservableCollection<EqualityParameterValue>(this.EqualityParameters.OrderBy<EqualityParameterValue, int>(p => p.Index));
+        this.EqualityParameters = new ObservableCollection<EqualityParameterValue>(this.EqualityParameters.OrderBy(p => p.Index));
         this.OnPropertyChanged("EqualityParameters");
         this.EqualityParametersMatchType = viewModel.EqualityParametersMatchType;
         this.OnPropertyChanged("EqualityParametersString");
@@ -1150,7 +1150,7 @@ namespace RenbeRia.Utils
 
     private List<CategoryParameterNamesItem> GetParameterNamesByCategories()
     {
-      return ElementApplyFilter.SearchParameterNamesFromInstancesInCurrentDocument(this.Categories).ToList<CategoryParameterNamesItem>();
+      return ElementApplyFilter.SearchParameterNamesFromInstancesInCurrentDocument(this.Categories).ToList();
     }
 
     private static ElementApplyFilter.ParameterWrapper GetParameter(Element element, string identifier)
@@ -1165,15 +1165,15 @@ namespace RenbeRia.Utils
         case "Assembly":
           return new ElementApplyFilter.ParameterWrapper(identifier, element);
         default:
-          Guid? guid = new Guid?();
-          BuiltInParameter? builtInParameter = new BuiltInParameter?();
+          Guid? guid = null;
+          BuiltInParameter? builtInParameter = null;
           Guid parsedGuid;
           if (Guid.TryParse(identifier, out parsedGuid))
             guid = new Guid?(parsedGuid);
           BuiltInParameter parsedBuiltInParameter;
           if (Enum.TryParse<BuiltInParameter>(identifier, out parsedBuiltInParameter))
             builtInParameter = new BuiltInParameter?(parsedBuiltInParameter);
-          foreach (Parameter parameter in element.Parameters.OfType<Parameter>().Where<Parameter>(p => p.Definition != null))
+          foreach (Parameter parameter in element.Parameters.OfType<Parameter>().Where(p => p.Definition != null))
           {
             // Lookup order: a shared parameter by GUID, then a built-in parameter by enum name
             // (negative id), then the definition name, and finally LookupParameter. The first
