@@ -876,7 +876,7 @@ namespace RenbeRia.Utils
           }
           if (parameter.Definition is InternalDefinition ifcDefinition && ifcDefinition.BuiltInParameter == BuiltInParameter.IFC_PARAMETERS)
             return ElementApplyFilter.IsSuitableParameterValue(parameter.AsValueString(), equalityParameterValue);
-          if (ElementApplyFilter.IsSuitableParameterValue((long) parameter.AsInteger(), equalityParameterValue))
+          if (ElementApplyFilter.IsSuitableParameterValue(parameter.AsInteger(), equalityParameterValue))
             return true;
           break;
         case StorageType.String:
@@ -895,16 +895,16 @@ namespace RenbeRia.Utils
     private static bool IsSuitableSpecificParameter(Element element, string identifier, EqualityParameterValue equalityParameterValue)
     {
       if (identifier == "ID")
-        return ElementApplyFilter.IsSuitableParameterValue((long) element.Id.IntegerValue, equalityParameterValue);
+        return ElementApplyFilter.IsSuitableParameterValue(element.Id.IntegerValue, equalityParameterValue);
       if (identifier == "TypeID")
       {
         if (element is ElementType)
-          return ElementApplyFilter.IsSuitableParameterValue((long) element.Id.IntegerValue, equalityParameterValue);
+          return ElementApplyFilter.IsSuitableParameterValue(element.Id.IntegerValue, equalityParameterValue);
         // For an instance, TypeID resolves the type element's id. When the instance has no type,
         // control falls through and returns false.
         Element typeElement = element.Document.GetElement(element.GetTypeId());
         if (typeElement != null)
-          return ElementApplyFilter.IsSuitableParameterValue((long) typeElement.Id.IntegerValue, equalityParameterValue);
+          return ElementApplyFilter.IsSuitableParameterValue(typeElement.Id.IntegerValue, equalityParameterValue);
       }
       if (identifier == "Group")
       {
