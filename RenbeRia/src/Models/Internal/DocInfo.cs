@@ -11,7 +11,7 @@ namespace RenbeRia.Models.Internal
             PathName = pathName;
             // Starts empty. The set keeps each path once and compares them case-sensitively by
             // default.
-            LineFilePathNames = new HashSet<string>();
+            LinkFilePathNames = new HashSet<string>();
         }
 
         public string Name { get; set; }
@@ -35,6 +35,6 @@ namespace RenbeRia.Models.Internal
 
         public bool IsSavedByService { get; set; }
 
-        public HashSet<string> LineFilePathNames { get; }
+        public HashSet<string> LinkFilePathNames { get; }
     }
 }

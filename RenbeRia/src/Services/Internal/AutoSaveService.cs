@@ -790,7 +790,7 @@ namespace RenbeRia.Services.Internal
                             var refDoc = gr.FirstOrDefault()?.GetLinkDocument();
                             if (refDoc == null)
                                 continue;
-                            docInfo.LineFilePathNames.Add(refDoc.PathName);
+                            docInfo.LinkFilePathNames.Add(refDoc.PathName);
                         }
                         catch
                         {
@@ -1079,12 +1079,12 @@ namespace RenbeRia.Services.Internal
                 if (MoveBackupDirectory(fileName, currentFolder, backupFolder))
                     movedCount++;
                 // Folders of linked models recorded at closing are moved too.
-                foreach (var linePath in docInfo.LineFilePathNames)
+                foreach (var linkPath in docInfo.LinkFilePathNames)
                 {
-                    var lineFolder = new FileInfo(linePath).DirectoryName;
-                    if (string.IsNullOrEmpty(lineFolder))
+                    var linkFolder = new FileInfo(linkPath).DirectoryName;
+                    if (string.IsNullOrEmpty(linkFolder))
                         continue;
-                    if (MoveBackupDirectory(Path.GetFileNameWithoutExtension(linePath), lineFolder, backupFolder))
+                    if (MoveBackupDirectory(Path.GetFileNameWithoutExtension(linkPath), linkFolder, backupFolder))
                         movedCount++;
                 }
 
